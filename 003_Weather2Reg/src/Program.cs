@@ -195,7 +195,7 @@ namespace Weather2Reg
 
                 try
                 {
-                    string url = "http://www.google.com/ig/api?weather=" + city + "&hl=" + language;
+                    string url = System.Configuration.ConfigurationManager.AppSettings["WeatherUrl"] + "?weather=" + city + "&hl=" + language;
                     WebRequest request = WebRequest.Create(url);
                     WebResponse response = request.GetResponse();
                     Stream data = response.GetResponseStream();
