@@ -90,7 +90,7 @@ namespace ThrottleConfig
 		{
             // Install Trace Listener.
             //create a trace listener for the file
-            String currpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            String currpath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             // Debug output goes to throttleconfig.txt in the executable's folder.
             ThrottleLibrary.Util.TextWriterTraceListener myTextListener = new ThrottleLibrary.Util.TextWriterTraceListener(currpath + "\\throttleconfig.txt");
 
@@ -287,7 +287,7 @@ namespace ThrottleConfig
             this.dciHide.Size = new System.Drawing.Size(111, 35);
             this.dciHide.TabIndex = 55;
             this.dciHide.Text = "hide bottom";
-            this.dciHide.CheckStateChanged += new System.EventHandler(this.dciHide_CheckStateChanged);
+            this.dciHide.CheckedChanged += new System.EventHandler(this.dciHide_CheckStateChanged);
             // 
             // TxtHeight_Val
             // 
@@ -772,7 +772,7 @@ namespace ThrottleConfig
                     retVal = (int)htImages[app.GetIconNoDef()];
                 else
                 {
-                    Bitmap bm = new Bitmap(app.GetIconNoDef());
+                    Bitmap bm = new Bitmap(Path.GetFullPath(app.GetIconNoDef()));
                     // A bitmap taller than the slot is redrawn into a slot-sized bitmap, stretched
                     // to that shape whatever its aspect ratio.
                     if (bm.Height > CategorieIcons.ImageSize.Height)
@@ -1203,7 +1203,7 @@ namespace ThrottleConfig
 
         private void resetSetups()
         {
-            String setupsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            String setupsPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             setupsPath += "\\setups";
             TodaySetup.Items.Clear();
             MainSetup.Items.Clear();
@@ -1234,7 +1234,7 @@ namespace ThrottleConfig
             mainpreview.Image = new Bitmap(1, 1);
             try
             {
-                mainpreview.Image = new Bitmap(getMainSelectedFullPath() + "\\preview.jpg");
+                mainpreview.Image = new Bitmap(Path.GetFullPath(getMainSelectedFullPath() + "\\preview.jpg"));
                 mainpreview.SizeMode = PictureBoxSizeMode.StretchImage;
             }
             catch (Exception ex)
@@ -1245,7 +1245,7 @@ namespace ThrottleConfig
 
         private string getMainSelectedFullPath()
         {
-            String fullPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            String fullPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             fullPath += "\\setups\\";
             fullPath = fullPath + MainSetup.SelectedItem;
             return fullPath;
@@ -1253,7 +1253,7 @@ namespace ThrottleConfig
 
         private string getTodaySelectedFullPath()
         {
-            String fullPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            String fullPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             fullPath += "\\setups\\";
             fullPath = fullPath + TodaySetup.SelectedItem;
             return fullPath;
@@ -1264,7 +1264,7 @@ namespace ThrottleConfig
             todaypreview.Image = new Bitmap(1, 1);
             try
             {
-                todaypreview.Image = new Bitmap(getTodaySelectedFullPath() + "\\preview.jpg");
+                todaypreview.Image = new Bitmap(Path.GetFullPath(getTodaySelectedFullPath() + "\\preview.jpg"));
                 todaypreview.SizeMode = PictureBoxSizeMode.StretchImage;
             }
             catch (Exception ex)
@@ -1277,7 +1277,7 @@ namespace ThrottleConfig
                 // With no resolver, external DTDs and entities in config.xml are not fetched.
                 doc.XmlResolver = null;
                 doc.Load(getTodaySelectedFullPath() + "\\config.xml");
-                Config config = new Config(doc.GetElementsByTagName("configuration")[0], null);
+                ThrottleLibrary.Util.Config config = new ThrottleLibrary.Util.Config(doc.GetElementsByTagName("configuration")[0], null, getTodaySelectedFullPath());
                 // Only a theme with a positive Height changes the height. The height is VGACompat
                 // times Height, e.g. 2 x 80 gives 160. A result outside the trackbar range throws
                 // and is only logged.

@@ -12,7 +12,7 @@ namespace ThrottleLibrary.Conf {
 			get {
 				// The returned path ends with a backslash, so callers append a folder or file name
 				// directly.
-				string path=Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+				string path=Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 				path+="\\Widgets\\";
 				return path;
 			}

@@ -19,7 +19,7 @@ namespace ThrottleLibrary.Util {
 			public string szTypeName;
 		};
 
-		class Win32 {
+		public class Win32 {
 			public const uint SHGFI_ICON             = 0x000000100;     // get icon
 			/// <summary>
 			/// This flag is zero, so SHGFI_ICON on its own already asks for the large icon.
@@ -38,7 +38,7 @@ namespace ThrottleLibrary.Util {
 		}
 
 		[DllImport("coredll")]
-		private extern static bool DestroyIcon(IntPtr hIcon);
+		public extern static bool DestroyIcon(IntPtr hIcon);
 
 		// constructor
 		public ShellIcon() {

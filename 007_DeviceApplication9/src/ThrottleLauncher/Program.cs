@@ -21,7 +21,7 @@ namespace ThrottleLauncher
 
         
             // The debug log is written to throttlelauncher.txt next to the executable.
-            String directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            String directory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             ThrottleLibrary.Util.TextWriterTraceListener writer = new ThrottleLibrary.Util.TextWriterTraceListener(directory + "\\throttlelauncher.txt");
             Debug.Listeners.Add(writer);
 

@@ -185,7 +185,7 @@ public class ThrowMouseEvent
         /// /// <param name="xn">The configuration block</param>
         private void loadConfig(XmlNode xn,XmlDocument vars)
         {
-            config = new Config(xn,vars);
+            config = new Config(xn,vars,configpath);
             config.path = configpath;
 
             // Any State other than 0 or 1 leaves WindowState as the designer set it.
@@ -295,11 +295,11 @@ public class ThrowMouseEvent
 
                 try
                 {
-                    // The old image and brush are disposed only after the new ones are assigned.
+                    // The old image is disposed only after the new one is assigned; the background
+                    // brush is made from it.
                     // If the file cannot be loaded, the error is logged and the theme's own
                     // background stays.
                     GetSkin().backgroundImage = new Bitmap(o.ToString());
-                    GetSkin().background = new TextureBrush(GetSkin().backgroundImage);
                     //dispose last;
                     imgb.Dispose();
                     imgd.Dispose();

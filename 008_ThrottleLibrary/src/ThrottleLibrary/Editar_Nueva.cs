@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using Microsoft.WindowsMobile.Forms;
 using ThrottleLibrary.Componentes.AppDB;
 using ThrottleLibrary.Componentes;
 using ThrottleConfig;

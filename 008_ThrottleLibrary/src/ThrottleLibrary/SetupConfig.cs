@@ -9,7 +9,6 @@ using System.IO;
 using ThrottleLibrary.Util;
 using ThrottleLibrary.Componentes.AppDB;
 using Microsoft.WindowsMobile.PocketOutlook;
-using Microsoft.WindowsMobile.PocketOutlook.MessageInterception;
 using Microsoft.WindowsCE.Forms;
 using ThrottleControls;
 using ThrottleControls.Controls;

@@ -160,7 +160,7 @@ namespace ThrottleLibrary.Componentes.AppDB {
 
 		public string GetName() {return name;}
 		public string GetExecNoDef() {return exec;}
-		public string GetExec() {return (exec!=null)?exec:execDef;}
+		public string GetExec() {return (exec!=null && exec.Length>0)?exec:execDef;}
 		public string GetParams() {return param;}
 		public string GetIconNoDef() {return icon;}
 		public string GetIcon() {return icon!=null && icon.Length>0?icon:iconDef;}

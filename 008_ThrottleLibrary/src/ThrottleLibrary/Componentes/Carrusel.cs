@@ -63,7 +63,7 @@ namespace ThrottleLibrary.Componentes
             }
         }
 
-		private ListenerPool lp = new ListenerPool();
+		private ListenerPool lp;
         public override ListenerPool ListenerPool
         {
             get { return lp; }
@@ -828,6 +828,7 @@ namespace ThrottleLibrary.Componentes
             : base(container)
         {
             this.addParent(tw, parent);
+            this.lp = new ListenerPool(tw);
 
             this.backbuffering = false;
             this.ci = new CarruselInfo(xn,this);
@@ -1010,7 +1011,7 @@ namespace ThrottleLibrary.Componentes
 			{
 				InnerHeight = Height;
 			}
-            this.Events = Event.GetEvents(xn, this.Parent.Window);
+            this.Events = Event.GetEvents(xn, this.ListenerPool);
             this.Events.RaiseEvent(Event.EventNames.Load, this);
 		}
 

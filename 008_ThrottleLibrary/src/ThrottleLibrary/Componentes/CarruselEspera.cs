@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using ThrottleLibrary.Componentes.Model;
-using ThrottleLibrary.Enginee.Action;
 using ThrottleLibrary.Util;
 
 namespace ThrottleLibrary.Componentes
@@ -25,7 +24,7 @@ namespace ThrottleLibrary.Componentes
         }
 
         
-        public override void PaintComponent(IComponente ic)
+        public override void PaintComponent(AbsComponente ic)
         {
             return;
         }
@@ -33,7 +32,7 @@ namespace ThrottleLibrary.Componentes
         /// <summary>
         /// Always reports the origin, regardless of the component asked about.
         /// </summary>
-        public override Point GetAbsolutePosition(IComponente ic)
+        public override Point GetAbsolutePosition(AbsComponente ic)
         {
             return new Point(0, 0);
         }

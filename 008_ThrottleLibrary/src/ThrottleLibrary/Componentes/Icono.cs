@@ -10,10 +10,8 @@ using System.Threading;
 using ThrottleLibrary.Util;
 using ThrottleLibrary.Util.Images;
 using System.Windows.Forms;
-using PluginFrameWork;
 using ThrottleLibrary.Componentes.Events;
 using ThrottleLibrary.Componentes.Model;
-using ThrottleLibrary.Util.Componentes;
 
 namespace ThrottleLibrary.Componentes
 {
@@ -89,7 +87,7 @@ namespace ThrottleLibrary.Componentes
 
 		public Icono(XmlNode xn,ThrottleLibrary.Componentes.Model.Container tw) : base(tw)
 		{
-			Events = Event.GetEvents(xn,Parent.Window);
+			Events = Event.GetEvents(xn,ListenerPool);
 			try{
 				System.Drawing.Size s = new System.Drawing.Size();
 				if (xn.Attributes["path"]!=null && xn.Attributes["path"].InnerText.Length>0){
@@ -101,7 +99,7 @@ namespace ThrottleLibrary.Componentes
 					{
 						if (path.ToLower().StartsWith("widgets\\"))
 						{
-							string widgetPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+							string widgetPath = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 							path = widgetPath +"\\" + path;
 						}
 						else

@@ -207,13 +207,13 @@ namespace ThrottleLibrary.Componentes
                                              this.Height - 2 * Parent.Skin.buttonbackmargin);
 
 
+                            // GDI+ draws nothing while the handle is out, so it is given back first.
+                            g.ReleaseHdc();
                             g.g.DrawImage(
                             this.bm,
                             r3,
                             s,
                             GraphicsUnit.Pixel);
-                            // Returning here skips ReleaseHdc; only the "loading..." path below
-                            // releases the handle.
                             return;
                         }
                     }

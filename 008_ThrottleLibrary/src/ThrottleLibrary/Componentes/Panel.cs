@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Utils;
 using System.Xml;
 using ThrottleLibrary.Componentes.Events;
 using ThrottleLibrary.Util;
@@ -80,7 +79,7 @@ namespace ThrottleLibrary.Componentes
 				}
 			}
 			//Eventos
-			Events = Event.GetEvents(xn,Parent.Window);
+			Events = Event.GetEvents(xn,ListenerPool);
 			// The Load event is raised last, once size, layout and events are all in place.
 			Events.RaiseEvent(Event.EventNames.Load , this);
 		}

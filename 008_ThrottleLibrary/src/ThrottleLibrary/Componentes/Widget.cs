@@ -24,7 +24,7 @@ namespace ThrottleLibrary.Componentes
 			get
 			{
 				// The widgets folder sits next to the running assembly.
-				string p = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+				string p = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 				p += "\\Widgets\\";
 				return p;
 			}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using ThrottleLibrary.Util;
-using ThrottleLibrary.Draw;
 using ThrottleLibrary;
 using ThrottleLibrary.Properties;
 using System.Runtime.InteropServices;

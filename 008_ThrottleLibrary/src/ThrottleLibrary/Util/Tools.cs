@@ -29,7 +29,7 @@ namespace ThrottleLibrary.Util
         {
             _NumberFormatInfo.NumberDecimalSeparator = ".";
 
-            lpath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            lpath = Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
         }
         
         public static Skin GetSkin(String name)
@@ -160,7 +160,7 @@ namespace ThrottleLibrary.Util
                     }
                     else if (code.Equals("$THROTTLE"))
                     {
-                        result = result.Replace("#$THROTTLE#", Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase));
+                        result = result.Replace("#$THROTTLE#", Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath));
                     }
                     else if (code.Equals("$THEME_BASE"))
                     {
@@ -173,6 +173,97 @@ namespace ThrottleLibrary.Util
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// Turns theme nodes into the components of container, in document order. Element names:
+        /// icon, text, image, panel, separator, pagebreak, dummy, widget (name = its folder),
+        /// widgets (name = comma list of widgets), allcontactswithphoto, and the groups folder,
+        /// runningapps and lastapps, which go into groups and put their components and their dummy
+        /// in the list. A node's x and y attributes place it (Free layout; a widget keeps its
+        /// saved place). Other nodes (event, procedure, whitespace, comments) are skipped; a node
+        /// that fails is left out.
+        /// </summary>
+        public static List<Componentes.AbsComponente> GetComponents(List<System.Xml.XmlNode> nodes, Componentes.Model.Container container, out List<Componentes.Grupos.IGrupo> groups)
+        {
+            List<Componentes.AbsComponente> ret = new List<Componentes.AbsComponente>();
+            groups = new List<Componentes.Grupos.IGrupo>();
+            foreach (System.Xml.XmlNode n in nodes)
+            {
+                try
+                {
+                    Componentes.AbsComponente c = null;
+                    Componentes.Grupos.IGrupo g = null;
+                    switch (n.Name)
+                    {
+                        case "icon": c = new Componentes.Icono(n, container); break;
+                        case "text": c = new Componentes.Texto(n, container); break;
+                        case "image": c = new Componentes.Imagen(n, container); break;
+                        case "panel": c = new Componentes.Panel(n, container); break;
+                        case "separator": c = new Componentes.Separator(n, container, null); break;
+                        case "pagebreak": c = new Componentes.PageBreaker(); break;
+                        case "dummy": c = new Componentes.Dummy(); break;
+                        case "widget": c = new Componentes.Widget(n.Attributes["name"].InnerText, container); break;
+                        case "widgets":
+                            Componentes.WidgetGroupDummy w = new Componentes.WidgetGroupDummy(n, container);
+                            w.Load();
+                            ret.AddRange(w.componentes);
+                            c = w;
+                            break;
+                        case "allcontactswithphoto": ret.AddRange(GetContacts(n, container)); break;
+                        case "folder": g = new Componentes.Grupos.GrupoImagenes(n, container); break;
+                        case "runningapps": g = new Componentes.Grupos.GrupoAppsExec(n, container); break;
+                        case "lastapps": g = new Componentes.Grupos.GrupoRecientes(n, container); break;
+                    }
+                    if (g != null)
+                    {
+                        groups.Add(g);
+                        ret.AddRange(g.getComponentes());
+                        c = g.getDummy();
+                    }
+                    if (c != null)
+                    {
+                        // A widget keeps the position it saved last.
+                        if (n.Attributes["x"] != null && !(c is Componentes.Widget)) c.X = Config.Current.VGACompat * int.Parse(Config.Current.parse(n.Attributes["x"].InnerText));
+                        if (n.Attributes["y"] != null && !(c is Componentes.Widget)) c.Y = Config.Current.VGACompat * int.Parse(Config.Current.parse(n.Attributes["y"].InnerText));
+                        ret.Add(c);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Debug.WriteLine("" + e, "Exception loading " + n.Name);
+                }
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// One Contacto per contact that has a photo, width x height (60x80 unless given) each, at
+        /// most max of them (0: all); the node's events (a click gets contactId) go to each.
+        /// </summary>
+        private static List<Componentes.AbsComponente> GetContacts(System.Xml.XmlNode n, Componentes.Model.Container container)
+        {
+            List<Componentes.AbsComponente> ret = new List<Componentes.AbsComponente>();
+            Config config = container.Window.config;
+            int width = 60;
+            int height = 80;
+            int max = 0;
+            if (n.Attributes["width"] != null) width = int.Parse(config.parse(n.Attributes["width"].InnerText));
+            if (n.Attributes["height"] != null) height = int.Parse(config.parse(n.Attributes["height"].InnerText));
+            if (n.Attributes["max"] != null) max = int.Parse(config.parse(n.Attributes["max"].InnerText));
+            Microsoft.WindowsMobile.PocketOutlook.OutlookSession os = new Microsoft.WindowsMobile.PocketOutlook.OutlookSession();
+            foreach (Microsoft.WindowsMobile.PocketOutlook.Contact ct in os.Contacts.Items)
+            {
+                if (max > 0 && ret.Count >= max) break;
+                Image picture = ct.Picture;
+                if (picture == null) continue;
+                picture.Dispose();
+                Componentes.Contacto c = new Componentes.Contacto(ct, config.VGACompat * width, config.VGACompat * height, container);
+                c.Events = Componentes.Events.Event.GetEvents(n, container.ListenerPool);
+                ret.Add(c);
+            }
+            os.Dispose();
+            return ret;
         }
     }
 }

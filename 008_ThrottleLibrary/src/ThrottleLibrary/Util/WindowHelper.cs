@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Text;
 using System.Diagnostics;
 
-using Microsoft.WindowsMobile.Status;
 using System.Runtime.InteropServices;
 using System.IO;
 

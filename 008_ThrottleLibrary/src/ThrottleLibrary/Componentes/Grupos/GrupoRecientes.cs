@@ -7,7 +7,6 @@ using System.IO;
 using System.Diagnostics;
 using ThrottleLibrary.Util;
 using Microsoft.Win32;
-using ThrottleLibrary.Componentes.Exceptions;
 
 
 namespace ThrottleLibrary.Componentes.Grupos
@@ -16,7 +15,7 @@ namespace ThrottleLibrary.Componentes.Grupos
     /// Group that shows the recently used applications listed by the shell's task-switch registry
     /// values.
     /// </summary>
-    public class GrupoRecientes : Componentes.IGrupo,IDisposable
+    public class GrupoRecientes : Grupos.IGrupo,IDisposable
     {
         public Container tw;
         public FileSystemInfo[] last;

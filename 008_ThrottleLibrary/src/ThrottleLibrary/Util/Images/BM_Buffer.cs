@@ -222,7 +222,7 @@ namespace ThrottleLibrary.Util.Images
                         return;
                     case (Mode.Managed):
                         // The whole bitmap is locked, so rect coordinates can address it directly.
-                        BitmapData data = bm.LockBits(
+                        System.Drawing.Imaging.BitmapData data = bm.LockBits(
                             new Rectangle(0, 0, Width, Height),
                             ImageLockMode.ReadWrite, PixelFormat.Format32bppRgb);
 
@@ -268,7 +268,7 @@ namespace ThrottleLibrary.Util.Images
                     break;
                 case (Mode.Managed):
                     // Only the given rect is locked, so Scan0 is its top-left pixel.
-                    BitmapData data = bm.LockBits(
+                    System.Drawing.Imaging.BitmapData data = bm.LockBits(
                         new Rectangle(X, Y, Width, Height),
                         ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
 

@@ -210,7 +210,7 @@ namespace ThrottleLibrary.Util.Images
         }
 
 
-        private void Draw(IntPtr hdc, int X, int Y, int Width, int Height)
+        public void Draw(IntPtr hdc, int X, int Y, int Width, int Height)
         {
 
 

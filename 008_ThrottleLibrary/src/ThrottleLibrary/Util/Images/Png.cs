@@ -113,7 +113,7 @@ namespace ThrottleLibrary.Util.Images
 
         
 
-        private void Draw(IntPtr hdc, int X, int Y, int Width, int Height)
+        public override void Draw(IntPtr hdc, int X, int Y, int Width, int Height)
         {
             AssertState();
             

@@ -20,6 +20,7 @@ namespace ThrottleLibrary.Util.Images
         #region Image Graph
 
         public abstract void Draw(ITLGraphics g, int X, int Y, int Width, int Height);
+        public abstract void Draw(System.IntPtr hdc, int X, int Y, int Width, int Height);
 
         public abstract uint Width
         {
