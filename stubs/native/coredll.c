@@ -387,15 +387,30 @@ EXPORT void GlobalMemoryStatus(uint32_t *m)
 /* ---- shell and libraries ---- */
 
 /* No shell icons. */
+/* Every existing file gets the shell's plain icon: a blank one, 32x32 or 16x16 (SHGFI_SMALLICON),
+ * as an HICON of libgdiplus, which Mono's Icon.FromHandle reads. psfi starts with hIcon. */
 EXPORT intptr_t SHGetFileInfo(const char *pszPath, uint32_t attrs, void *psfi, uint32_t cb, uint32_t flags)
 {
-	return 0;
+	char *p = strdup(pszPath), *c;
+	void *bitmap = NULL, *icon = NULL;
+	int n = (flags & 1) ? 16 : 32, ok;
+	for (c = p; *c; c++) if (*c == '\\') *c = '/';
+	ok = !access(p, F_OK) && tl_gdip_load() && !tl_gdip.CreateBitmapFromScan0(n, n, 0, PixelFormat32bppARGB, NULL, &bitmap)
+		&& !tl_gdip.CreateHICONFromBitmap(bitmap, &icon);
+	if (bitmap) tl_gdip.DisposeImage(bitmap);
+	free(p);
+	if (!ok) return 0;
+	*(void **)psfi = icon;
+	return 1;
 }
 
 EXPORT BOOL DestroyIcon(intptr_t hIcon)
 {
-	errno = ERROR_INVALID_ICON_HANDLE;
-	return 0;
+	if (!hIcon || !tl_gdip_load()) {
+		errno = ERROR_INVALID_ICON_HANDLE;
+		return 0;
+	}
+	return !tl_gdip.DisposeImage((void *)hIcon);
 }
 
 EXPORT intptr_t LoadLibrary(const char *name)

@@ -41,7 +41,8 @@ int tl_gdip_load(void)
 		"GdipSetInterpolationMode", "GdipGetInterpolationMode", "GdipTranslateWorldTransform",
 		"GdipRotateWorldTransform", "GdipCreateImageAttributes", "GdipSetImageAttributesColorMatrix",
 		"GdipDisposeImageAttributes", "GdipBitmapLockBits", "GdipBitmapUnlockBits", "GdipCreateRegion",
-		"GdipGetClip", "GdipSetClipRegion", "GdipDeleteRegion", "GdipGetDC", "GdipReleaseDC" };
+		"GdipGetClip", "GdipSetClipRegion", "GdipDeleteRegion", "GdipGetDC", "GdipReleaseDC",
+		"GdipCreateHICONFromBitmap" };
 	void *lib, **slot = (void **)&tl_gdip;
 	unsigned i;
 	pthread_mutex_lock(&load_lock);

@@ -78,6 +78,7 @@ extern struct tl_gdip {
 	int (*DeleteRegion)(void *);
 	int (*GetDC)(void *, void **);
 	int (*ReleaseDC)(void *, void *);
+	int (*CreateHICONFromBitmap)(void *, void **);
 } tl_gdip;
 
 int tl_gdip_load(void);
