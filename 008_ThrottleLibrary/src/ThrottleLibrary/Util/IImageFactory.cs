@@ -20,8 +20,8 @@ namespace ThrottleLibrary.Util
 	}
 
 	/// <summary>
-	/// The system's imaging factory, made once. Where there is none (no COM, as under Mono)
-	/// factory is null and Factory throws, so callers take their managed way.
+	/// The system's imaging factory, made once. Where there is none (no COM, as under Mono, whose
+	/// runtime aborts on the attempt) factory is null and Factory throws, so callers take their managed way.
 	/// </summary>
 	public class IImageWrapper
 	{
@@ -41,6 +41,10 @@ namespace ThrottleLibrary.Util
 
 		private static IImageFactory CreateFactory()
 		{
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				return null;
+			}
 			try
 			{
 				return (IImageFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
