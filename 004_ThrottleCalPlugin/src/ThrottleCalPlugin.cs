@@ -54,11 +54,11 @@ namespace ThrottleCalPlugin {
 
         private int GetRelativeDayNumberForPoint(Point e) {
             float wi = (this.Width - 2 * marginx) / 7;
-            float hi = (this.Height - 2 * marginy) / 6;
+            float hi = (this.Height - 2 * marginy - extratop) / 6;
             int relx = (int)((e.X - marginx) / wi);
-            int rely = (int)((e.Y - marginy) / hi);
+            int rely = (int)((e.Y - marginy - extratop) / hi);
             // Row 0 of the grid is the weekday header, so day cells start at row 1; a tap at x=50,
-            // y=100 with wi=31 and hi=29 gives relx 1, rely 3, index 15.
+            // y=100 with wi=31 and hi=27 gives relx 1, rely 2, index 8.
             return ((rely - 1) * 7) + relx;
         }
 
@@ -73,7 +73,7 @@ namespace ThrottleCalPlugin {
             int pos = GetRelativeDayNumberForPoint(new Point(e.X, e.Y));
             // Only a tap that lifts in the same cell it went down in opens the calendar; the index
             // is an offset from startDate, the first date drawn in the grid.
-            if (pos >= 0 && pos <= 35 && pos == GetRelativeDayNumberForPoint(mousedown)) {
+            if (pos >= 0 && pos < 35 && pos == GetRelativeDayNumberForPoint(mousedown)) {
                 Debug.WriteLine("EXEC: " + launch + " calendar -d" + startDate.AddDays(pos).ToString("yyyyMMdd") + " -vd");
                 Process.Start(launch, "calendar -d" + startDate.AddDays(pos).ToString("yyyyMMdd") + " -vd");
             }
@@ -107,8 +107,9 @@ namespace ThrottleCalPlugin {
 
         void ThrottleCalPlugin_MouseMove(object sender, MouseEventArgs e) {
             // Once a swipe has changed the month or year, later moves in the same gesture are
-            // ignored until the next MouseDown clears dragged.
-            if (dragged) return;
+            // ignored until the next MouseDown clears dragged. Moves with no button down (a mouse
+            // passing over; a touch screen sends none) are no swipe.
+            if (dragged || e.Button == MouseButtons.None) return;
             if (Math.Abs(e.X - mousedown.X) > 12 || Math.Abs(e.Y - mousedown.Y) > 12)
                 drag = true;
             // A swipe to the left gives a positive sign and moves forward one month.
@@ -185,7 +186,7 @@ namespace ThrottleCalPlugin {
             /* draw vertical weekday separators */
             for (int i = 1; i < 7; i++) {
                 int w = (int)(marginx + i * wi);
-                g.DrawLine(new Pen(Color.White), w, marginy + extratop, w, realw + marginy);
+                g.DrawLine(new Pen(Color.White), w, marginy + extratop, w, realw + marginy + extratop);
             }
             /* draw horizontal separator */
             g.DrawLine(new Pen(Color.White), marginx, (int)(marginy + hi + extratop), realh + marginx, (int)(marginy + hi + extratop));
