@@ -17,8 +17,8 @@ namespace ThrottleTodayPlugin
 
 
 
-            string strPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-            if (!File.Exists(strPath + "\\throttlelibrary.dll")) return;
+            string strPath = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
+            if (!File.Exists(strPath + "\\ThrottleLibrary.dll")) return;
 
 
             Wrapper.load();
@@ -34,7 +34,7 @@ namespace ThrottleTodayPlugin
       
 
 
-                string strPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string strPath = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
                 IntPtr ptrMutex1;
 
