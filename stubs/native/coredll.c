@@ -284,6 +284,11 @@ EXPORT intptr_t SetWindowLong(intptr_t hwnd, int nIndex, intptr_t dwNewLong)
 	if ((w = find_wnd(hwnd, 1))) {
 		old = (intptr_t)w->proc;
 		w->proc = (WNDPROC)dwNewLong;
+		/* A window first hooked is the process's shown window: alone on the device, it is in front. */
+		if (!old) {
+			w->visible = 1;
+			foreground = hwnd;
+		}
 	}
 	pthread_mutex_unlock(&lock);
 	return old;

@@ -1,23 +1,300 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
+using Microsoft.Win32;
+using ThrottleLibrary;
 using ThrottleLibrary.Componentes;
 using ThrottleLibrary.Util;
 using Xunit;
 
 namespace ThrottleTests
 {
-    // The launcher engine as a host drives it: built from a theme, then fed taps and keys.
+    // The launcher engine as its hosts drive it: Program.Main run as a process, MainForm as
+    // Program.Main joins it, and a plain host for the keys.
     [Collection("Library")]
     public class ThrottleWindowTests
     {
+        static readonly string Bin = Path.GetDirectoryName(new Uri(typeof(ThrottleWindowTests).Assembly.CodeBase).LocalPath);
+        const string Key = @"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher";
+
+        // Mono reads MONO_REGISTRY_PATH when this process first opens HKLM: a run of its own.
+        static ThrottleWindowTests()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "throttletests_registry"));
+        }
+
+        // A copy of the test theme data/launcher (setup setups\t, skin skins\t: 8x8 red icons on
+        // navy); its variable "script" is rec.sh, which writes its arguments to args.txt.
+        static string Theme()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tl_" + Guid.NewGuid().ToString("N"));
+            string data = Path.Combine(Bin, "..", "tests", "ThrottleTests", "data", "launcher");
+            foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+            {
+                string t = Path.Combine(dir, f.Substring(data.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(t));
+                File.Copy(f, t);
+            }
+            File.WriteAllText(Path.Combine(dir, "rec.sh"), "#!/bin/sh\necho \"$@\" >> \"" + Path.Combine(dir, "args.txt") + "\"\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(dir, "rec.sh") + "\"").WaitForExit();
+            File.WriteAllText(Path.Combine(dir, "setups", "t", "vars.xml"), "<root><var name='script' value='" + Path.Combine(dir, "rec.sh") + "'/></root>");
+            return dir;
+        }
+
+        static string Setup(string dir) { return Path.Combine(dir, "setups", "t").Replace('/', '\\'); }
+
+        static void Until(Func<bool> done, [CallerLineNumber] int line = 0)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+                Thread.Sleep(50);
+            Assert.True(done(), "line " + line);
+        }
+
+        // MainForm(setup, "config") on its own window thread, as Program.Main runs it, until the
+        // theme has loaded. The finger is the form's own mouse handlers, called on that thread.
+        class Launcher : IDisposable
+        {
+            public readonly string Dir = Theme();
+            public MainForm Form;
+            public ThrottleWindow Tw;
+
+            public Launcher()
+            {
+                new Thread(() =>
+                {
+                    Form = new MainForm(Setup(Dir), "config");
+                    Application.Run(Form);
+                }).Start();
+                Until(() => Form != null && (Tw = ThrottleWindow.Instance) != null && Tw.listener == Form && Tw.PaintingAllowed());
+            }
+
+            public void Dispose()
+            {
+                if (!Form.IsDisposed)
+                    Form.Invoke(new MethodInvoker(Form.Close));
+                Directory.Delete(Dir, true);
+            }
+
+            public Carrusel Row(string name)
+            {
+                return (Carrusel)Tw.paginasel.rows.Concat(new[] { Tw.footer }).First(r => ((Carrusel)r).Name == name);
+            }
+
+            public AbsComponente Item(string row, string item)
+            {
+                return Row(row).Componentes.First(i => i.Name == item);
+            }
+
+            // An item's bounds on the screen.
+            public Rectangle At(string row, string item)
+            {
+                return Row(row).GetAbsoluteBounds(Item(row, item));
+            }
+
+            // Each form event is handled on a thread of its own: the next waits for it.
+            public void Mouse(string what, int x, int y)
+            {
+                MethodInfo m = typeof(Control).GetMethod("OnMouse" + what, BindingFlags.NonPublic | BindingFlags.Instance);
+                Form.Invoke(new MethodInvoker(() => m.Invoke(Form, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) })));
+                if (what != "Move")
+                    Until(() => Tw.MouseDownFlag == (what == "Down"));
+            }
+
+            public void Tap(string row, string item)
+            {
+                Rectangle b = At(row, item);
+                Mouse("Down", b.X + b.Width / 2, b.Y + b.Height / 2);
+                Mouse("Up", b.X + b.Width / 2, b.Y + b.Height / 2);
+            }
+        }
+
+        static string Log()
+        {
+            using (var s = new FileStream(Path.Combine(Bin, "throttlelauncher.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                return new StreamReader(s).ReadToEnd();
+        }
+
+        static string Read(string file)
+        {
+            try { return File.ReadAllText(file); } catch (IOException) { return ""; }
+        }
+
+        static Process Launch(string registry, string theme)
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "ThrottleLauncher.exe") + "\" " + theme) { UseShellExecute = false, WorkingDirectory = Bin };
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(psi);
+        }
+
+        [Fact]
+        public void ProgramOpensTheRegistrysSetupWithTheNamedThemeAndLogsWhenNoSetupIsNamed()
+        {
+            string dir = Theme(), reg = Path.Combine(dir, "reg", "LocalMachine", "software", "throttlelauncher");
+            try
+            {
+                // other.xml closes the launcher as soon as its page is shown.
+                File.WriteAllText(Path.Combine(dir, "setups", "t", "other.xml"), "<root><configuration><param name='skin' value='skins\\t'/></configuration>"
+                    + "<page name='p'><row name='r'><event type='PageShow'><action type='close'/></event></row></page></root>");
+                Directory.CreateDirectory(reg);
+                File.WriteAllText(Path.Combine(reg, "values.xml"), "<values><value name='MainAppSetup' type='string'>" + Setup(dir) + "</value></values>");
+                using (Process p = Launch(Path.Combine(dir, "reg"), "other"))
+                {
+                    Assert.True(p.WaitForExit(60000));
+                    Assert.Equal(0, p.ExitCode);
+                }
+                Assert.DoesNotContain("Exception", Log());
+
+                // No setup named: the failure is logged beside the exe and shown; the message box
+                // waits for the user, so the process is ended here.
+                Directory.CreateDirectory(Path.Combine(dir, "noreg"));
+                using (Process p = Launch(Path.Combine(dir, "noreg"), ""))
+                {
+                    Until(() => Log().Contains("Exception: System.IO.FileNotFoundException"));
+                    Assert.False(p.HasExited);
+                    p.Kill();
+                    p.WaitForExit();
+                    Assert.NotEqual(0, p.ExitCode);
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        static bool Is(Bitmap b, int x, int y, int r, int g, int bl)
+        {
+            Color c = b.GetPixel(x, y);
+            return (c.R, c.G, c.B) == (r, g, bl);
+        }
+
+        [Fact]
+        public void ThePagePaintsOverTheBackgroundThatTheRegistryMayReplace()
+        {
+            try
+            {
+                // A background the registry names but that can't be read leaves the theme's.
+                Registry.SetValue(Key, "MainAppBackground", "/nonexistent/bg.png");
+                using (Launcher l = new Launcher())
+                {
+                    Bitmap b = l.Tw.getBackBuffer(true);
+                    Rectangle run = l.At("acts", "run"), two = l.At("footer", "two"), title = l.At("title", "title");
+                    Assert.True(Is(b, 2, b.Height / 2, 0, 0, 128));
+                    // Icons are the 8x8 red picture stretched to 32x32, their names under them.
+                    Assert.True(Is(b, run.X + run.Width / 2, run.Y + 16, 255, 0, 0));
+                    Assert.Contains(Enumerable.Range(run.X, run.Width), x => Is(b, x, run.Bottom - 4, 255, 255, 255));
+                    Assert.Contains(Enumerable.Range(title.X, title.Width), x => Is(b, x, title.Y + title.Height / 2, 255, 255, 255));
+                    Assert.True(Is(b, two.X + two.Width / 2, two.Y + 16, 255, 0, 0));
+                    Assert.Equal(b.Height, two.Bottom);
+                }
+                Registry.SetValue(Key, "MainAppBackground", Path.Combine(Bin, "..", "tests", "ThrottleTests", "data", "launcher", "green.png"));
+                using (Launcher l = new Launcher())
+                {
+                    Bitmap b = l.Tw.getBackBuffer(true);
+                    Assert.True(Is(b, 2, b.Height / 2, 0, 255, 0));
+                }
+            }
+            finally
+            {
+                Registry.SetValue(Key, "MainAppBackground", "");
+            }
+        }
+
+        [Fact]
+        public void TappedIconsRunTheirProgramAndTheWindowsActions()
+        {
+            using (Launcher l = new Launcher())
+            {
+                l.Tap("acts", "run");
+                Until(() => File.Exists(Path.Combine(l.Dir, "args.txt")));
+                Thread.Sleep(200);
+                Assert.Equal("a b", File.ReadAllText(Path.Combine(l.Dir, "args.txt")).Trim());
+
+                // With showselectedpage the footer icon of the page shown is drawn pressed.
+                l.Tap("footer", "two");
+                Until(() => l.Tw.paginasel.name == "second");
+                Assert.True(l.Item("footer", "two").GetStatus());
+                Assert.False(l.Item("footer", "one").GetStatus());
+                l.Tap("footer", "one");
+                Until(() => l.Tw.paginasel.name == "main");
+
+                l.Tap("acts", "hide");
+                Until(() => !((Carrusel)l.Tw.footer).Visible);
+                l.Tap("acts", "show");
+                Until(() => ((Carrusel)l.Tw.footer).Visible);
+
+                IntPtr h = l.Form.pubhandle;
+                Assert.Equal(h, PlatformAPIs.GetForegroundWindow());
+                l.Tap("acts", "min");
+                // Minimized, the desktop comes to the front.
+                Until(() => PlatformAPIs.GetForegroundWindow() == PlatformAPIs.GetDesktopWindow());
+
+                l.Tap("acts", "exit");
+                Until(() => l.Form.IsDisposed);
+            }
+        }
+
+        [Fact]
+        public void TappedIconsOpenTheSettingsDialogsAndThrottleConfig()
+        {
+            using (Launcher l = new Launcher())
+            {
+                // The dialogs run on the tap's thread; they are closed through their own.
+                l.Tap("acts", "setup");
+                Until(() => Application.OpenForms.OfType<SetupConfig>().Any());
+                Form f = Application.OpenForms.OfType<SetupConfig>().First();
+                Assert.NotEmpty(f.Controls.Find("script", true));
+                f.Invoke(new MethodInvoker(f.Close));
+
+                l.Tap("acts", "cat");
+                Until(() => Application.OpenForms.OfType<AplicacionesAppACategoria>().Any());
+                f = Application.OpenForms.OfType<AplicacionesAppACategoria>().First();
+                Assert.Equal("Games", f.Text);
+                f.Invoke(new MethodInvoker(f.Close));
+
+                l.Tap("acts", "config");
+                string me = Process.GetCurrentProcess().Id.ToString(), pid = null;
+                Until(() => (pid = Directory.GetDirectories("/proc").Select(Path.GetFileName).FirstOrDefault(d => d.All(char.IsDigit)
+                    && Read("/proc/" + d + "/stat").Split(')').Last().Split(' ')[2] == me && Read("/proc/" + d + "/cmdline").EndsWith("/ThrottleConfig.exe\0x\0"))) != null);
+                Process.GetProcessById(int.Parse(pid)).Kill();
+            }
+        }
+
+        [Fact]
+        public void ADraggedPagedRowScrollsTurnsAPageAndGoesBackToItsStart()
+        {
+            using (Launcher l = new Launcher())
+            {
+                Carrusel c = l.Row("paged");
+                int start = c.GetPosition(), y = c.Y + c.Height / 2, x = c.Width / 2;
+                l.Mouse("Down", x, y);
+                // A move that comes while the last is being handled is dropped: the finger goes on.
+                Until(() => { l.Mouse("Move", x - 60, y); return c.ScrollX == -60; });
+                Stopwatch w = Stopwatch.StartNew();
+                l.Mouse("Up", x - 60, y);
+                // Let go past 30 pixels, the row turns a whole page onwards...
+                Until(() => c.ScrollX == 0 && c.GetPosition() == start - c.Width);
+                // ...and after gotoinittimeout (500 ms) it goes back.
+                Until(() => c.GetPosition() == start);
+                Assert.True(w.ElapsedMilliseconds >= 500);
+            }
+        }
+
         // A host window that is a 240x320 bitmap.
         class Host : ThrottleWindowListener
         {
             public Bitmap screen = new Bitmap(240, 320);
-            public bool closed;
             Skin skin = new Skin();
-            public void Close() { closed = true; }
+            public void Close() { }
             public void Hide() { }
             public Skin GetSkin() { return skin; }
             public void minimize() { }
@@ -29,56 +306,28 @@ namespace ThrottleTests
             public object Invoke(Delegate method) { return method.DynamicInvoke(); }
         }
 
-        const string Theme = "<root><configuration/>"
+        const string Theme2 = "<root><configuration/>"
             + "<page name='main'><row name='r1' scrollenabled='False'><text name='t1' text='One' width='100' height='20'/></row>"
             + "<row name='r2' scrollenabled='False'><text name='t2' text='Two' width='100' height='30'/></row></page>"
             + "<page name='second' loadonstartup='False'><row name='r3' scrollenabled='False'><text name='t3' text='Three' width='60' height='20'/></row></page>"
             + "<footer name='f' scrollenabled='False'><text name='go' text='Go' exec=':page' params='second' width='40' height='40'/></footer></root>";
 
-        static ThrottleWindow Open(Host host)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(Theme);
-            Config config = LibraryConfigTests.Load("<configuration/>", null);
-            // Mode 0 (a window inside a host) loads the theme before returning.
-            return new ThrottleWindow(host, doc.DocumentElement, config, 0, null);
-        }
-
-        [Fact]
-        public void ATapOnAFooterIconOpensThePageItNames()
-        {
-            Host host = new Host();
-            ThrottleWindow tw = Open(host);
-            Carrusel r1 = (Carrusel)tw.paginasel.rows[0], r2 = (Carrusel)tw.paginasel.rows[1], footer = (Carrusel)tw.footer;
-            Assert.Equal((2, 0, "main"), (tw.Count, tw.Current, tw.paginasel.name));
-            // Rows stack from the top; the footer sits on the bottom edge.
-            Assert.Equal((0, r1.Bottom), (r1.Y, r2.Y));
-            Assert.Equal(320, footer.Bottom);
-
-            Rectangle go = footer.GetAbsoluteBounds(footer.Componentes[0]);
-            Point p = new Point(go.X + go.Width / 2, go.Y + go.Height / 2);
-            tw.MouseDown(p);
-            tw.MouseUp(p);
-
-            Assert.Equal((1, "second"), (tw.Current, tw.paginasel.name));
-            Assert.Equal("r3", ((Carrusel)tw.paginasel.rows[0]).Name);
-            tw.Close();
-            Assert.True(host.closed);
-        }
-
         [Fact]
         public void DownLeavesEachRowForTheNextAndEnterClicksTheSelectedItem()
         {
-            ThrottleWindow tw = Open(new Host());
-            tw.KeyDown(System.Windows.Forms.Keys.Down);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(Theme2);
+            // Mode 0 (a window inside a host) loads the theme before returning.
+            ThrottleWindow tw = new ThrottleWindow(new Host(), doc.DocumentElement, LibraryConfigTests.Load("<configuration/>", null), 0, null);
+            tw.KeyDown(Keys.Down);
             Assert.Same(tw.paginasel.rows[1], tw.getCarruselSeleccionado());
-            tw.KeyDown(System.Windows.Forms.Keys.Down);
+            tw.KeyDown(Keys.Down);
             Assert.Same(tw.footer, tw.getCarruselSeleccionado());
             // The footer is the last row: Down stays in it.
-            tw.KeyDown(System.Windows.Forms.Keys.Down);
+            tw.KeyDown(Keys.Down);
             Assert.Same(tw.footer, tw.getCarruselSeleccionado());
 
-            tw.KeyDown(System.Windows.Forms.Keys.Enter);
+            tw.KeyDown(Keys.Enter);
             Assert.Equal("second", tw.paginasel.name);
             tw.Close();
         }

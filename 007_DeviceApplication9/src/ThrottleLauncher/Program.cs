@@ -24,6 +24,8 @@ namespace ThrottleLauncher
             String directory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             ThrottleLibrary.Util.TextWriterTraceListener writer = new ThrottleLibrary.Util.TextWriterTraceListener(directory + "\\throttlelauncher.txt");
             Debug.Listeners.Add(writer);
+            // Each line reaches the file at once, so the log survives a crash.
+            Debug.AutoFlush = true;
 
           
              String setup;

@@ -954,8 +954,7 @@ namespace ThrottleLibrary.Componentes
                 this.InnerHeight = this.ci.Height;
 				foreach(AbsComponente ic in Componentes)
 				{
-					// Only the last component's bottom edge is used, once for each component.
-					this.InnerHeight = Math.Max(this.InnerHeight,Componentes[Componentes.Count-1].Y+Componentes[Componentes.Count-1].Height);
+					this.InnerHeight = Math.Max(this.InnerHeight,ic.Y+ic.Height);
 				}
                 if (this.Height == 0)
                 {
@@ -966,7 +965,7 @@ namespace ThrottleLibrary.Componentes
                 {
 				    foreach(AbsComponente ic in Componentes)
 				    {
-					    this.InnerWidth = Math.Max(this.InnerWidth,Componentes[Componentes.Count-1].X+Componentes[Componentes.Count-1].Width);
+					    this.InnerWidth = Math.Max(this.InnerWidth,ic.X+ic.Width);
 				    }
                 }
 			}else if(l==LAYOUT.Cols) {
@@ -1492,7 +1491,7 @@ namespace ThrottleLibrary.Componentes
             {
                 return;
             }
-            AbsComponente ic = null;
+            AbsComponente ic = GetComponentAt(ref p);
             if (this.Focused != null)
             {
                 ic = Focused;

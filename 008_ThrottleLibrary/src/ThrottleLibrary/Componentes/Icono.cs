@@ -340,7 +340,7 @@ namespace ThrottleLibrary.Componentes
                 {
                     case Actions.Page: mf.selPage(iparams); break;
                     case Actions.Apps2Cat: AplicacionesAppACategoria dialogo = new AplicacionesAppACategoria(iparams); dialogo.ShowDialog(); break;
-                    case Actions.Config: System.Diagnostics.Process.Start(Tools.lpath + "\\ThrottleConfig.exe", iparams); break;
+                    case Actions.Config: System.Diagnostics.Process.Start(Path.Combine(Tools.lpath, "ThrottleConfig.exe"), iparams); break;
                     case Actions.ConfigSetup:
                         try
                         {
