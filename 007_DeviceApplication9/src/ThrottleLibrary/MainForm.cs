@@ -299,7 +299,7 @@ public class ThrowMouseEvent
                     // brush is made from it.
                     // If the file cannot be loaded, the error is logged and the theme's own
                     // background stays.
-                    GetSkin().backgroundImage = new Bitmap(o.ToString());
+                    GetSkin().backgroundImage = new Bitmap(System.IO.Path.GetFullPath(o.ToString()));
                     //dispose last;
                     imgb.Dispose();
                     imgd.Dispose();

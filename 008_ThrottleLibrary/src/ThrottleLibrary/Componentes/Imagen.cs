@@ -67,7 +67,7 @@ namespace ThrottleLibrary.Componentes
 
                     try
                     {
-                        bm = new Bitmap(path);
+                        bm = new Bitmap(System.IO.Path.GetFullPath(path));
                         sz = new Size(bm.Width, bm.Height);
                     }
                     catch (System.Exception)

@@ -81,7 +81,7 @@ namespace ThrottleLibrary.Util
             {
                 int m = im.Parent.Skin.buttonbackmargin;
                 Bitmap bmp = new Bitmap(im.Width, im.Height);
-                using (Bitmap src = new Bitmap(im.path))
+                using (Bitmap src = new Bitmap(System.IO.Path.GetFullPath(im.path)))
                 using (Graphics g = Graphics.FromImage(bmp))
                 {
                     g.DrawImage(src, new Rectangle(m, m, im.Width - 2 * m, im.Height - 2 * m), new Rectangle(0, 0, src.Width, src.Height), GraphicsUnit.Pixel);

@@ -87,7 +87,7 @@ namespace ThrottleLibrary.util
             catch (Exception)
             {
                 //Falls back to direct loading method
-                Bitmap itmp = new Bitmap(path);
+                Bitmap itmp = new Bitmap(System.IO.Path.GetFullPath(path));
                 if (itmp != null)
                 {
                     if (Width == 0)

@@ -128,8 +128,8 @@ namespace ThrottleLibrary.Util
                 if (par.ContainsKey("rowbackcolor")) RowBackColor = Tools.getColorFromString(par["rowbackcolor"]);
                 if (par.ContainsKey("transparency")) trasparency = bool.Parse(par["transparency"]);
                 if (par.ContainsKey("trasparency")) trasparency = bool.Parse(par["trasparency"]);
-                if (par.ContainsKey("texture")) backgroundImage = new Bitmap(prefix + par["texture"]);
-                if (par.ContainsKey("rowtexture")) rowbackgroundImage = new Bitmap(prefix + par["rowtexture"]);
+                if (par.ContainsKey("texture")) backgroundImage = new Bitmap(System.IO.Path.GetFullPath(prefix + par["texture"]));
+                if (par.ContainsKey("rowtexture")) rowbackgroundImage = new Bitmap(System.IO.Path.GetFullPath(prefix + par["rowtexture"]));
                 if (par.ContainsKey("selectionpos"))
                 {
                     try

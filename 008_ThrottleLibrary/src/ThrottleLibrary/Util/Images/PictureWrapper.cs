@@ -18,6 +18,7 @@ namespace ThrottleLibrary.Util.Images
         private byte alpha = 255;
         private static Bitmap blank = null;
         private static IntPtr hDCBlank = System.IntPtr.Zero;
+        private static Graphics gBlank = null;
 
 
         private Graphics graphics;
@@ -56,7 +57,8 @@ namespace ThrottleLibrary.Util.Images
                     System.Runtime.InteropServices.Marshal.Copy(bytes, 0, data.Scan0, 4);
                     blank.UnlockBits(data);
 
-                    hDCBlank = Graphics.FromImage(blank).GetHdc();
+                    gBlank = Graphics.FromImage(blank);
+                    hDCBlank = gBlank.GetHdc();
 
                 }
 
