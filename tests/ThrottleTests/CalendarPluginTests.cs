@@ -15,7 +15,7 @@ using Xunit;
 namespace ThrottleTests
 {
     // The calendar row of the test theme data/calendar, as the launcher starts it: MainForm(setup,
-    // "config") on its own window thread, the plugin loaded through the plugins pool. Appointments
+    // "config") opened by LauncherRun.Open, the plugin loaded through the plugins pool. Appointments
     // come from the PocketOutlook stand-in's data file (THROTTLE_PIM_FILE); the theme's "app" (the
     // variable calapp) is a script that writes its arguments to a file. The finger is the control's
     // own mouse handlers, run on the window thread as WinForms runs them.
@@ -26,6 +26,7 @@ namespace ThrottleTests
         readonly string dir = Path.Combine(Path.GetTempPath(), "cal_" + Guid.NewGuid().ToString("N"));
         readonly DateTime today = DateTime.Today;
         MainForm form;
+        Thread ui;
         RowPlugin cal;
 
         public CalendarPluginTests()
@@ -45,19 +46,8 @@ namespace ThrottleTests
             File.WriteAllText(pim, "<pim>" + string.Concat(appointments.Select(a => "<appointment start=\"" + a.ToString("s")
                 + "\" end=\"" + a.AddHours(1).ToString("s") + "\" />")) + "</pim>");
             Environment.SetEnvironmentVariable("THROTTLE_PIM_FILE", pim);
-            Thread ui = new Thread(() =>
-            {
-                form = new MainForm(Path.Combine(dir, "setups", "calendar"), "config");
-                Application.Run(form);
-            });
-            ui.Start();
-            for (int i = 0; i < 300 && cal == null; i++)
-            {
-                Thread.Sleep(100);
-                if (form != null && form.IsHandleCreated)
-                    cal = (RowPlugin)form.Invoke(new Func<RowPlugin>(() => form.Controls.OfType<RowPlugin>().FirstOrDefault(c => c.Visible)));
-            }
-            Assert.NotNull(cal);
+            form = (MainForm)LauncherRun.Open(() => Application.Run(new MainForm(Path.Combine(dir, "setups", "calendar"), "config")), out ui).listener;
+            LauncherRun.Wait(() => (cal = Ui(() => form.Controls.OfType<RowPlugin>().FirstOrDefault(c => c.Visible))) != null, "the calendar row");
             // Its first paint takes the screen's width.
             form.Invoke(new MethodInvoker(cal.Refresh));
         }
@@ -65,7 +55,7 @@ namespace ThrottleTests
         public void Dispose()
         {
             if (form != null)
-                form.Invoke(new MethodInvoker(form.Close));
+                LauncherRun.Close(form, ui);
             Environment.SetEnvironmentVariable("THROTTLE_PIM_FILE", null);
             Directory.Delete(dir, true);
         }

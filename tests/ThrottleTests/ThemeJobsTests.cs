@@ -32,6 +32,7 @@ namespace ThrottleTests
         public ThrottleWindow Tw;
         readonly string theme;
         readonly bool child;
+        Thread ui;
 
         public LauncherRun(string theme, string vars)
         {
@@ -66,31 +67,42 @@ namespace ThrottleTests
         // Opens the launcher and, once its first page shows, the page asked for.
         public void Start(string page = null)
         {
-            ThrottleWindow old = ThrottleWindow.Instance;
             Environment.SetEnvironmentVariable("THROTTLE_PIM_FILE", Path.Combine(Setup, "pim.xml"));
-            Thread ui;
             if (child)
-            {
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher", "MainAppSetup", Win(Setup));
-                ui = new Thread(() => Assembly.LoadFrom(Path.Combine(App, "ThrottleLauncher.exe")).EntryPoint.Invoke(null, new object[] { new string[0] }));
-            }
-            else
-            {
-                Config.ResetConfig();
-                ui = new Thread(() => { Form = new MainForm(Win(Setup), "config"); Application.Run(Form); });
-            }
-            ui.Start();
-            Wait(() => ThrottleWindow.Instance != old && ThrottleWindow.Instance != null && ThrottleWindow.Instance.Current == 0, "the first page");
-            Tw = ThrottleWindow.Instance;
+            Tw = Open(child ? () => Assembly.LoadFrom(Path.Combine(App, "ThrottleLauncher.exe")).EntryPoint.Invoke(null, new object[] { new string[0] })
+                : (ThreadStart)(() => Application.Run(new MainForm(Win(Setup), "config"))), out ui);
             Form = (MainForm)Tw.listener;
             if (page != null) Tw.selPage(page);
         }
 
         public void Dispose()
         {
-            if (Form != null) Form.Invoke(new MethodInvoker(Form.Close));
+            if (Form != null) Close(Form, ui);
             Environment.SetEnvironmentVariable("THROTTLE_PIM_FILE", null);
             if (!child) Directory.Delete(Dir, true);
+        }
+
+        // Every launcher of this process (here or in the other test classes) runs on its own window
+        // thread, as Program.Main runs it, with the Config of its own theme; the next is opened only
+        // once the last one's thread has ended. Returns once the first page shows.
+        public static ThrottleWindow Open(ThreadStart run, out Thread ui)
+        {
+            ThrottleWindow old = ThrottleWindow.Instance;
+            Config.ResetConfig();
+            ui = new Thread(run);
+            ui.Start();
+            Wait(() => ThrottleWindow.Instance != old && ThrottleWindow.Instance != null && ThrottleWindow.Instance.Current == 0
+                && ThrottleWindow.Instance.PaintingAllowed(), "the first page");
+            return ThrottleWindow.Instance;
+        }
+
+        // Closes the launcher, unless a tap already did, and waits for its window thread to end:
+        // under Mono its Application.Exit would close any window still open, on the wrong thread.
+        public static void Close(MainForm form, Thread ui)
+        {
+            if (!form.IsDisposed) form.Invoke(new MethodInvoker(form.Close));
+            Assert.True(ui.Join(10000), "the launcher's window thread ended");
         }
 
         public static T Get<T>(string name) where T : RootObject { return (T)RootObject.FindObject(name); }

@@ -58,28 +58,24 @@ namespace ThrottleTests
             Assert.True(done(), "line " + line);
         }
 
-        // MainForm(setup, "config") on its own window thread, as Program.Main runs it, until the
-        // theme has loaded. The finger is the form's own mouse handlers, called on that thread.
+        // MainForm(setup, "config") opened as LauncherRun opens it, until the theme has loaded. The
+        // finger is the form's own mouse handlers, called on its window thread.
         class Launcher : IDisposable
         {
             public readonly string Dir = Theme();
             public MainForm Form;
             public ThrottleWindow Tw;
+            readonly Thread ui;
 
             public Launcher()
             {
-                new Thread(() =>
-                {
-                    Form = new MainForm(Setup(Dir), "config");
-                    Application.Run(Form);
-                }).Start();
-                Until(() => Form != null && (Tw = ThrottleWindow.Instance) != null && Tw.listener == Form && Tw.PaintingAllowed());
+                Tw = LauncherRun.Open(() => Application.Run(new MainForm(Setup(Dir), "config")), out ui);
+                Form = (MainForm)Tw.listener;
             }
 
             public void Dispose()
             {
-                if (!Form.IsDisposed)
-                    Form.Invoke(new MethodInvoker(Form.Close));
+                LauncherRun.Close(Form, ui);
                 Directory.Delete(Dir, true);
             }
 
@@ -243,23 +239,36 @@ namespace ThrottleTests
             }
         }
 
+        // The dialogs run on the tap's thread. Mono's ShowDialog lists the form among the open ones
+        // before its loop runs and then forgets a close that came meanwhile: the dialog is closed,
+        // through its own thread, once it shows, and is gone before the test goes on.
+        static T Dialog<T>() where T : Form
+        {
+            T f = null;
+            Until(() => { lock (Application.OpenForms) f = Application.OpenForms.OfType<T>().FirstOrDefault(); return f != null && f.Visible; });
+            return f;
+        }
+
+        static void Close(Form f)
+        {
+            f.Invoke(new MethodInvoker(f.Close));
+            Until(() => !f.IsHandleCreated);
+        }
+
         [Fact]
         public void TappedIconsOpenTheSettingsDialogsAndThrottleConfig()
         {
             using (Launcher l = new Launcher())
             {
-                // The dialogs run on the tap's thread; they are closed through their own.
                 l.Tap("acts", "setup");
-                Until(() => Application.OpenForms.OfType<SetupConfig>().Any());
-                Form f = Application.OpenForms.OfType<SetupConfig>().First();
+                Form f = Dialog<SetupConfig>();
                 Assert.NotEmpty(f.Controls.Find("script", true));
-                f.Invoke(new MethodInvoker(f.Close));
+                Close(f);
 
                 l.Tap("acts", "cat");
-                Until(() => Application.OpenForms.OfType<AplicacionesAppACategoria>().Any());
-                f = Application.OpenForms.OfType<AplicacionesAppACategoria>().First();
+                f = Dialog<AplicacionesAppACategoria>();
                 Assert.Equal("Games", f.Text);
-                f.Invoke(new MethodInvoker(f.Close));
+                Close(f);
 
                 l.Tap("acts", "config");
                 string me = Process.GetCurrentProcess().Id.ToString(), pid = null;

@@ -125,6 +125,9 @@ namespace ThrottleLibrary.Componentes
 			{
 				ShowPage(paginas[0], mode != 0);
 			}
+			// The first page's events may have closed the launcher already.
+			if (closed)
+				return;
 			Thread poller = new Thread(new ThreadStart(Poll));
 			poller.IsBackground = true;
 			poller.Start();
@@ -361,6 +364,9 @@ namespace ThrottleLibrary.Componentes
 			{
 				lock (bmp)
 				{
+					// Once closed the rows are disposed (under this lock): the buffer stays as it is.
+					if (closed)
+						return bmp;
 					Graphics gr = Graphics.FromImage(bmp);
 					GraphicsWrapper bg = new GraphicsWrapper(gr);
 					try
@@ -502,15 +508,19 @@ namespace ThrottleLibrary.Componentes
 				filas.AddRange(p.rows);
 			if (footer != null)
 				filas.Add(footer);
-			foreach (ICarrusel c in filas)
+			// The window's thread may be painting the rows into the back buffer meanwhile.
+			lock (getBackBuffer(false))
 			{
-				try
+				foreach (ICarrusel c in filas)
 				{
-					((AbsComponente)c).Dispose();
-				}
-				catch (Exception e)
-				{
-					Debug.WriteLine("" + e, "Exception");
+					try
+					{
+						((AbsComponente)c).Dispose();
+					}
+					catch (Exception e)
+					{
+						Debug.WriteLine("" + e, "Exception");
+					}
 				}
 			}
 			if (!closing)
