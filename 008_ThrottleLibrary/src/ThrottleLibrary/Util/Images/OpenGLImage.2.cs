@@ -11,28 +11,24 @@ namespace ThrottleLibrary.Util.Images {
         /// </summary>
         public static Texture LoadTextureSection(PngPool.PngPoolElement.PNGINFO info, int x, int y, int w, int h)
         {
-            try {
-                using (Bitmap bmp = new Bitmap(w, h)) {
-                    using (Graphics g = Graphics.FromImage(bmp)) {
-                        IntPtr hdc = g.GetHdc();
-                        Png.PaintPngStretched(hdc, -x, -y, info.Width, info.Height, ref info);
-                        g.ReleaseHdc(hdc);
-                    }
-                    return new Texture(bmp);
-                }
-            } catch (Exception e) {
-                System.Diagnostics.Debug.WriteLine("Could not load OpenGL Texture section: " + e);
-                return null;
-            }
+            return LoadTextureSection(w, h, hdc => Png.PaintPngStretched(hdc, -x, -y, info.Width, info.Height, ref info));
         }
 
         public static Texture LoadTextureSection(ThrottleImage image, int x, int y, int w, int h)
+        {
+            return LoadTextureSection(w, h, hdc => image.Draw(hdc, -x, -y, (int)image.Width, (int)image.Height));
+        }
+
+        /// <summary>
+        /// A w x h texture of what paint draws on a device context.
+        /// </summary>
+        private static Texture LoadTextureSection(int w, int h, Action<IntPtr> paint)
         {
             try {
                 using (Bitmap bmp = new Bitmap(w, h)) {
                     using (Graphics g = Graphics.FromImage(bmp)) {
                         IntPtr hdc = g.GetHdc();
-                        image.Draw(hdc, -x, -y, (int)image.Width, (int)image.Height);
+                        paint(hdc);
                         g.ReleaseHdc(hdc);
                     }
                     return new Texture(bmp);
