@@ -65,9 +65,11 @@ namespace Microsoft.WindowsMobile.Status {
     /// <summary>
     /// Watches one registry value (key is a full path such as "HKEY_LOCAL_MACHINE\System\State")
     /// by reading it every 500 ms; Changed is raised when it differs from the last read, including
-    /// when it appears or disappears.
+    /// when it appears or disappears. Each read opens the key and closes it again: Mono keeps the
+    /// values of an open key cached, and would miss another program's writes.
     /// </summary>
     public class RegistryState : IDisposable {
+        RegistryKey root;
         string key;
         string valueName;
         object last;
@@ -77,17 +79,25 @@ namespace Microsoft.WindowsMobile.Status {
 
         /// <summary>The watch is always on; trackValue does not change it.</summary>
         public RegistryState(string key, string valueName, bool trackValue) {
-            this.key = key;
+            foreach (RegistryKey r in new RegistryKey[] { Registry.CurrentUser, Registry.LocalMachine, Registry.ClassesRoot, Registry.Users })
+                if (key.StartsWith(r.Name + "\\", StringComparison.OrdinalIgnoreCase))
+                    root = r;
+            this.key = key.Substring(root.Name.Length + 1);
             this.valueName = valueName;
-            last = Registry.GetValue(key, valueName, null);
+            last = Read();
             timer = new Timer(Poll, null, 500, 500);
+        }
+
+        object Read() {
+            using (RegistryKey k = root.OpenSubKey(key))
+                return k == null ? null : k.GetValue(valueName);
         }
 
         void Poll(object state) {
             lock (this) {
                 object now;
                 try {
-                    now = Registry.GetValue(key, valueName, null);
+                    now = Read();
                 } catch (Exception) {
                     // A failed read (e.g. the registry file being rewritten) is retried next tick.
                     return;

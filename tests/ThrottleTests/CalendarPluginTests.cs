@@ -178,10 +178,21 @@ namespace ThrottleTests
             using (Bitmap shot = Shot())
                 Assert.True(Red(shot, Cell(today, a)));
             Assert.True(Ui(() => ol.GetValue(cal) != null && buffer.GetValue(cal) != null));
-            // Leaving the page hides the row (queued to the window thread, as from an input thread).
-            ThrottleWindow.Instance.selPage("second");
+            ThrottleWindow tw = ThrottleWindow.Instance;
+            Func<Bitmap> window = () => { Bitmap b = tw.getBackBuffer(false); lock (b) return (Bitmap)b.Clone(); };
+            Bitmap before = window();
+            int top = Ui(() => cal.Top);
+            Rectangle below = new Rectangle(0, top + cal.Height, before.Width, before.Height - top - cal.Height);
+            // The same plugin lower on the third page, then a page without it. Leaving a page hides
+            // the row (queued to the window thread, as from an input thread).
+            tw.selPage("third");
+            Assert.True(Ui(() => cal.Visible && cal.Top > top));
+            tw.selPage("second");
             Assert.True(Ui(() => !cal.Visible && ol.GetValue(cal) == null && buffer.GetValue(cal) == null));
-            ThrottleWindow.Instance.selPage("main");
+            // Back on the first page, as it is painted, no picture of the calendar is left where
+            // the third had it.
+            tw.selPage("main");
+            Assert.False(ThemeJobsTests.Differs(before, window(), below));
             Assert.True(Ui(() => cal.Visible && ol.GetValue(cal) != null && buffer.GetValue(cal) != null));
             using (Bitmap shot = Shot())
                 Assert.True(Red(shot, Cell(today, a)));

@@ -169,8 +169,16 @@ namespace ThrottleTests
             }
         }
 
+        // Another program writes a registry value: this child program again, in a process of its own
+        // (Mono's Registry.SetValue leaves the key open, and an open key's values stay cached).
+        public void SetElsewhere(string key, string name, string value)
+        {
+            Run("mono", "\"" + Path.Combine(App, "jobs.exe") + "\" set \"" + key + "\" " + name + " \"" + value + "\"", App);
+        }
+
         public static void ChildMain(string[] a)
         {
+            if (a[0] == "set") { Registry.SetValue(a[1], a[2], a[3]); return; }
             int rc = 0;
             LauncherRun l = new LauncherRun(a[1], a[2], true);
             try { typeof(ThemeJobsTests).GetMethod(a[0]).Invoke(null, new object[] { l }); }
@@ -221,13 +229,13 @@ namespace ThrottleTests
         public static void RegistryJob(LauncherRun l)
         {
             const string key = @"HKEY_LOCAL_MACHINE\Software\ThemeJobs";
-            Registry.SetValue(key, "Value", "one");
+            l.SetElsewhere(key, "Value", "one");
             l.Start();
             Texto t = LauncherRun.Get<Texto>("regval");
             Assert.Equal("one", LauncherRun.Text(t));
             Bitmap before = l.Shot();
             // Another program writes the value (the Status stand-in polls it).
-            Registry.SetValue(key, "Value", "two");
+            l.SetElsewhere(key, "Value", "two");
             LauncherRun.Wait(() => LauncherRun.Text(t) == "two", "the new value");
             Thread.Sleep(300);
             Assert.True(Differs(before, l.Shot(), LauncherRun.Bounds(t)));
@@ -262,15 +270,15 @@ namespace ThrottleTests
         public static void RecentJob(LauncherRun l)
         {
             const string key = @"HKEY_CURRENT_USER\Software\Microsoft\Shell\TaskSwitch";
-            Registry.SetValue(key, "0", @"\Windows\notes.exe");
-            Registry.SetValue(key, "1", @"\Windows\calc.exe");
+            l.SetElsewhere(key, "0", @"\Windows\notes.exe");
+            l.SetElsewhere(key, "1", @"\Windows\calc.exe");
             l.Start("groups");
             Func<string> shown = () => string.Join(" ", Row("recent").Componentes.OfType<Texto>().Select(LauncherRun.Text));
             Assert.Equal("0:notes 1:calc", shown());
-            // Another app was run; the next paint of the window looks for changes.
-            Registry.SetValue(key, "0", @"\Windows\word.exe");
-            Registry.SetValue(key, "1", @"\Windows\notes.exe");
-            Registry.SetValue(key, "2", @"\Windows\calc.exe");
+            // Another app was run and the shell wrote the list; the next paint of the window looks for changes.
+            l.SetElsewhere(key, "0", @"\Windows\word.exe");
+            l.SetElsewhere(key, "1", @"\Windows\notes.exe");
+            l.SetElsewhere(key, "2", @"\Windows\calc.exe");
             l.Form.Invoke(new MethodInvoker(l.Form.Refresh));
             LauncherRun.Wait(() => shown() == "0:word 1:notes 2:calc", "the new list");
         }

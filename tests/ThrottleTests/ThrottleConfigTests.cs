@@ -144,6 +144,9 @@ static class Driver {
             }
             var psi = new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = App };
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
+            // Mono's file dialog keeps its last folder under HOME: a later run would open in this
+            // run's deleted folder.
+            psi.EnvironmentVariables["HOME"] = Path.Combine(dir, "home");
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["THROTTLE_DEVICE_ROOT"] = Path.Combine(dir, "dev");
             var lines = new List<string>();

@@ -216,13 +216,15 @@ namespace ThrottleLibrary.Componentes
 					RaiseEvent(c, Event.EventNames.PageShow);
 				}
 				changingpage = false;
-				if (paint && PaintingAllowed())
-					Paint(GetGraphics());
+				// Plugin rows are shown first: a hidden one would paint its last shot at the top it
+				// had on another page.
 				foreach (ICarrusel c in p.rows)
 				{
 					if (c is PluginRow)
 						((PluginRow)c).show();
 				}
+				if (paint && PaintingAllowed())
+					Paint(GetGraphics());
 			}
 		}
 

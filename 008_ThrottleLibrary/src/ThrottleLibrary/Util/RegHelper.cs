@@ -25,7 +25,7 @@ namespace ThrottleLibrary.Util
             {
                 String regkey = key.Substring(0, pos);
                 string param = key.Substring(pos + 1);
-                Object ret = Microsoft.Win32.Registry.GetValue(regkey, param, null);
+                Object ret = getValue(regkey, param);
                 if (ret != null)
                 {
                     return ret;
@@ -36,6 +36,23 @@ namespace ThrottleLibrary.Util
                 Debug.WriteLine("Registry entry could not be read: " + key);
             }
             return "";
+        }
+
+        /// <summary>
+        /// Registry.GetValue, but the key is closed again: Mono keeps the values of a key that is
+        /// still open cached, and would never see another program's writes.
+        /// </summary>
+        public static object getValue(String regkey, String param)
+        {
+            foreach (RegistryKey root in new RegistryKey[] { Registry.CurrentUser, Registry.LocalMachine, Registry.ClassesRoot, Registry.Users })
+            {
+                if (regkey.StartsWith(root.Name + "\\", StringComparison.OrdinalIgnoreCase))
+                {
+                    using (RegistryKey k = root.OpenSubKey(regkey.Substring(root.Name.Length + 1)))
+                        return k == null ? null : k.GetValue(param, null);
+                }
+            }
+            return Registry.GetValue(regkey, param, null);
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace ThrottleLibrary.Componentes.Grupos
             int n = 0;
             while (o != null)
             {
-                o = (Object)Microsoft.Win32.Registry.GetValue(Microsoft.Win32.Registry.CurrentUser + @"\Software\Microsoft\Shell\TaskSwitch", "" + n, null);
+                o = RegHelper.getValue(Microsoft.Win32.Registry.CurrentUser + @"\Software\Microsoft\Shell\TaskSwitch", "" + n);
                 if (o != null && !o.ToString().Equals(""))
                 {
                     try
