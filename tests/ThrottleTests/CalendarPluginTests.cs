@@ -179,8 +179,7 @@ namespace ThrottleTests
                 Assert.True(Red(shot, Cell(today, a)));
             Assert.True(Ui(() => ol.GetValue(cal) != null && buffer.GetValue(cal) != null));
             ThrottleWindow tw = ThrottleWindow.Instance;
-            Func<Bitmap> window = () => { Bitmap b = tw.getBackBuffer(false); lock (b) return (Bitmap)b.Clone(); };
-            Bitmap before = window();
+            Bitmap before = LauncherRun.Shot(tw);
             int top = Ui(() => cal.Top);
             Rectangle below = new Rectangle(0, top + cal.Height, before.Width, before.Height - top - cal.Height);
             // The same plugin lower on the third page, then a page without it. Leaving a page hides
@@ -192,7 +191,7 @@ namespace ThrottleTests
             // Back on the first page, as it is painted, no picture of the calendar is left where
             // the third had it.
             tw.selPage("main");
-            Assert.False(ThemeJobsTests.Differs(before, window(), below));
+            Assert.False(ThemeJobsTests.Differs(before, LauncherRun.Shot(tw), below));
             Assert.True(Ui(() => cal.Visible && ol.GetValue(cal) != null && buffer.GetValue(cal) != null));
             using (Bitmap shot = Shot())
                 Assert.True(Red(shot, Cell(today, a)));

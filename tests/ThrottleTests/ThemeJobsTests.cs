@@ -128,9 +128,11 @@ namespace ThrottleTests
         }
 
         // The window's back buffer as it stands: what the launcher last painted.
-        public Bitmap Shot()
+        public Bitmap Shot() { return Shot(Tw); }
+
+        public static Bitmap Shot(ThrottleWindow tw)
         {
-            Bitmap b = Tw.getBackBuffer(false);
+            Bitmap b = tw.getBackBuffer(false);
             lock (b) return (Bitmap)b.Clone();
         }
 

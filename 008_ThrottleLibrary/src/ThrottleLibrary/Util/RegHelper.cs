@@ -42,7 +42,7 @@ namespace ThrottleLibrary.Util
         /// Registry.GetValue, but the key is closed again: Mono keeps the values of a key that is
         /// still open cached, and would never see another program's writes.
         /// </summary>
-        public static object getValue(String regkey, String param)
+        private static object getValue(String regkey, String param)
         {
             foreach (RegistryKey root in new RegistryKey[] { Registry.CurrentUser, Registry.LocalMachine, Registry.ClassesRoot, Registry.Users })
             {

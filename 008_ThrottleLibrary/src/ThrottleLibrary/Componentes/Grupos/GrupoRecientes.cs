@@ -99,9 +99,11 @@ namespace ThrottleLibrary.Componentes.Grupos
             ArrayList taskswitch = new ArrayList();
             Object o ="";
             int n = 0;
+            // One open key for the whole list, closed again: Mono keeps an open key's values cached.
+            using (RegistryKey k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Shell\TaskSwitch"))
             while (o != null)
             {
-                o = RegHelper.getValue(Microsoft.Win32.Registry.CurrentUser + @"\Software\Microsoft\Shell\TaskSwitch", "" + n);
+                o = k == null ? null : k.GetValue("" + n);
                 if (o != null && !o.ToString().Equals(""))
                 {
                     try
