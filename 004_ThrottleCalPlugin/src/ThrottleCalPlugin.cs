@@ -163,9 +163,11 @@ namespace ThrottleCalPlugin {
             // Month names can be lower case in some cultures, so the first letter is raised for
             // the title.
             monthname = char.ToUpper(monthname[0]) + monthname.Substring(1);
-            g.DrawString(monthname + " - " + (currentDate.Year),
-                        new Font(FontFamily.GenericSansSerif, 13, FontStyle.Bold),
-                        new SolidBrush(Color.White),
+            using (Font font = new Font(FontFamily.GenericSansSerif, 13, FontStyle.Bold))
+            using (SolidBrush brush = new SolidBrush(Color.White))
+                g.DrawString(monthname + " - " + (currentDate.Year),
+                        font,
+                        brush,
                         new RectangleF(0, 0, Screen.PrimaryScreen.WorkingArea.Width, extratop),
                         sf);
             sf.LineAlignment = StringAlignment.Center;
@@ -177,19 +179,23 @@ namespace ThrottleCalPlugin {
                     k = k + 1;
                     if (k > 6) k = 0;
                 }
-                g.DrawString("" + names[k].ToUpper()[0],
-                    new Font(FontFamily.GenericSansSerif, 12, FontStyle.Bold),
-                        new SolidBrush(Color.White),
+                using (Font font = new Font(FontFamily.GenericSansSerif, 12, FontStyle.Bold))
+                using (SolidBrush brush = new SolidBrush(Color.White))
+                    g.DrawString("" + names[k].ToUpper()[0],
+                    font,
+                        brush,
                         new RectangleF(marginx + wi * i, marginy + extratop, wi, hi),
                         sf);
             }
             /* draw vertical weekday separators */
             for (int i = 1; i < 7; i++) {
                 int w = (int)(marginx + i * wi);
-                g.DrawLine(new Pen(Color.White), w, marginy + extratop, w, realw + marginy + extratop);
+                using (Pen pen = new Pen(Color.White))
+                    g.DrawLine(pen, w, marginy + extratop, w, realw + marginy + extratop);
             }
             /* draw horizontal separator */
-            g.DrawLine(new Pen(Color.White), marginx, (int)(marginy + hi + extratop), realh + marginx, (int)(marginy + hi + extratop));
+            using (Pen pen = new Pen(Color.White))
+                g.DrawLine(pen, marginx, (int)(marginy + hi + extratop), realh + marginx, (int)(marginy + hi + extratop));
             /* write the days */
             DateTime date = new DateTime(currentDate.Year, currentDate.Month, 1, 0, 0, 0);
             int l = 0;
@@ -206,19 +212,23 @@ namespace ThrottleCalPlugin {
             int start = 0;
             for (int j = 1; j < 6; j++) {
                 for (int i = 0; i < 7; i++) {
-                    g.DrawString("" + date.Day,
-                        new Font(FontFamily.GenericSansSerif, (date.Month == currentDate.Month ? 10 : 9), (date.Month == currentDate.Month ? FontStyle.Bold : FontStyle.Regular)),
-                            new SolidBrush(AppointmentsForDate(ac, out start, start, date) ? Color.Red : Color.White),
+                    using (Font font = new Font(FontFamily.GenericSansSerif, (date.Month == currentDate.Month ? 10 : 9), (date.Month == currentDate.Month ? FontStyle.Bold : FontStyle.Regular)))
+                    using (SolidBrush brush = new SolidBrush(AppointmentsForDate(ac, out start, start, date) ? Color.Red : Color.White))
+                        g.DrawString("" + date.Day,
+                        font,
+                            brush,
                             new RectangleF(marginx + wi * i, marginy + hi * j + extratop, wi, hi),
                             sf);
                     // Comparing short date strings compares days only and ignores the time of day.
                     if (date.ToShortDateString() == DateTime.Now.ToShortDateString())
-                        g.DrawRectangle(new Pen(Color.Green),
+                        using (Pen pen = new Pen(Color.Green))
+                            g.DrawRectangle(pen,
                             new Rectangle((int)(marginx + wi * i), (int)(marginy + hi * j + extratop), (int)wi, (int)hi));
                     date = date.AddDays(1);
                 }
             }
             ac.Dispose();
+            sf.Dispose();
             return ret;
         }
 
@@ -242,6 +252,7 @@ namespace ThrottleCalPlugin {
                 // startDate must match the grid just drawn, because MouseUp turns a tapped cell
                 // into a date from it.
                 this.startDate = CalendarForDate(g, currentDate);
+                g.Dispose();
                 e.Graphics.DrawImage(this.backbuffer, 0, 0);
             }
         }
