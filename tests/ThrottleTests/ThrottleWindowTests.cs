@@ -298,6 +298,18 @@ namespace ThrottleTests
             }
         }
 
+        [Fact]
+        public void AMouseEventsThreadLeavesTheOpenThreadsWhenItEnds()
+        {
+            using (Launcher l = new Launcher())
+            {
+                // A move with no press ends at once, often before its handler has gone on.
+                for (int i = 0; i < 300; i++)
+                    l.Mouse("Move", 5, 5);
+                Until(() => { lock (l.Tw.openthreads) return l.Tw.openthreads.All(t => t.IsAlive); });
+            }
+        }
+
         // A host window that is a 240x320 bitmap.
         class Host : ThrottleWindowListener
         {

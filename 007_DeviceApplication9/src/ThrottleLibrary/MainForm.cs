@@ -44,8 +44,8 @@ public class ThrowMouseEvent
     public void execute()
     {
        th  = new Thread(new ThreadStart(this.Run));
+       lock (tw.openthreads) tw.openthreads.Add(th);
         th.Start();
-       tw.openthreads.Add(th); 
     }
 
     private void Run()
@@ -55,11 +55,14 @@ public class ThrowMouseEvent
         try
         {
             evento(p);
-            tw.openthreads.Remove(Thread.CurrentThread);
         }
         catch (Exception e)
         {
             Debug.WriteLine("" + e, "Exception");
+        }
+        finally
+        {
+            lock (tw.openthreads) tw.openthreads.Remove(Thread.CurrentThread);
         }
     }
 

@@ -493,7 +493,9 @@ namespace ThrottleLibrary.Componentes
 					return;
 				closed = true;
 			}
-			foreach (Thread th in openthreads.ToArray())
+			Thread[] threads;
+			lock (openthreads) threads = openthreads.ToArray();
+			foreach (Thread th in threads)
 			{
 				try
 				{
