@@ -30,11 +30,11 @@ namespace Weather2Reg
             {
                 string strHostName = System.Net.Dns.GetHostName();
                 System.Net.IPHostEntry ipEntry = System.Net.Dns.GetHostEntry(strHostName);
-                string IPaddress = ipEntry.AddressList[0].ToString();
+                System.Net.IPAddress IPaddress = ipEntry.AddressList[0];
 
-                // Reports offline when the host's first address is loopback or when name lookup
-                // throws.
-                available = (IPaddress != System.Net.IPAddress.Parse("127.0.0.1").ToString());
+                // Reports offline when the host's first address is loopback (IPv4 or IPv6) or when
+                // name lookup throws.
+                available = !System.Net.IPAddress.IsLoopback(IPaddress);
             }
             catch
             {
@@ -197,18 +197,19 @@ namespace Weather2Reg
                 {
                     string url = System.Configuration.ConfigurationManager.AppSettings["WeatherUrl"] + "?weather=" + city + "&hl=" + language;
                     WebRequest request = WebRequest.Create(url);
-                    WebResponse response = request.GetResponse();
-                    Stream data = response.GetResponseStream();
-                    StreamReader reader = new StreamReader(data);
-                    string xml = reader.ReadToEnd();
-                    reader.Close();
-                    response.Close();
+                    string xml;
+                    using (WebResponse response = request.GetResponse())
+                    using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                        xml = reader.ReadToEnd();
 
                     doc.LoadXml(xml);
 
                     // Each OpenSubKey returns null when the key is missing. The resulting
                     // exception goes to the outer catch, and nothing is written.
-                    RegistryKey regWeather = Registry.LocalMachine.OpenSubKey("Software", true).OpenSubKey("ThrottleLauncher", true).CreateSubKey("GoogleWeather");
+                    RegistryKey regSoftware = Registry.LocalMachine.OpenSubKey("Software", true), regThrottle = regSoftware.OpenSubKey("ThrottleLauncher", true);
+                    RegistryKey regWeather = regThrottle.CreateSubKey("GoogleWeather");
+                    regThrottle.Close();
+                    regSoftware.Close();
 
                     string unidad = "";
 
@@ -296,6 +297,7 @@ namespace Weather2Reg
                                 regWeather2.SetValue(regextremos[c1], valor);
 
                             }
+                            regWeather2.Close();
 
                             def++;
 
@@ -305,6 +307,7 @@ namespace Weather2Reg
                     {
                         ;
                     }
+                    regWeather.Close();
 
                 }
                 catch (Exception)
