@@ -343,6 +343,42 @@ namespace ThrottleTests
         }
 
         [Fact]
+        public void AnIconFollowsTheStateItsPathNamesAndKeepsNoWidthWithoutItsPicture()
+        {
+            string photos = Path.Combine(l.Setup, "photos");
+            new Bitmap(5, 5).Save(Path.Combine(photos, "1_big.png"), System.Drawing.Imaging.ImageFormat.Png);
+            new Bitmap(7, 7).Save(Path.Combine(photos, "3_big.png"), System.Drawing.Imaging.ImageFormat.Png);
+            // Two icons in the events page's row: one whose path names a variable, one whose picture is missing.
+            string config = Path.Combine(l.Setup, "config.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("<event type=\"Load\">", "<icon name=\"pic\" path=\"setups\\jobs\\photos\\#$Variable,ThemeJobs.pic#.png\" x=\"0\" y=\"40\" />"
+                + "<icon name=\"lost\" path=\"setups\\jobs\\photos\\none.png\" height=\"16\" x=\"60\" y=\"40\" /><event type=\"Load\">"));
+            Variables.Set("ThemeJobs.pic", "1");
+            l.Start("events");
+            Icono pic = LauncherRun.Get<Icono>("pic");
+            Assert.Equal(5u, pic.GetBigIcon().Width);
+            // The state changes: the big picture is the new path's.
+            Variables.Set("ThemeJobs.pic", "3");
+            Assert.Equal(7u, pic.GetBigIcon().Width);
+            // Only a height given and the picture unreadable: the width stays 0.
+            Assert.Equal(0, LauncherRun.Get<Icono>("lost").Width);
+        }
+
+        [Fact]
+        public void AnAddActionMovesByOneScaledStepOnAScaledScreen()
+        {
+            // VGACompatibility multiplies script units by the screen's width / 240.
+            string config = Path.Combine(l.Setup, "config.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("<param name=\"skin\"", "<param name=\"VGACompatibility\" value=\"true\" /><param name=\"skin\""));
+            l.Start("events");
+            int vga = l.Tw.config.VGACompat;
+            Assert.True(vga > 1, "a screen at least 480 wide");
+            // go's Click adds 40 to evA's X, each time.
+            l.Tap(LauncherRun.Get<Texto>("go"));
+            l.Tap(LauncherRun.Get<Texto>("go"));
+            Assert.Equal(80 * vga, LauncherRun.Get<Icono>("evA").X);
+        }
+
+        [Fact]
         public void EventsRunTheirActionsAndProcedures()
         {
             l.Start("events");

@@ -143,7 +143,7 @@ namespace ThrottleLibrary.Componentes
 			int presion=(pressed?3:0);
 			try
 			{
-			lock(gxBuffer) {			
+			lock(gxBuffer.g) {			
 				if (bm!=null)
 				{
 					Rectangle rdest=new Rectangle(X+presion,Y+presion,Width-2*presion,Height-2*presion);

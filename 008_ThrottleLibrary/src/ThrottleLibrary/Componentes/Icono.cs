@@ -169,7 +169,7 @@ namespace ThrottleLibrary.Componentes
 							{
 								Height = Math.Max(Height,((int)(imagen!= null? Parent.Window.config.VGACompat * s.Height + Parent.Skin.buttonbackmargin : 0)));
 							}
-							if (Height != 0)
+							if (Height != 0 && s.Height != 0)
 							{
                                 float proportion = (float)s.Width / (float)s.Height;
                                 Width = (int)(Height * proportion);
@@ -179,7 +179,7 @@ namespace ThrottleLibrary.Componentes
 								Width = Math.Max(Width,((int)(imagen!=null? Parent.Window.config.VGACompat * s.Width + Parent.Skin.buttonbackmargin :  0)));
 							}
 						}    
-						if (Height==0)
+						if (Height==0 && s.Width != 0)
 						{
                             float proportion = (float)s.Height / (float)s.Width;
                             Height = (int)(Width * proportion);
@@ -238,6 +238,7 @@ namespace ThrottleLibrary.Componentes
             this.freeResources();
 			imagen = null;
 			imagenNoClicked = null;
+			bigicon = null;
 			icono = null;
 			loadResources(false);
 			Parent.PaintComponent(this);
@@ -309,10 +310,7 @@ namespace ThrottleLibrary.Componentes
 					String texto = Name;
 					if (Parent.Skin.iconmaxtext!=0){
 						texto = Name.Substring(0,Math.Min(Parent.Skin.iconmaxtext,Name.Length));
-						// Here a single dot is appended, while the measuring in the constructor
-						// used three, so the drawn text can be a little narrower than the space
-						// kept for it.
-						if (texto.Length!=Name.Length) texto+=".";
+						if (texto.Length!=Name.Length) texto+="...";
 					}
 					SizeF sf = g.g.MeasureString(texto,Parent.Skin.icontextfont);
 					//left, top, width and height.

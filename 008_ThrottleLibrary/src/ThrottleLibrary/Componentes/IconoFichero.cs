@@ -57,8 +57,9 @@ namespace ThrottleLibrary.Componentes
             imagen = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
             Graphics g=Graphics.FromImage(imagen);
             Rectangle rect=new Rectangle(0,0,Width,Height);
-            g.FillRectangle(new SolidBrush(Color.Pink),rect);
+            using (SolidBrush pink = new SolidBrush(Color.Pink)) g.FillRectangle(pink,rect);
             g.DrawIcon(icono,0,0);
+            g.Dispose();
             // The size is first set to the icon's size so the bitmap can be built, then widened to
             // the zoomed image plus a skin margin on each side.
             Width= (int)(imagen.Width * zoom) + 2 * Parent.Skin.buttonbackmargin;

@@ -52,7 +52,7 @@ namespace ThrottleLibrary.Componentes.Events
                     if (child.NodeType == XmlNodeType.Element) {
                         if (child.Name == "event") {
                             Events.Add(new Event(child, ew, lp));
-                            if (Events[Events.Count - 1].evt == EventNames.Click) {
+                            if (child.Attributes["type"] != null && Events[Events.Count - 1].evt == EventNames.Click) {
                                 ew.Clickable = true;
                             }
                         }

@@ -51,6 +51,8 @@ namespace ThrottleLibrary.Componentes.Events
                 // Empties the list even when filling threw partway, so every buffer becomes
                 // collectable before GC.Collect runs.
                 r.Clear();
+                MobileDevice.Hibernate -= new EventHandler(r.MobileDevice_Hibernate);
+                AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(r.CurrentDomain_UnhandledException);
                 PlatformAPIs.SendMessage(PlatformAPIs.HWND_BROADCAST, 1023u, IntPtr.Zero, IntPtr.Zero);
                 GC.Collect();
                 SystemPropertyWrapper.GlobalMemoryStatus(ref m);
@@ -64,8 +66,8 @@ namespace ThrottleLibrary.Componentes.Events
         IList bytelist = new ArrayList();
         public RamFree2()
         {
-            // Each instance subscribes to Hibernate and UnhandledException and never unsubscribes,
-            // so these handlers keep the instance reachable after ClearRam finishes.
+            // Each instance subscribes to Hibernate and UnhandledException; ClearRam unsubscribes
+            // it once its buffers are cleared.
             MobileDevice.Hibernate += new EventHandler(MobileDevice_Hibernate);
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
         }

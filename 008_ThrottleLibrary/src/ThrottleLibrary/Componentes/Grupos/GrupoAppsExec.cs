@@ -156,7 +156,7 @@ namespace ThrottleLibrary.Componentes.Grupos {
 						foreach (XmlAttribute xa in c.Attributes) {
 							xa.InnerText = xa.InnerText.Replace("#@"+att+"#", attribs[att]);
 						}
-						innerxml = innerxml.Replace("#@"+att+"#", attribs[att]);
+						innerxml = innerxml.Replace("#@"+att+"#", System.Security.SecurityElement.Escape(attribs[att]));
 					}					
 					c.InnerXml = innerxml;
 					f.AppendChild(c);

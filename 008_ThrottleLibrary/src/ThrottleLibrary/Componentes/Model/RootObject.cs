@@ -411,8 +411,8 @@ namespace ThrottleLibrary.Componentes.Model
                         RootObject obj1 = FindObject(objectname);
                         // Adds the number to the property's current value. This works only for
                         // properties that return integers. The current value is already scaled,
-                        // but the sum is multiplied by VGACompat again in SetProperty.
-                        obj1.SetProperty(parts[0], (int.Parse(obj1.GetProperty(parts[0]).ToString()) + int.Parse(parts[1].Substring(0, parts[1].Length - 1))).ToString());
+                        // so it is unscaled before SetProperty multiplies the sum by VGACompat.
+                        obj1.SetProperty(parts[0], (int.Parse(obj1.GetProperty(parts[0]).ToString()) / Config.Current.VGACompat + int.Parse(parts[1].Substring(0, parts[1].Length - 1))).ToString());
                         break;
                     case ACTIONS.Complement:
                         parts[1] = parts[1].Substring(0, parts[1].Length - 1);
