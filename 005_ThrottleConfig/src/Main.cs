@@ -453,10 +453,7 @@ namespace ThrottleConfig
                     // The copy folder is "copy" plus the selected name in the same setups folder;
                     // only config.xml is carried over, so preview.jpg is not copied.
                     System.IO.Directory.CreateDirectory(getSelectedCopyFullPath());
-                    // The target path has no backslash before "config.xml", unlike the source
-                    // path, so the file is written beside the folder just created with the name
-                    // "copy<name>config.xml" rather than inside it.
-                    System.IO.File.Copy(getSelectedFullPath()+ "\\config.xml",  getSelectedCopyFullPath()+ "config.xml");
+                    System.IO.File.Copy(getSelectedFullPath()+ "\\config.xml",  getSelectedCopyFullPath()+ "\\config.xml");
             resetSetups();
 
             } catch (System.Exception) {
@@ -491,10 +488,9 @@ namespace ThrottleConfig
             {
 
     
-                // File.Move is given two folder paths; when the folder cannot be moved this way,
-                // or the new name is empty or already taken, the exception is shown as "Cannot
+                // When the new name is empty or already taken, the exception is shown as "Cannot
                 // rename file!" and the list is left as it was.
-                System.IO.File.Move(getSelectedFullPath(),  getSelectedNewFullPath());
+                System.IO.Directory.Move(getSelectedFullPath(),  getSelectedNewFullPath());
                 resetSetups();
 
             }

@@ -901,8 +901,8 @@ namespace ThrottleConfig
 
 		private void menuItem3_Click(object sender, System.EventArgs e)
 		{
-			// Edit applies only to app nodes, and category nodes are ignored.
-			if (!(Categories.SelectedNode.Tag is App))
+			// Edit applies only to app nodes, and category nodes or no selection are ignored.
+			if (Categories.SelectedNode == null || !(Categories.SelectedNode.Tag is App))
 				return;
 			App app = (App) Categories.SelectedNode.Tag;
 			Editar_Nueva a = new Editar_Nueva(app);
@@ -995,6 +995,8 @@ namespace ThrottleConfig
 
 		private void DeleteApp_Click(object sender, System.EventArgs e)
 		{
+			if (Categories.SelectedNode == null)
+				return;
 			DialogResult result = MessageBox.Show("This will delete the app form all the categories. To remove it from a particular category edit it.", 
 				"Delete", 
 				MessageBoxButtons.YesNo,
@@ -1033,6 +1035,8 @@ namespace ThrottleConfig
 		private void New_Click_1(object sender, System.EventArgs e)
 		{
 			// For a subcategory node the Tag holds only the part after the slash.
+			if (Categories.SelectedNode == null)
+				return;
 			Editar_Nueva a = new Editar_Nueva(Categories.SelectedNode.Tag.ToString());
 			a.Owner = this;
 			a.ShowDialog();

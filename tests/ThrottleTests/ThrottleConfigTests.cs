@@ -274,6 +274,32 @@ static class Driver {
         }
 
         [Fact]
+        public void AppMenuWithNothingSelectedAndARootMadeFromItsChildren()
+        {
+            File.WriteAllText(Path.Combine(App, "apps.xml"), "<apps><app name=\"Solitaire\" category=\"Games/Cards\" exec=\"/x/sol.exe\" /></apps>");
+            var o = Run(@"
+        TreeView t = C<TreeView>(main, ""Categories"");
+        C<TabControl>(main, ""tabControl1"").SelectedIndex = 2;
+        Console.WriteLine(""NONE "" + (t.SelectedNode == null));
+        M(t.ContextMenu, ""Edit"").PerformClick();
+        M(t.ContextMenu, ""Delete"").PerformClick();
+        M(t.ContextMenu, ""New"").PerformClick();
+        foreach (TreeNode n in t.Nodes) if (n.Text == ""all"") t.SelectedNode = n.Nodes[0];
+        // Only Games/Cards exists: the editor's root Games is made from the prefix.
+        When(""Editar_Nueva"", f => {
+            try { foreach (TreeNode n in C<TreeView>(f, ""Categories"").Nodes) n.Checked = true; }
+            catch (Exception ex) { Console.WriteLine(""FAIL "" + ex); }
+            M(f.Menu, ""Ok"").PerformClick();
+        });
+        M(t.ContextMenu, ""Edit"").PerformClick();
+        Answer(""OK"");
+        M(main.Menu, ""Save"").PerformClick();");
+
+            Assert.Contains("NONE True", o);
+            Assert.Contains("category=\"Games/Cards,Games\"", File.ReadAllText(Path.Combine(App, "apps.xml")));
+        }
+
+        [Fact]
         public void ImportsTheStartMenu()
         {
             Directory.CreateDirectory(Path.Combine(StartMenu, "Games"));

@@ -89,16 +89,17 @@ namespace ThrottleLibrary.Conf {
 							c=System.Drawing.Color.LightBlue;
 						}
 						System.Drawing.Rectangle r=new System.Drawing.Rectangle(0,i.Top-ListStart,Width,i.Height);
-						g.FillRectangle (new System.Drawing.SolidBrush(c),r);
-						g.DrawLine(new System.Drawing.Pen(Color.Gray),0,i.Top-ListStart,Width,i.Top-ListStart);
-						g.DrawLine(new System.Drawing.Pen(Color.Gray),0,i.Bottom-ListStart,Width,i.Bottom-ListStart);
+						using (System.Drawing.SolidBrush b=new System.Drawing.SolidBrush(c)) g.FillRectangle (b,r);
+						g.DrawLine(System.Drawing.Pens.Gray,0,i.Top-ListStart,Width,i.Top-ListStart);
+						g.DrawLine(System.Drawing.Pens.Gray,0,i.Bottom-ListStart,Width,i.Bottom-ListStart);
 						if (i.image!=null) {
 							g.DrawImage(i.image,left,i.Top+1-ListStart);
 							left+=10+i.image.Width;
 						}
-						g.DrawString(i.text,Parent.Font,new System.Drawing.SolidBrush(Parent.ForeColor),left,i.TextTop-ListStart);
+						using (System.Drawing.SolidBrush b=new System.Drawing.SolidBrush(Parent.ForeColor)) g.DrawString(i.text,Parent.Font,b,left,i.TextTop-ListStart);
 						top=i.Bottom;
 					}
+					g.Dispose();
 					e.Graphics.DrawImage(bmp,0,0);
 				} catch(Exception) {
 					

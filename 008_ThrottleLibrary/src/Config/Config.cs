@@ -47,7 +47,14 @@ namespace Config
             XmlDocument doc = new XmlDocument();
             // A null resolver stops external DTDs and entities from being fetched while parsing.
             doc.XmlResolver = null;
-            doc.LoadXml(new StreamReader(f).ReadToEnd());
+            try
+            {
+                doc.LoadXml(new StreamReader(f).ReadToEnd());
+            }
+            finally
+            {
+                f.Close();
+            }
             XmlNodeList xn = doc.GetElementsByTagName("configuration")[0].ChildNodes;//Esto carga los parametros de configuracion
             foreach (XmlNode n in xn)
             {
@@ -98,9 +105,6 @@ namespace Config
                 this.footer = new Footer();
                 this.footer.load(n);
             }            
-            // On an exception above the stream is never closed, because there is no using or
-            // finally.
-            f.Close();
         }
 
         /// <summary>

@@ -194,6 +194,7 @@ namespace ThrottleLibrary
                     if (node == null || node.Text != cat.Substring(0, index))
                     {
                         node = Categories.Nodes.Add(cat.Substring(0, index));
+                        node.Tag = cat.Substring(0, index);
                     }
                     child = node.Nodes.Add(cat.Substring(index + 1));
                     child.Tag = cat;
@@ -222,9 +223,9 @@ namespace ThrottleLibrary
 
         private void addCategory(string s)
         {
-            // Any substring match counts as already present, so "game" is not added while "games"
-            // is in the list.
-            if (categorias.Text.IndexOf(s) >= 0)
+            // Each comma-separated part is compared exactly, so "games" is added while only
+            // "games/cards" is in the list.
+            if (Array.IndexOf(categorias.Text.Split(','), s) >= 0)
             {
                 return;
             }
@@ -282,6 +283,10 @@ namespace ThrottleLibrary
             if (Categories.SelectedNode != null && Categories.SelectedNode.Parent == null)
             {
                 string cat = Interaction.InputBox("Enter the new category name.", "New category", "", 0, 0);
+                if (cat.Length == 0)
+                {
+                    return;
+                }
 
                 string fullcat = Categories.SelectedNode.Text + "/" + cat;
                 TreeNode node = Categories.SelectedNode.Nodes.Add(cat);
@@ -292,6 +297,10 @@ namespace ThrottleLibrary
                 if (Categories.SelectedNode == null)
                 {
                     string cat = Interaction.InputBox("Enter the new category name.", "New category", "", 0, 0);
+                    if (cat.Length == 0)
+                    {
+                        return;
+                    }
                     TreeNode node = Categories.Nodes.Add(cat);
                     node.Tag = cat;
                 }
@@ -318,6 +327,10 @@ namespace ThrottleLibrary
         private void menuItem4_Click(object sender, EventArgs e)
         {
             string cat = Interaction.InputBox("Enter the new category name.", "New category", "", 0, 0);
+            if (cat.Length == 0)
+            {
+                return;
+            }
             TreeNode node = Categories.Nodes.Add(cat);
             node.Tag = cat;
         }

@@ -232,6 +232,7 @@ namespace ThrottleLibrary
                                         tlc.Add(new TLSeparator());
                                     }
                                 }
+                                session.Dispose();
                             }
                             catch (Exception ex)
                             {
@@ -257,6 +258,7 @@ namespace ThrottleLibrary
                                 {
                                     ss += "," + msg.Name;
                                 }
+                                session.Dispose();
                             }
                             catch (Exception ex)
                             {
