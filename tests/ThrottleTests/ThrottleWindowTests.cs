@@ -273,7 +273,7 @@ namespace ThrottleTests
                 l.Tap("acts", "config");
                 string me = Process.GetCurrentProcess().Id.ToString(), pid = null;
                 Until(() => (pid = Directory.GetDirectories("/proc").Select(Path.GetFileName).FirstOrDefault(d => d.All(char.IsDigit)
-                    && Read("/proc/" + d + "/stat").Split(')').Last().Split(' ')[2] == me && Read("/proc/" + d + "/cmdline").EndsWith("/ThrottleConfig.exe\0x\0"))) != null);
+                    && Read("/proc/" + d + "/stat").Split(')').Last().Split(' ').ElementAtOrDefault(2) == me && Read("/proc/" + d + "/cmdline").EndsWith("/ThrottleConfig.exe\0x\0"))) != null);
                 Process.GetProcessById(int.Parse(pid)).Kill();
             }
         }
