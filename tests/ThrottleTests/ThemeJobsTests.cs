@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -241,6 +242,18 @@ namespace ThrottleTests
             LauncherRun.Wait(() => LauncherRun.Text(t) == "two", "the new value");
             Thread.Sleep(300);
             Assert.True(Differs(before, l.Shot(), LauncherRun.Bounds(t)));
+
+            // Once let go (UnregisterUpdate, as a text's Dispose does), a value is no longer watched.
+            List<Changeable> d;
+            ListenerPool lp = new ListenerPool(l.Tw);
+            StateHelper.ReplaceSpecial(@"#$Registry," + key + @"\Value#", out d, lp);
+            int raised = 0;
+            d[0].Changed += delegate { raised++; };
+            d[0].UnregisterUpdate(lp);
+            l.SetElsewhere(key, "Value", "three");
+            LauncherRun.Wait(() => LauncherRun.Text(t) == "three", "the text's next value");
+            Thread.Sleep(600);
+            Assert.Equal(0, raised);
         }
 
         static Carrusel Row(string name) { return LauncherRun.Get<Carrusel>(name); }

@@ -80,7 +80,8 @@ static class Driver {
       <var name=""title"" default=""Hello"" type=""string"" description=""Title text""/>
       <var name=""bold"" default=""true"" type=""boolean"" description=""Bold title""/>
       <var name=""sep2"" default="""" type=""separator"" description=""Sizes""/>
-      <var name=""rows"" default=""3"" type=""integer(1,9)"" description=""Rows""/>");
+      <var name=""rows"" default=""3"" type=""integer(1,9)"" description=""Rows""/>
+      <var name=""plugin"" default="""" type=""todayplugin"" description=""Today item""/>");
             Setup("Beta", 30, 40, "", "");
             Directory.CreateDirectory(Path.Combine(App, "png"));
             using (Bitmap b = new Bitmap(16, 16)) b.Save(Path.Combine(App, "png", "red.png"), ImageFormat.Png);
@@ -193,11 +194,15 @@ static class Driver {
         [Fact]
         public void ConfigEditsTheSetupVariables()
         {
+            // The Today items a todayplugin variable offers: the enabled ones.
+            Reg(@"software\microsoft\today\items\calendar", "DLL", @"\Windows\cal.dll", "Enabled", 1, "Order", 2, "Type", 4);
+            Reg(@"software\microsoft\today\items\tasks", "DLL", @"\Windows\tasks.dll", "Enabled", 0, "Order", 1, "Type", 4);
             var o = Run(@"
         C<TabControl>(main, ""tabControl1"").SelectedIndex = 1;
         C<ComboBox>(main, ""MainSetup"").SelectedItem = ""Alpha"";
         C<Button>(main, ""ConfigMain"").PerformClick();
         Form sc = Open(""SetupConfig"");
+        Console.WriteLine(""PLUGINS "" + C<Control>(sc, ""plugin"").Tag);
         foreach (Control g in sc.Controls[0].Controls) Console.WriteLine(""GROUP "" + g.Text + "": "" + string.Join("","", g.Controls.Find(""title"", true).Concat(g.Controls.Find(""bold"", true)).Concat(g.Controls.Find(""rows"", true)).Select(c => c.Name)));
         C<Control>(sc, ""title"").Controls[0].Text = ""World"";
         ((NumericUpDown)C<Control>(sc, ""rows"").Controls[0]).Value = 7;
@@ -209,6 +214,7 @@ static class Driver {
             Assert.Contains("GROUP Info Alpha: ", o);
             Assert.Contains("GROUP Colors: title,bold", o);
             Assert.Contains("GROUP Sizes: rows", o);
+            Assert.Contains("PLUGINS calendar", o);
             Assert.Contains("REOPEN World 7", o);
             var doc = new XmlDocument();
             doc.Load(Path.Combine(Setups, "Alpha", "vars.xml"));

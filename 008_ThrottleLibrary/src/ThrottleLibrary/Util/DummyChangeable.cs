@@ -65,6 +65,7 @@ namespace ThrottleLibrary.Util
                 foreach (Changeable c in dependencies)
                 {
                     c.UnregisterUpdate(lp);
+                    c.Changed -= new ThrottleChangedEventHandler(c_Changed);
                 }
             }
             catch (Exception ex)

@@ -63,7 +63,7 @@ namespace ThrottleLibrary.Util
         public static List<String> getTodayPlugins()
         {
             List<String> items = new List<String>();
-            RegistryKey reg = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft").OpenSubKey("Today").OpenSubKey("Items");
+            RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Today\Items");
             foreach (String todayplugin in reg.GetSubKeyNames())
             {
                 RegistryKey regtoday = reg.OpenSubKey(todayplugin);
@@ -73,7 +73,7 @@ namespace ThrottleLibrary.Util
                     // throws, and the entry is logged and skipped.
                     if ((regtoday.GetValue("DLL") != null) || (regtoday.GetValue("Dll") != null))
                     {
-                        if (regtoday.GetValue("Enabled").ToString().Equals("0"))
+                        if (!regtoday.GetValue("Enabled").ToString().Equals("0"))
                         {
                             String order = regtoday.GetValue("Order").ToString();
                             // The sort key is a type flag, then Order padded to four digits, then
@@ -93,7 +93,12 @@ namespace ThrottleLibrary.Util
                 {
                     Debug.WriteLine("Error reading today plugin " + todayplugin + " - " + ex.ToString(), "Exception");
                 }
+                if (regtoday != null)
+                {
+                    regtoday.Close();
+                }
             }
+            reg.Close();
             //Sort the existing ones.
             items.Sort();
             return items;

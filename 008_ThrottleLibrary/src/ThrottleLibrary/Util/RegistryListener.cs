@@ -117,6 +117,11 @@ namespace ThrottleLibrary.Util
             catch (Exception ex)
             {
             }
+            if (rs != null)
+            {
+                rs.Changed -= new ChangeEventHandler(Registry_Change);
+                rs.Dispose();
+            }
         }
 
         public void RaiseChange()

@@ -343,7 +343,7 @@ namespace ThrottleLibrary.Util
                                             }
                                             else
                                             {
-                                                ret += c.GetValue().ToString();
+                                                ret += c.GetValue();
                                             }
 
                                         }

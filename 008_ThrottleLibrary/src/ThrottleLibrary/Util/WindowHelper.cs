@@ -87,6 +87,9 @@ namespace ThrottleLibrary.Util
  
         [DllImport("coredll.dll")]
         static extern IntPtr OpenProcess(uint flags, bool fInherit, uint PID);
+
+        [DllImport("coredll.dll")]
+        static extern bool CloseHandle(IntPtr hObject);
  
         [DllImport("CoreDll.dll", SetLastError = true)]
         static extern int GetModuleFileName(IntPtr hModule, StringBuilder ModuleName, int cch);
@@ -108,6 +111,7 @@ namespace ThrottleLibrary.Util
             StringBuilder sb = new StringBuilder(200);
             // Module paths longer than the 200-character buffer come back truncated.
             GetModuleFileName(hwndParent, sb, 200);
+            CloseHandle(hwndParent);
 
             w.Path = sb.ToString();
             w.Process = Process.GetProcessById((int)pid);
@@ -283,7 +287,7 @@ namespace ThrottleLibrary.Util
 
                         GetAppInfo(hwnd,ww);
                         list.Add(ww);
-                            ht.Add(ww.Handle, ww);
+                            ht[ww.Handle] = ww;
                         
                     }
 
