@@ -245,6 +245,12 @@ EXPORT intptr_t OpenProcess(uint32_t flags, BOOL fInherit, uint32_t pid)
 	return pid;
 }
 
+/* Nothing is held for a process handle. */
+EXPORT BOOL CloseHandle(intptr_t h)
+{
+	return 1;
+}
+
 EXPORT int GetModuleFileName(intptr_t hModule, char *name, int cch)
 {
 	char p[32];
