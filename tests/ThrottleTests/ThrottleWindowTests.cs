@@ -12,6 +12,7 @@ using Microsoft.Win32;
 using ThrottleLibrary;
 using ThrottleLibrary.Componentes;
 using ThrottleLibrary.Util;
+using ThrottleLibrary.Util.Images;
 using Xunit;
 
 namespace ThrottleTests
@@ -203,6 +204,19 @@ namespace ThrottleTests
             {
                 Registry.SetValue(Key, "MainAppBackground", "");
             }
+        }
+
+        [Fact]
+        public void ClosingTheLauncherGivesBackItsIconsPicture()
+        {
+            string red;
+            using (Launcher l = new Launcher())
+            {
+                red = ((Icono)l.Item("acts", "run")).path;
+                Assert.True(PngPool.Contains(red));
+            }
+            // Each icon drawn from red.png has let go of it: the pool freed the picture.
+            Assert.False(PngPool.Contains(red));
         }
 
         [Fact]

@@ -92,7 +92,7 @@ namespace ThrottleLibrary.Util
                     l.Add(bf);
                 }
             }
-            foreach (IDisposable bf in pool)
+            foreach (IDisposable bf in l)
             {
                 bf.Dispose();
             }

@@ -102,7 +102,7 @@ namespace ThrottleLibrary.util
                     {
                         bmp = new Bitmap(Width, Height);
                         Rectangle rect = new Rectangle(0, 0, Width, Height);
-                        Rectangle rect2 = new Rectangle(0, 0, Width, Height);
+                        Rectangle rect2 = new Rectangle(0, 0, itmp.Width, itmp.Height);
                         Graphics g = Graphics.FromImage(bmp);
                         g.DrawImage(itmp, rect, rect2, GraphicsUnit.Pixel);
                         g.Dispose();

@@ -144,11 +144,12 @@ namespace ThrottleLibrary.Util {
         }
 
         /// <summary>
-        /// Releases only the hdc. g itself is not disposed here.
+        /// Releases the hdc, then disposes g (made here or handed over by the creator).
         /// </summary>
         public void Dispose() {
             lock (this) {
                 this.ReleaseHdc();
+                g.Dispose();
             }
         }
 
@@ -203,7 +204,8 @@ namespace ThrottleLibrary.Util {
             g.DrawLine(pen, rx, ry, rx1, ry1);
             this.ReleaseHdc();
             if (RegisterNormalizations) {
-                Normalize(new Rectangle(rx - 1, ry - 1, rx1 + 1, ry1 + 1));
+                // Padded by 1 pixel on each side: (100,100) to (110,110) gives 99,99,13,13.
+                Normalize(Rectangle.FromLTRB(Math.Min(rx, rx1) - 1, Math.Min(ry, ry1) - 1, Math.Max(rx, rx1) + 2, Math.Max(ry, ry1) + 2));
             }
         }
 

@@ -136,13 +136,16 @@ namespace ThrottleLibrary.Util.Images
 
         public void Paint(IntPtr dhDC, int X, int Y, byte alpha)
         {
+            // A Managed buffer has no png and does not rotate, so it is painted at its own size.
+            int pWidth = png != null ? (int)png.Width : Width;
+            int pHeight = png != null ? (int)png.Height : Height;
             // A rotated png can be larger than the buffer, so it is shifted to stay centred: Width
             // 100 with png.Width 142 moves X left by 21.
-            if (png.Width != Width ||
-                    png.Height != Height)
+            if (pWidth != Width ||
+                    pHeight != Height)
             {
-                X -= (int)(((int)png.Width - Width)/2);
-                Y -= (int)(((int)png.Height - Height)/2);
+                X -= (int)((pWidth - Width)/2);
+                Y -= (int)((pHeight - Height)/2);
             }
 
             // Blending is needed for transparency or a fade; otherwise a plain SRCCOPY is used.
@@ -152,11 +155,11 @@ namespace ThrottleLibrary.Util.Images
                 // Scales every pixel's alpha, so 128 draws at about half opacity; the value stays
                 // in bf until the next Paint.
                 bf.SourceConstantAlpha = alpha;
-                AlphaBlend(dhDC, X, Y, (int)png.Width, (int)png.Height, hDC, 0, 0, (int)png.Width, (int)png.Height, bf);
+                AlphaBlend(dhDC, X, Y, pWidth, pHeight, hDC, 0, 0, pWidth, pHeight, bf);
             }
             else
             {
-                BitBlt(dhDC, X, Y, (int)png.Width, (int)png.Height, hDC, 0, 0, SRCCOPY);
+                BitBlt(dhDC, X, Y, pWidth, pHeight, hDC, 0, 0, SRCCOPY);
             }
         }
 
@@ -164,6 +167,9 @@ namespace ThrottleLibrary.Util.Images
         {
             lock (g)
             {
+                // g holds the Managed device context and draws on the bitmap or the png, so it
+                // goes before them.
+                g.Dispose();
                 if (bm != null)
                     bm.Dispose();
 
@@ -200,10 +206,18 @@ namespace ThrottleLibrary.Util.Images
                 pHeight = pHeight - (rect.Bottom - Height);
             }
 
+            // A rect starting left of (or above) the buffer loses the part before 0 from its
+            // width (or height) too.
             if (pX < 0)
+            {
+                pWidth += pX;
                 pX = 0;
+            }
             if (pY < 0)
+            {
+                pHeight += pY;
                 pY = 0;
+            }
 
             // Nothing of the rect remains inside the buffer.
             if (pHeight <= 0 ||
@@ -270,7 +284,7 @@ namespace ThrottleLibrary.Util.Images
                     // Only the given rect is locked, so Scan0 is its top-left pixel.
                     System.Drawing.Imaging.BitmapData data = bm.LockBits(
                         new Rectangle(X, Y, Width, Height),
-                        ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
+                        ImageLockMode.ReadWrite, PixelFormat.Format32bppRgb);
 
                     IntPtr ptr = data.Scan0;
                     // Stride times Height covers every row of the locked rect, padding included.

@@ -165,6 +165,7 @@ namespace ThrottleLibrary.Util.Images
                 PlatformAPIs.StretchBlt(hdcDest, 0, 0, (int)Width, (int)Height, hdcSrc, srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height, 0xCC0020);
 
                 graphicsDest.ReleaseHdc(hdcDest);
+                graphicsDest.Dispose();
 
                 graphicsSource.ReleaseHdc(hdcSrc);
                 graphicsSource.Dispose();

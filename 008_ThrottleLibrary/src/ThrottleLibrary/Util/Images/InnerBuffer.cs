@@ -11,7 +11,7 @@ namespace ThrottleLibrary.Util.Images
         private extern static bool CreateBuffer(out RENDERING_BUFFER buffer, IntPtr hdcCompat, int Width, int Height, bool truetype);
 
         [DllImport("graphics_throttlelauncher.dll", CharSet = CharSet.Auto)]
-        private extern static bool DisposeBuffer(out RENDERING_BUFFER buffer);
+        private extern static bool DisposeBuffer(ref RENDERING_BUFFER buffer);
 
         //To handle png
         [DllImport("graphics_throttlelauncher.dll", CharSet = CharSet.Auto)]
@@ -24,7 +24,7 @@ namespace ThrottleLibrary.Util.Images
 
         public void Dispose()
         {
-            DisposeBuffer(out buffer);
+            DisposeBuffer(ref buffer);
         }
         public struct RENDERING_BUFFER
         {

@@ -112,13 +112,16 @@ namespace ThrottleLibrary.Util.Images {
         /// </summary>
         public void IntersectClipBounds(Rectangle r) {
             clip.Intersect(r);
+            // The old clip's right and bottom are taken before its X and Y move.
+            float right = Math.Min(r.Right, clipBoundsF.Right);
+            float bottom = Math.Min(r.Bottom, clipBoundsF.Bottom);
             clipBoundsF.X = Math.Max(r.X, clipBoundsF.X);
             clipBoundsF.Y = Math.Max(r.Y, clipBoundsF.Y);
-            clipBoundsF.Width = Math.Min(r.Right, clipBoundsF.Right) - clipBoundsF.X;
+            clipBoundsF.Width = right - clipBoundsF.X;
             if (clipBoundsF.Width < 0)
                 clipBoundsF.Width = 0;
 
-            clipBoundsF.Height = Math.Min(r.Bottom, clipBoundsF.Bottom) - clipBoundsF.Y;
+            clipBoundsF.Height = bottom - clipBoundsF.Y;
             if (clipBoundsF.Height < 0)
                 clipBoundsF.Height = 0;
             this.SetInnerBounds();
@@ -272,13 +275,13 @@ namespace ThrottleLibrary.Util.Images {
         }
 
         /// <summary>
-        /// Font hash code mapped to a key of name plus style. Size is not part of the key, so fonts
-        /// that differ only in size share one GL font.
+        /// Font mapped to a key of name plus style. Size is not part of the key, so fonts that
+        /// differ only in size share one GL font.
         /// </summary>
-        private static Dictionary<int, string> fontKeys = new Dictionary<int, string>(300);
+        private static Dictionary<Font, string> fontKeys = new Dictionary<Font, string>(300);
 
         private static string KeyForFont(Font TextFont) {
-            int k = TextFont.GetHashCode();
+            Font k = TextFont;
             if (!fontKeys.ContainsKey(k)) {
                 // Reuses the shared static builder, so it is emptied first.
                 sb.Remove(0, sb.Length);
@@ -333,12 +336,13 @@ namespace ThrottleLibrary.Util.Images {
         }
 
         /// <summary>
-        /// Rotates about RotationCenterOrig only, passing Rotation to Math.Cos/Sin. The result is
+        /// Rotates about RotationCenterOrig only, by Rotation degrees as GL does. The result is
         /// truncated to int.
         /// </summary>
         public Point Rotate(Point p) {
-            int NX = (int)((p.X - this.rotationCenterOrig.X) * Math.Cos(rotation) - (p.Y - this.rotationCenterOrig.Y) * Math.Sin(rotation) + this.rotationCenterOrig.X);
-            int NY = (int)((p.Y - this.rotationCenterOrig.Y) * Math.Cos(rotation) + (p.X - this.rotationCenterOrig.X) * Math.Sin(rotation) + this.rotationCenterOrig.Y);
+            double rad = rotation * Math.PI / 180;
+            int NX = (int)((p.X - this.rotationCenterOrig.X) * Math.Cos(rad) - (p.Y - this.rotationCenterOrig.Y) * Math.Sin(rad) + this.rotationCenterOrig.X);
+            int NY = (int)((p.Y - this.rotationCenterOrig.Y) * Math.Cos(rad) + (p.X - this.rotationCenterOrig.X) * Math.Sin(rad) + this.rotationCenterOrig.Y);
             return new Point(NX, NY);
         }
 
@@ -369,10 +373,12 @@ namespace ThrottleLibrary.Util.Images {
                     if (!rotated)
                         OpenGLES.gl.Scissor((int)x1, (int)(this.RenderSize.Height - y2), (int)(x2 - x1), (int)(y2 - y1));
                     run.Draw();
-                    // Restores the scissor to the clip bounds after the narrowed draw.
+                } catch (Exception) {
+                } finally {
+                    // Restores the scissor to the clip bounds and undoes the translation, also
+                    // when the brush or the draw failed.
                     ResetBounds();
                     OpenGLES.gl.Translatef(-rect.X, -rect.Y, 0);
-                } catch (Exception) {
                 }
                 this.SetColor();
             }

@@ -433,8 +433,9 @@ namespace ThrottleLibrary.Util.Images {
                     uint width = embeded.Width; // This force me to import image.
 
                     // The embedded image can be disposed after upload only if it can reload itself
-                    // later.
-                    surface = getCacheEntry(embeded).surface;
+                    // later. No entry (a tile failed to load) leaves no surface.
+                    CacheEntry ce = getCacheEntry(embeded);
+                    surface = ce != null ? ce.surface : null;
                     if (surface != null) {
                         this.width = embeded.Width;
                         this.height = embeded.Height;

@@ -108,6 +108,7 @@ namespace ThrottleLibrary.Util.Images
             if (disposed)
             {
                 innerpng = PngPool.Use(path);
+                disposed = false;
             }
         }
 
@@ -184,6 +185,13 @@ namespace ThrottleLibrary.Util.Images
 
         public override ThrottleImage Clone()
         {
+            // A sized or rotated png has no path: the clone is a copy of its pixels.
+            if (path == null)
+            {
+                Png ret = new Png((int)Width, (int)Height);
+                Draw(ret.innerpng.innerpng.hDC, 0, 0, (int)Width, (int)Height);
+                return ret;
+            }
             // The clone shares the path, so on first access it takes its own use of the same
             // pooled element.
             return new Png(path);

@@ -144,8 +144,8 @@ namespace ThrottleLibrary.Util.Images
                 pmask.Dispose();
                 Diff(ref innerpng, ref mask);
                 DisposePng(ref mask);
-                // Marks the image as unscaled: Dispose then never frees it, and drawing centres it
-                // at its own size instead of stretching it.
+                // Marks the image as unscaled: drawing centres it at its own size instead of
+                // stretching it.
                 this.scale = false;
             }
 
@@ -187,8 +187,9 @@ namespace ThrottleLibrary.Util.Images
             {
                 lock(this)
                 {
-                    // Icon-based elements (scale false) are never freed here.
-                    if (!disposed && this.scale)
+                    // Icon-based elements (scale false) are freed too; the next Use loads the icon
+                    // again.
+                    if (!disposed)
                     {
                         disposed = true; 
                         DisposePng(ref this.innerpng);
