@@ -33,7 +33,9 @@ namespace ThrottleTests
             BackBufferPool.Add(used);
             BackBufferPool.FreeAll();
             Assert.Null(idle.bm);
-            Assert.NotNull(used.bm);
+            // The buffer in use is still drawn on.
+            used.G.Clear(Color.Red);
+            Assert.Equal(Color.Red.ToArgb(), used.bm.GetPixel(0, 0).ToArgb());
             used.Dispose();
         }
 
