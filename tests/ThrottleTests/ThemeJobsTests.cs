@@ -392,6 +392,28 @@ namespace ThrottleTests
         }
 
         [Fact]
+        public void APressedContactOrPanelShowsTheSkinsSelectionImageUnderThePhotos()
+        {
+            l.Start("selection");
+            // The row's skin (sel) has a selection image, photos\2.png; Carla's photo is blue.
+            var panel = LauncherRun.Get<ThrottleLibrary.Componentes.Panel>("selpanel");
+            var people = Row("pressed").Componentes.OfType<Contacto>().Concat(panel.Componentes.OfType<Contacto>()).ToList();
+            LauncherRun.Wait(() => people.All(c => c.bm != null), "the photos");
+            Thread.Sleep(300);
+            foreach (AbsComponente c in new AbsComponente[] { people[1], panel })
+            {
+                Rectangle r = LauncherRun.Bounds(c);
+                Point p = new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
+                l.Tw.MouseDown(p);
+                Bitmap shot = l.Shot();
+                l.Tw.MouseUp(p);
+                Assert.Equal(Color.Blue.ToArgb(), shot.GetPixel(p.X, p.Y).ToArgb());
+                // A pressed contact is drawn 3 pixels in, over the selection image.
+                if (c is Contacto) Assert.Equal(Color.Lime.ToArgb(), shot.GetPixel(r.X + 1, r.Y + 1).ToArgb());
+            }
+        }
+
+        [Fact]
         public void EventsRunTheirActionsAndProcedures()
         {
             l.Start("events");

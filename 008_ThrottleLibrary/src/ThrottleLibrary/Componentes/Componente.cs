@@ -157,7 +157,10 @@ namespace ThrottleLibrary.Componentes
                 lock (g.g)
                 {
                     if (Parent.Skin.selImage != null)
+                    {
                         Parent.Skin.selImage.Draw(g.GetHdc(), x, y, Width, Height);
+                        g.ReleaseHdc();
+                    }
                     else
                         if (Parent.Skin.paintline)
                             g.g.DrawRectangle(new Pen(Parent.Skin.lineColor), x, y, Width - 1, Height - 1);

@@ -221,6 +221,7 @@ namespace ThrottleLibrary.Componentes
 						IntPtr mcHDC = g.GetHdc();
 						Rectangle Rectangle = new Rectangle(X, Y, X + Width, Y + Height);
 						Parent.Skin.selImage.Draw(mcHDC, X, Y, Width, Height);
+						g.ReleaseHdc();
 			
 					}
 					foreach (AbsComponente ic in Componentes)
