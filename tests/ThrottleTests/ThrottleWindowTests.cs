@@ -366,5 +366,26 @@ namespace ThrottleTests
             Assert.Equal("second", tw.paginasel.name);
             tw.Close();
         }
+
+        [Fact]
+        public void AClosingTapRepaintsItsPanelWhereThePanelIs()
+        {
+            string green = Path.GetFullPath(Path.Combine(Bin, "..", "tests", "ThrottleTests", "data", "launcher", "green.png")).Replace('/', '\\');
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<root><configuration/><page name='main'><row name='r1' scrollenabled='False'><text name='t1' text='One' width='100' height='40'/></row>"
+                + "<row name='r2' scrollenabled='False'><text name='t2' text='Two' width='60' height='30'/><panel name='p' width='20' height='20'>"
+                + "<runningapps name='ra' separator='false'><icon name='closeall' exec=':close' path='" + green + "' width='16' height='16'/></runningapps></panel></row></page></root>");
+            // Rows are as wide as the screen, so the host's is too.
+            Host host = new Host { screen = new Bitmap(1280, 100) };
+            ThrottleWindow tw = new ThrottleWindow(host, doc.DocumentElement, LibraryConfigTests.Load("<configuration/>", null), 0, null);
+            Carrusel r2 = (Carrusel)tw.paginasel.rows[1];
+            Rectangle p = r2.GetAbsoluteBounds(r2.Componentes.First(c => c.Name == "p"));
+            tw.MouseDown(new Point(p.X + 8, p.Y + 8));
+            using (Graphics g = Graphics.FromImage(host.screen)) g.Clear(Color.Black);
+            tw.MouseUp(new Point(p.X + 8, p.Y + 8));
+            // The tap repaints the panel with its icon (closeall) where the panel is.
+            Assert.Equal(Color.Lime.ToArgb(), host.screen.GetPixel(p.X + 8, p.Y + 8).ToArgb());
+            tw.Close();
+        }
     }
 }

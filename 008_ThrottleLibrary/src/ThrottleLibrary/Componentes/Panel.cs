@@ -194,7 +194,8 @@ namespace ThrottleLibrary.Componentes
 		/// <param name="trasparent"></param>
 		public override void Paint(GraphicsWrapper g, bool trasparent, bool backbuffer)
 		{
-			Paint(X, Y, g, true);
+			Point p = Parent.GetAbsolutePosition(this);
+			Paint(p.X - X, p.Y - Y, g, true);
 		}
 		public override void PaintDirect(int X, int Y, int Width, int Height, GraphicsWrapper g)
 		{
