@@ -368,6 +368,19 @@ namespace ThrottleTests
         }
 
         [Fact]
+        public void ARowAndAPanelInColumnsWithoutAColumnCountLoad()
+        {
+            XmlDocument doc = new XmlDocument();
+            // Without cols (-1, the default: no wrapping) the row and the panel are kept.
+            doc.LoadXml("<root><configuration/><page name='main'><row name='r1' layout='cols' scrollenabled='False'><text name='t1' text='One' width='100' height='40'/></row>"
+                + "<row name='r2' scrollenabled='False'><panel name='p' layout='cols' width='20' height='20'><text name='t2' text='Two' width='60' height='30'/></panel></row></page></root>");
+            ThrottleWindow tw = new ThrottleWindow(new Host(), doc.DocumentElement, LibraryConfigTests.Load("<configuration/>", null), 0, null);
+            Assert.Equal(new[] { "r1", "r2" }, tw.paginasel.rows.Select(r => ((Carrusel)r).Name));
+            Assert.Equal("p", ((Carrusel)tw.paginasel.rows[1]).Componentes.Single().Name);
+            tw.Close();
+        }
+
+        [Fact]
         public void AClosingTapRepaintsItsPanelWhereThePanelIs()
         {
             string green = Path.GetFullPath(Path.Combine(Bin, "..", "tests", "ThrottleTests", "data", "launcher", "green.png")).Replace('/', '\\');

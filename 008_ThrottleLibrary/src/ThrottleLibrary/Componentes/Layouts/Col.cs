@@ -24,7 +24,7 @@ namespace ThrottleLibrary.Componentes.Layouts
             int nel = 0;
             int containerheight = 0;
             int i = 0;
-            List<Row.Columna> rows = new List<Row.Columna>(ci.cols);
+            List<Row.Columna> rows = new List<Row.Columna>(Math.Max(ci.cols, 0));
             for (int k = 0; k < ci.cols; k++)
             {
                 Row.Columna r = new Row.Columna(ci.marginY);
