@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Xml;
+using ThrottleLibrary.Algoritmos;
 using ThrottleLibrary.Componentes;
 using ThrottleLibrary.Componentes.Events;
 using ThrottleLibrary.Componentes.Info;
@@ -101,6 +102,25 @@ namespace ThrottleTests
             Assert.Equal((0, 38, 53), (s.X, s.Y, s.Width));
             Assert.Equal((10, 40 + s.Height, 3, 0), Place(e));
             Assert.Equal(58, root.Width);
+        }
+
+        [Fact]
+        public void KineticMotionStopsSoonEitherWay()
+        {
+            foreach (int to in new[] { 100, -100 })
+            {
+                KineticBasic k = new KineticBasic();
+                // Start and the move come within one millisecond tick.
+                uint t = PlatformAPIs.GetTickCount();
+                while (PlatformAPIs.GetTickCount() == t) { }
+                k.Start(0);
+                k.NewPosition(to);
+                bool more = true;
+                int steps = 0;
+                while (more && steps < 1000) { k.GetNextPosition(0, out more); steps++; }
+                // 70% of the speed is kept each step, and the motion ends below 0.1.
+                Assert.True(steps < 50, to + ": " + steps + " steps");
+            }
         }
 
         [Fact]

@@ -37,15 +37,15 @@ namespace ThrottleLibrary.Algoritmos
             if (flag)
             {
                 flag = !flag;
-                MessageBox.Show("" + speed + "" + sign * deceleration * timeDiff);
+                System.Diagnostics.Debug.WriteLine("" + speed + "" + sign * deceleration * timeDiff);
             }
 
             x = (pos + speed * timeDiff - 0 * sign * deceleration * System.Math.Pow(timeDiff, 2));
             // Each step keeps 70% of the speed, e.g. 10 becomes 7, then 4.9, and so on.
             speed *= deceleration;
-            // The speed is set to zero once shifting it by 0.1 changes its sign, which ends the
-            // motion.
-            if(sign != System.Math.Abs(speed-0.1)/(speed-0.1))
+            // The speed is set to zero once shifting it by 0.1 towards zero changes its sign, which
+            // ends the motion.
+            if(sign != System.Math.Abs(speed-sign*0.1)/(speed-sign*0.1))
                 speed = 0;
             continuar = speed != 0;
             if (!continuar)
@@ -73,7 +73,7 @@ namespace ThrottleLibrary.Algoritmos
                 return;
             // Speed is measured in position units per millisecond, from the previous x to the new
             // one.
-            double newSpeed = (this.x - x) / ((double)TakeTimeDif() / timediffactor);
+            double newSpeed = (this.x - x) / (System.Math.Max((double)TakeTimeDif(), 1) / timediffactor);
             speed = 0 * newSpeed + 0 * speed;
 
             if (System.Math.Sign(newSpeed) != System.Math.Sign(speed))
