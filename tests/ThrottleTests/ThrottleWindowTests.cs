@@ -381,6 +381,22 @@ namespace ThrottleTests
         }
 
         [Fact]
+        public void ANoticeOnALowerRowIsNotPaintedOver()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(Theme2);
+            Host host = new Host();
+            ThrottleWindow tw = new ThrottleWindow(host, doc.DocumentElement, LibraryConfigTests.Load("<configuration/>", null), 0, null);
+            tw.Paint(tw.GetGraphics());
+            Carrusel r2 = (Carrusel)tw.paginasel.rows[1];
+            // A notice waiting for the row's next paint: its band (black) at the row's top stays.
+            r2.addOSD("Two");
+            r2.Paint(tw.GetGraphics(), true, true);
+            Assert.Equal(Color.Black.ToArgb(), host.screen.GetPixel(200, r2.Y + 2).ToArgb());
+            tw.Close();
+        }
+
+        [Fact]
         public void AClosingTapRepaintsItsPanelWhereThePanelIs()
         {
             string green = Path.GetFullPath(Path.Combine(Bin, "..", "tests", "ThrottleTests", "data", "launcher", "green.png")).Replace('/', '\\');

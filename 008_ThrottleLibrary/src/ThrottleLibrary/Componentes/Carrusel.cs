@@ -330,7 +330,7 @@ namespace ThrottleLibrary.Componentes
 				System.Drawing.Region r = g.g.Clip;
 				// The notice band is excluded from the clip so later painting in this pass cannot
 				// draw over it.
-				r.Exclude(new Rectangle(0,0,Width,osdH));
+				r.Exclude(new Rectangle(0,Y,Width,osdH));
 				g.g.Clip = r;
 			}
 			// The flag is cleared after each paint, so the notice is drawn once per addOSD.
@@ -422,6 +422,8 @@ namespace ThrottleLibrary.Componentes
                                 g.g.DrawImage(bmp, getPosition(), getPosition(), GraphicsUnit.Pixel);
                             }
                         }
+                        cg.ReleaseHdc();
+                        gr.Dispose();
 					}
 				}
 			}else{
