@@ -222,7 +222,10 @@ namespace ThrottleLibrary.Componentes
 						// The cached background may be disposed by MouseUp under the same lock; if
 						// it is busy this frame is skipped.
 						if (!System.Threading.Monitor.TryEnter(draggingBackGround))
+						{
+							wrap.g.Dispose();
 							return;
+						}
 						try
 						{
 							System.Threading.Monitor.Enter(wrapfinal.g);
@@ -265,6 +268,7 @@ namespace ThrottleLibrary.Componentes
 						finally
 						{
 							System.Threading.Monitor.Exit(draggingBackGround);
+							wrap.g.Dispose();
 						}
 					}
 					catch (Exception)
@@ -290,8 +294,8 @@ namespace ThrottleLibrary.Componentes
 			Visible = false;
 			Bitmap bmp = Parent.getBackBuffer(false);
 			draggingBackGround = new Bitmap(bmp.Width,bmp.Height);
-			Graphics graphics = Graphics.FromImage(draggingBackGround);
-			Parent.Paint(0, 0, new GraphicsWrapper(graphics), true);
+			using (Graphics graphics = Graphics.FromImage(draggingBackGround))
+				Parent.Paint(0, 0, new GraphicsWrapper(graphics), true);
 			Visible = true;
 			// The offset from the touch point to the widget corner is kept so the widget does not
 			// jump under the finger.
