@@ -395,7 +395,7 @@ namespace ThrottleTests
         public void APressedContactOrPanelShowsTheSkinsSelectionImageUnderThePhotos()
         {
             l.Start("selection");
-            // The row's skin (sel) has a selection image, photos\2.png; Carla's photo is blue.
+            // The row's skin (sel): a selection image, photos\2.png (lime), on a row image, 1.png (red); Carla's photo is blue.
             var panel = LauncherRun.Get<ThrottleLibrary.Componentes.Panel>("selpanel");
             var people = Row("pressed").Componentes.OfType<Contacto>().Concat(panel.Componentes.OfType<Contacto>()).ToList();
             LauncherRun.Wait(() => people.All(c => c.bm != null), "the photos");

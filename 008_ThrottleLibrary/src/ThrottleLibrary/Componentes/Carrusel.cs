@@ -515,6 +515,7 @@ namespace ThrottleLibrary.Componentes
                             {
                                 System.Diagnostics.Debug.WriteLine("" + e, "Exception");
                             }
+                            g.ReleaseHdc();
                         }
                     }
                 }
