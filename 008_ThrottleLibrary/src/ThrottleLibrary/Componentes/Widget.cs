@@ -268,6 +268,7 @@ namespace ThrottleLibrary.Componentes
 						finally
 						{
 							System.Threading.Monitor.Exit(draggingBackGround);
+							wrap.ReleaseHdc();
 							wrap.g.Dispose();
 						}
 					}
@@ -295,7 +296,11 @@ namespace ThrottleLibrary.Componentes
 			Bitmap bmp = Parent.getBackBuffer(false);
 			draggingBackGround = new Bitmap(bmp.Width,bmp.Height);
 			using (Graphics graphics = Graphics.FromImage(draggingBackGround))
-				Parent.Paint(0, 0, new GraphicsWrapper(graphics), true);
+			{
+				GraphicsWrapper wrap = new GraphicsWrapper(graphics);
+				Parent.Paint(0, 0, wrap, true);
+				wrap.ReleaseHdc();
+			}
 			Visible = true;
 			// The offset from the touch point to the widget corner is kept so the widget does not
 			// jump under the finger.
