@@ -135,6 +135,7 @@ namespace ThrottleLibrary.Componentes
                     // This rectangle is overwritten before use whenever a bitmap is present.
                     Rectangle s = new Rectangle(X, Y, X + Width, Y + Height);
 
+                   
                     // GDI+ draws nothing while the handle is out, so it is given back first.
                     g.ReleaseHdc();
                     if (this.bm != null)
