@@ -222,7 +222,7 @@ namespace ThrottleLibrary.Componentes
             if (ci.scrollingmode == ThrottleLibrary.Componentes.Info.SCROLLINGMODE.Auto)
             {
                 this.AutoScrollThread.Abort();
-                tw.openthreads.Remove(this.AutoScrollThread);
+                lock (tw.openthreads) tw.openthreads.Remove(this.AutoScrollThread);
             }
 
             this.lp = null;
@@ -261,14 +261,14 @@ namespace ThrottleLibrary.Componentes
 		{
 			try{
 				Thread th = thrOSD;
-				tw.openthreads.Add(th);
+				lock (tw.openthreads) tw.openthreads.Add(th);
 				// Each notice stores a fresh random token. After the timeout, the notice is
 				// cleared only if no newer addOSD replaced the token, so an older timer cannot
 				// erase a newer notice.
 				rand = rndgen.NextDouble();
 				double n = rand;
                 System.Threading.Thread.Sleep(tw.config.osdtimeout);
-				tw.openthreads.Remove(th);
+				lock (tw.openthreads) tw.openthreads.Remove(th);
 				if(rand == n && OSD != null){
 					clearOSD();
 					Util.GraphicsWrapper g = tw.GetGraphics();
@@ -851,7 +851,7 @@ namespace ThrottleLibrary.Componentes
                 //Initiate Scrolling thread...
                 AutoScrollThread = new System.Threading.Thread(new System.Threading.ThreadStart(AutoScrolling));
                 AutoScrollThread.Start();
-                tw.openthreads.Add(AutoScrollThread);
+                lock (tw.openthreads) tw.openthreads.Add(AutoScrollThread);
             }
             Name = ci.name;
             Visible = ci.Visible;
@@ -1673,7 +1673,7 @@ namespace ThrottleLibrary.Componentes
 				return;
 			}
 			Thread th = threadgo;
-			tw.openthreads.Add(th);
+			lock (tw.openthreads) tw.openthreads.Add(th);
 			onewaitting = true;
 
 			if(!keyready)
@@ -1690,7 +1690,7 @@ namespace ThrottleLibrary.Componentes
 
 			if(selComponente==null)
 			{
-				tw.openthreads.Remove(th);
+				lock (tw.openthreads) tw.openthreads.Remove(th);
 				return;
 			}		
 			// Goal is the horizontal distance that brings the centre of the selected item to the
@@ -1760,7 +1760,7 @@ namespace ThrottleLibrary.Componentes
 			// here without the final snap and let the waiting call carry on.
 			if(onewaitting){
 				going = false;
-				tw.openthreads.Remove(th);
+				lock (tw.openthreads) tw.openthreads.Remove(th);
 				return;
 			}
 
@@ -1801,7 +1801,7 @@ namespace ThrottleLibrary.Componentes
 					}
 				}
 			}
-			tw.openthreads.Remove(th);
+			lock (tw.openthreads) tw.openthreads.Remove(th);
 		}
 
         public void goToInit()
@@ -1856,7 +1856,7 @@ namespace ThrottleLibrary.Componentes
 				return;
 			}
 			Thread th = threadgo;
-			tw.openthreads.Add(th);
+			lock (tw.openthreads) tw.openthreads.Add(th);
 			
 			if (ci.initOffset > this.InnerWidth)
 			{
@@ -1912,7 +1912,7 @@ namespace ThrottleLibrary.Componentes
 			}
 			if(onewaitting){
 				going = false;
-				tw.openthreads.Remove(th);
+				lock (tw.openthreads) tw.openthreads.Remove(th);
 				return;
 			}
 
@@ -1927,7 +1927,7 @@ namespace ThrottleLibrary.Componentes
 			}
 
 			going = false;
-			tw.openthreads.Remove(th);
+			lock (tw.openthreads) tw.openthreads.Remove(th);
 		}
 
 		//goes left,right or none (0) it starts going to the page,and goes to the next or on page per process

@@ -378,7 +378,7 @@ namespace ThrottleLibrary.Componentes
 			}catch(Exception e){
 				Debug.WriteLine(""+e,"Exception");
 			}
-			Parent.Window.openthreads.Remove(Thread.CurrentThread);
+			lock (Parent.Window.openthreads) Parent.Window.openthreads.Remove(Thread.CurrentThread);
 		}
 
 		public override void loadResources() {

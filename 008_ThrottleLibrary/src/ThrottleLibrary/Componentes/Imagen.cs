@@ -245,7 +245,7 @@ namespace ThrottleLibrary.Componentes
                 // The program is started on its own thread so the UI is not blocked. The thread is
                 // tracked in openthreads and removes itself when done.
                 Thread th = new Thread(new ThreadStart(this.run));
-                mf.openthreads.Add(th);
+                lock (mf.openthreads) mf.openthreads.Add(th);
                 th.Start();
 
 
@@ -285,7 +285,7 @@ namespace ThrottleLibrary.Componentes
             }
             // Runs even when Process.Start fails, so the thread list does not keep finished
             // threads.
-            this.Parent.Window.openthreads.Remove(Thread.CurrentThread);
+            lock (this.Parent.Window.openthreads) this.Parent.Window.openthreads.Remove(Thread.CurrentThread);
 
         }
 
