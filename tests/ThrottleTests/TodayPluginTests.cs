@@ -21,7 +21,7 @@ namespace ThrottleTests
         public TodayPluginTests()
         {
             Copy(Path.Combine(Root, "tests", "ThrottleTests", "data", "today"), dir);
-            Copy(Path.Combine(Root, "007_DeviceApplication9", "skins"), Path.Combine(dir, "skins"));
+            Copy(Path.Combine(Root, "ThrottleLauncher", "skins"), Path.Combine(dir, "skins"));
         }
 
         public void Dispose()
