@@ -239,7 +239,7 @@ public class ThrowMouseEvent
             // and reports it.
             FileStream fsconfig = new FileStream(conf, FileMode.Open);
             XmlDocument docconfig = new XmlDocument();
-            StreamReader sr = new StreamReader((Stream)fsconfig);
+            StreamReader sr = new StreamReader(fsconfig);
             docconfig.LoadXml(sr.ReadToEnd());
 
             //le tenemos que pasar directamente el doc del vars
@@ -278,10 +278,10 @@ public class ThrowMouseEvent
             loadConfig(doc.GetElementsByTagName("configuration")[0],vars);
             // Config must be loaded first, because both the plugin pool and the ThrottleWindow are
             // built from it.
-            pluginspool = new PluginsPool(doc,(nint)pubhandle,config);
+            pluginspool = new PluginsPool(doc,pubhandle,config);
 
           
-            tw = new ThrottleWindow(this, (XmlNode)doc.DocumentElement, config, 1,pluginspool);
+            tw = new ThrottleWindow(this, doc.DocumentElement, config, 1,pluginspool);
 
             //try launch other bg image
             Object o = RegHelper.readKey("HKEY_LOCAL_MACHINE\\Software\\ThrottleLauncher\\MainAppBackground");

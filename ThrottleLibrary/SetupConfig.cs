@@ -276,14 +276,14 @@ namespace ThrottleLibrary
                             tlvp.Add(new TLLabel());
                             TLNumber tln = new TLNumber();
                             tlvp.Add(tln);
-                            ((TLNumber)tln).Precision = 100;
+                            tln.Precision = 100;
                             // Expects "decimal(min,max)", e.g. "decimal(0.5,10)" gives Min 0.5 and
                             // Max 10; a missing bound throws and the outer catch drops this
                             // variable.
                             ss = v.type.Substring("decimal(".Length, v.type.Length - "decimal(".Length - 1);
                             string[] ctrs = ss.Split(',');
-                            ((TLNumber)tln).Min = float.Parse(ctrs[0], _NumberFormatInfo);
-                            ((TLNumber)tln).Max = float.Parse(ctrs[1], _NumberFormatInfo);
+                            tln.Min = float.Parse(ctrs[0], _NumberFormatInfo);
+                            tln.Max = float.Parse(ctrs[1], _NumberFormatInfo);
 
                             tlai = tlvp;
                             break;
@@ -298,8 +298,8 @@ namespace ThrottleLibrary
                             // culture, unlike the decimal ones.
                             ss = v.type.Substring("integer(".Length, v.type.Length - "integer(".Length - 1);
                             ctrs = ss.Split(',');
-                            ((TLNumber)tln).Min = int.Parse(ctrs[0]);
-                            ((TLNumber)tln).Max = int.Parse(ctrs[1]);
+                            tln.Min = int.Parse(ctrs[0]);
+                            tln.Max = int.Parse(ctrs[1]);
 
                             tlai = tlvp;
                             break;

@@ -73,7 +73,7 @@ namespace ThrottleLibrary.Algoritmos
                 return;
             // Speed is measured in position units per millisecond, from the previous x to the new
             // one.
-            double newSpeed = (this.x - x) / (System.Math.Max((double)TakeTimeDif(), 1) / timediffactor);
+            double newSpeed = (this.x - x) / (System.Math.Max(TakeTimeDif(), 1) / timediffactor);
             speed = 0 * newSpeed + 0 * speed;
 
             if (System.Math.Sign(newSpeed) != System.Math.Sign(speed))
