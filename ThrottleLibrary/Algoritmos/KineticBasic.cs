@@ -16,7 +16,7 @@ namespace ThrottleLibrary.Algoritmos
         double x = 0;
         public bool stopped = false;
         double timediffactor = 1;
-        bool flag = true;
+        bool logFirstStep = true;
 
         public KineticBasic() 
         {
@@ -34,9 +34,9 @@ namespace ThrottleLibrary.Algoritmos
             // This is NaN when speed is 0, since it divides 0 by 0.
             double sign = System.Math.Abs(speed) / speed;
 
-            if (flag)
+            if (logFirstStep)
             {
-                flag = !flag;
+                logFirstStep = !logFirstStep;
                 System.Diagnostics.Debug.WriteLine("" + speed + "" + sign * deceleration * timeDiff);
             }
 
