@@ -228,7 +228,7 @@ public class ThrowMouseEvent
 
             // With conf "\Setup" and xmlname "config", the files read are "\Setup\vars.xml" and
             // "\Setup\config.xml".
-            string n = conf+"\\vars.xml";
+            string varspath = conf+"\\vars.xml";
             configpath = conf;
             conf = conf + "\\"+xmlname+".xml";
            
@@ -248,7 +248,7 @@ public class ThrowMouseEvent
             // passed on.
             try
             {
-                docvars.Load(n);
+                docvars.Load(varspath);
             }
             catch(Exception e)
             {

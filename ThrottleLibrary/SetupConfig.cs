@@ -36,7 +36,7 @@ namespace ThrottleLibrary
             type_multiplemailchooser=12,
         }
 
-        private string var;
+        private string varspath;
 
         Config config;
 
@@ -414,7 +414,7 @@ namespace ThrottleLibrary
             DialogResult = DialogResult.Cancel;
 
             string path = conf;
-            var = conf + "\\vars.xml";
+            varspath = conf + "\\vars.xml";
             conf = conf + "\\" + xmlName;
 
             InitializeComponent();
@@ -423,14 +423,14 @@ namespace ThrottleLibrary
             // and the Config build are guarded.
             doc.Load(conf);
 
-            XmlDocument doc2 = new XmlDocument();
+            XmlDocument docvars = new XmlDocument();
             bool notloaded=false;
             config = null;
-            // Without a vars.xml, doc2 stays empty and Config gets no saved values.
-            if (File.Exists(var))
+            // Without a vars.xml, docvars stays empty and Config gets no saved values.
+            if (File.Exists(varspath))
                 try
                 {
-                    doc2.Load(var);
+                    docvars.Load(varspath);
                 }
                 catch (Exception)
                 {
@@ -441,7 +441,7 @@ namespace ThrottleLibrary
 
             try
             {
-                config = new Config(doc.GetElementsByTagName("configuration")[0], doc2, path);
+                config = new Config(doc.GetElementsByTagName("configuration")[0], docvars, path);
             }
             catch (Exception)
             {
@@ -525,12 +525,12 @@ namespace ThrottleLibrary
         {
             try
             {
-                XmlDocument doc1 = new XmlDocument();
-                XmlNode docNode = doc1.CreateXmlDeclaration("1.0", "utf-8", null);
-                doc1.AppendChild(docNode);
+                XmlDocument docvars = new XmlDocument();
+                XmlNode docNode = docvars.CreateXmlDeclaration("1.0", "utf-8", null);
+                docvars.AppendChild(docNode);
 
-                doc1.AppendChild(doc1.CreateElement("root"));
-                XmlElement elementroot = doc1.DocumentElement;
+                docvars.AppendChild(docvars.CreateElement("root"));
+                XmlElement elementroot = docvars.DocumentElement;
 
 
                 XmlElement element;
@@ -538,10 +538,10 @@ namespace ThrottleLibrary
                 // each save.
                 foreach (Config.Variable v in config.variables)
                 {
-                    element = v.GetXML(doc1);
+                    element = v.GetXML(docvars);
                     elementroot.AppendChild(element);
                 }
-                doc1.Save(var);
+                docvars.Save(varspath);
 
                 DialogResult = DialogResult.OK;
                 Close();
