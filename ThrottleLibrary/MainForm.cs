@@ -284,17 +284,17 @@ public class ThrowMouseEvent
             tw = new ThrottleWindow(this, doc.DocumentElement, config, 1,pluginspool);
 
             //try launch other bg image
-            Object o = RegHelper.readKey("HKEY_LOCAL_MACHINE\\Software\\ThrottleLauncher\\MainAppBackground");
+            Object bgpath = RegHelper.readKey("HKEY_LOCAL_MACHINE\\Software\\ThrottleLauncher\\MainAppBackground");
             // The registry value, when present and non-empty, is a path to an image that replaces
             // the theme's background.
-            if (o == null || (o.ToString().Length <= 0))
+            if (bgpath == null || (bgpath.ToString().Length <= 0))
             {
                 //nop nothing
             }
             else
             {
-                Image imgd = GetSkin().backgroundImage;
-                Brush imgb = GetSkin().background;
+                Image oldImage = GetSkin().backgroundImage;
+                Brush oldBrush = GetSkin().background;
 
                 try
                 {
@@ -302,10 +302,10 @@ public class ThrowMouseEvent
                     // brush is made from it.
                     // If the file cannot be loaded, the error is logged and the theme's own
                     // background stays.
-                    GetSkin().backgroundImage = new Bitmap(System.IO.Path.GetFullPath(o.ToString()));
+                    GetSkin().backgroundImage = new Bitmap(System.IO.Path.GetFullPath(bgpath.ToString()));
                     //dispose last;
-                    imgb.Dispose();
-                    imgd.Dispose();
+                    oldBrush.Dispose();
+                    oldImage.Dispose();
                 }
                 catch (Exception ex)
                 {
