@@ -154,11 +154,11 @@ namespace ThrottleLibrary
                             subi = 0;
                             foreach (string s in cats)
                             {
-                                TLLabel tlai3 = new TLLabel();
-                                tlai3.PaddingX = (int)(10 / Scale);
-                                tlai3.PaddingY = (int)(10 / Scale);
-                                tlai3.Text = s;
-                                tlc.Add(tlai3);
+                                TLLabel entry = new TLLabel();
+                                entry.PaddingX = (int)(10 / Scale);
+                                entry.PaddingY = (int)(10 / Scale);
+                                entry.Text = s;
+                                tlc.Add(entry);
                                 // A separator goes between entries only, so the last category is
                                 // not followed by one.
                                 if ((++subi)!=cats.Count)
@@ -185,11 +185,11 @@ namespace ThrottleLibrary
                                 subi = 0;
                                 foreach (string s in ss.Split(','))
                                 {
-                                    TLLabel tlai3 = new TLLabel();
-                                    tlai3.PaddingX = (int)(10 / Scale);
-                                    tlai3.PaddingY = (int)(10 / Scale);
-                                    tlai3.Text = s;
-                                    tlc.Add(tlai3);
+                                    TLLabel entry = new TLLabel();
+                                    entry.PaddingX = (int)(10 / Scale);
+                                    entry.PaddingY = (int)(10 / Scale);
+                                    entry.Text = s;
+                                    tlc.Add(entry);
                                     // The list is split again on every pass only to count entries;
                                     // the separator is skipped after the last one.
                                     if ((++subi)!=ss.Split(',').Length)
@@ -222,11 +222,11 @@ namespace ThrottleLibrary
                                 subi = 0;
                                 foreach (Account msg in session.EmailAccounts)
                                 {
-                                    TLLabel tlai3 = new TLLabel();
-                                    tlai3.PaddingX = (int)(10 / Scale);
-                                    tlai3.PaddingY = (int)(10 / Scale);
-                                    tlai3.Text = msg.Name;
-                                    tlc.Add(tlai3);
+                                    TLLabel entry = new TLLabel();
+                                    entry.PaddingX = (int)(10 / Scale);
+                                    entry.PaddingY = (int)(10 / Scale);
+                                    entry.Text = msg.Name;
+                                    tlc.Add(entry);
                                     if ((++subi) != session.EmailAccounts.Count)
                                     {
                                         tlc.Add(new TLSeparator());
@@ -243,12 +243,12 @@ namespace ThrottleLibrary
                         case ElementTypes.type_multiplemailchooser:
                             tlvp = new TLVerticalPanel();
                             tlvp.Add(new TLLabel());
-                            TLAdvancedInput tlai2 = new TLAdvancedInput();
-                            tlai2.Clicked += new MouseEventHandler(tlai_Clicked);
-                            tlvp.Add(tlai2);
+                            TLAdvancedInput listInput = new TLAdvancedInput();
+                            listInput.Clicked += new MouseEventHandler(tlai_Clicked);
+                            tlvp.Add(listInput);
                             // This value is set again after the switch from the same variable, so
                             // both assignments end up equal.
-                            tlai2.Value = v.value;
+                            listInput.Value = v.value;
 
                             ss = "";
                             try
@@ -267,7 +267,7 @@ namespace ThrottleLibrary
                             // The tag holds the allowed names as a comma list without the leading
                             // comma, e.g. ",Work,Home" becomes "Work,Home"; no accounts gives an
                             // empty tag.
-                            tlai2.Tag = ss.Length > 0 ? ss.Substring(1) : "";
+                            listInput.Tag = ss.Length > 0 ? ss.Substring(1) : "";
 
                             tlai = tlvp;
                             break;
@@ -281,9 +281,9 @@ namespace ThrottleLibrary
                             // Max 10; a missing bound throws and the outer catch drops this
                             // variable.
                             ss = v.type.Substring("decimal(".Length, v.type.Length - "decimal(".Length - 1);
-                            string[] ctrs = ss.Split(',');
-                            tln.Min = float.Parse(ctrs[0], _NumberFormatInfo);
-                            tln.Max = float.Parse(ctrs[1], _NumberFormatInfo);
+                            string[] bounds = ss.Split(',');
+                            tln.Min = float.Parse(bounds[0], _NumberFormatInfo);
+                            tln.Max = float.Parse(bounds[1], _NumberFormatInfo);
 
                             tlai = tlvp;
                             break;
@@ -297,9 +297,9 @@ namespace ThrottleLibrary
                             // Expects "integer(min,max)"; the bounds are parsed with the device
                             // culture, unlike the decimal ones.
                             ss = v.type.Substring("integer(".Length, v.type.Length - "integer(".Length - 1);
-                            ctrs = ss.Split(',');
-                            tln.Min = int.Parse(ctrs[0]);
-                            tln.Max = int.Parse(ctrs[1]);
+                            bounds = ss.Split(',');
+                            tln.Min = int.Parse(bounds[0]);
+                            tln.Max = int.Parse(bounds[1]);
 
                             tlai = tlvp;
                             break;
@@ -310,9 +310,9 @@ namespace ThrottleLibrary
                         case ElementTypes.type_todayplugin:
                             tlvp = new TLVerticalPanel();
                             tlvp.Add(new TLLabel());
-                            tlai2 = new TLAdvancedInput();
-                            tlai2.Clicked += new MouseEventHandler(tlai_Clicked);
-                            tlvp.Add(tlai2);
+                            listInput = new TLAdvancedInput();
+                            listInput.Clicked += new MouseEventHandler(tlai_Clicked);
+                            tlvp.Add(listInput);
 
                             ss = "";
                             foreach (string s in RegHelper.getTodayPlugins())
@@ -321,16 +321,16 @@ namespace ThrottleLibrary
                                 // is offered in the list.
                                 ss += "," + s.Substring(5);
                             }
-                            tlai2.Tag = ss.Length > 0 ? ss.Substring(1) : ss;
+                            listInput.Tag = ss.Length > 0 ? ss.Substring(1) : ss;
 
                             tlai = tlvp;
                             break;
                         case ElementTypes.type_orderlist:
                             tlvp = new TLVerticalPanel();
                             tlvp.Add(new TLLabel());
-                            tlai2 = new TLAdvancedInput();
-                            tlai2.Clicked += new MouseEventHandler(tlai_Clicked);
-                            tlvp.Add(tlai2);
+                            listInput = new TLAdvancedInput();
+                            listInput.Clicked += new MouseEventHandler(tlai_Clicked);
+                            tlvp.Add(listInput);
 
                             string ss2 = v.type.Substring("orderlist(".Length, v.type.Length - "orderlist(".Length - 1);
                             ss = "";
@@ -338,7 +338,7 @@ namespace ThrottleLibrary
                             {
                                 ss += "," + s;
                             }
-                            tlai2.Tag = ss.Length > 0 ? ss.Substring(1) : ss;
+                            listInput.Tag = ss.Length > 0 ? ss.Substring(1) : ss;
 
                             tlai = tlvp;
                             break;
