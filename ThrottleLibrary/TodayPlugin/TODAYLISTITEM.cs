@@ -16,17 +16,17 @@ namespace ThrottleLibrary.TodayPlugin
         /// layout.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Size = 64)]
-		public struct d {
+		public struct NameBuffer {
 			public char FixedElementField;
 		}
         /// <summary>
         /// A 520-byte block, so 260 wide characters for the DLL path.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Size = 520)]
-		public struct f {
+		public struct PathBuffer {
 			public char FixedElementField;
 		}
-		public d szName;
+		public NameBuffer szName;
 		public int tlit;
 		public uint dwOrder;
 		public uint cyp;
@@ -38,7 +38,7 @@ namespace ThrottleLibrary.TodayPlugin
         
 		public bool fOptions;
 		public uint grfFlags;
-		public f szDLLPath;
+		public PathBuffer szDLLPath;
 		public IntPtr hinstDLL;
 		public IntPtr hwndCustom;
 		public bool fSizeOnDraw;
