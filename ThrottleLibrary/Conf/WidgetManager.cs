@@ -271,10 +271,10 @@ namespace ThrottleLibrary.Conf {
 			for(int j=0; j<folders.Length; j++) {
 				string folder=folders[j];
 				
-				string img=folder+"\\preview.jpg";
+				string previewPath=folder+"\\preview.jpg";
 				Image image=null;
-				if (File.Exists(img)) {
-					image=new Bitmap(img);
+				if (File.Exists(previewPath)) {
+					image=new Bitmap(previewPath);
 				}
 				string text=new FileInfo(folder).Name;
 				lista.Items.Add(new Lista.Item(text,image));
