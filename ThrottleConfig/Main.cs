@@ -301,14 +301,14 @@ namespace ThrottleConfig
 
         private void Edit_Click(object sender, System.EventArgs e)
         {
-            Config.Elements.Form1 f1;
-            f1 = new Config.Elements.Form1(getSelectedFullPath());
+            Config.Elements.LayoutEditor editor;
+            editor = new Config.Elements.LayoutEditor(getSelectedFullPath());
 
             // The warning is modal, so the editor opens only after it is dismissed.
             MessageBox.Show("This app will only generate 0.6 compatible setups. 0.7 new features may not be available.");
             // The editor gets this form as its opener.
-            f1.opener = this;
-            f1.Show();
+            editor.opener = this;
+            editor.Show();
         }
 
         private void PanelGeneral_GotFocus_1(object sender, System.EventArgs e)

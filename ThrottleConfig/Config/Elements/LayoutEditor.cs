@@ -9,7 +9,7 @@ namespace Config.Elements
     /// read from config.xml by Config.loadConfig. Elements can be moved up and down or deleted;
     /// Save writes the layout back to config.xml.
     /// </summary>
-    public class Form1 : System.Windows.Forms.Form
+    public class LayoutEditor : System.Windows.Forms.Form
     {
         /// <summary>
         /// The form that opened the editor; it comes back to the front when the editor closes.
@@ -26,7 +26,7 @@ namespace Config.Elements
         private System.Windows.Forms.MenuItem menuItem6;
         private System.Windows.Forms.TreeView Tree;
 
-        public Form1(string setup)
+        public LayoutEditor(string setup)
         {
             InitializeComponent();
             config = new Config(setup + "\\config.xml");
@@ -90,16 +90,16 @@ namespace Config.Elements
             this.Tree.HideSelection = false;
             this.Tree.Name = "Tree";
             // 
-            // Form1
+            // LayoutEditor
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.ClientSize = new System.Drawing.Size(240, 268);
             this.Controls.Add(this.Tree);
             this.Menu = this.mainMenu1;
-            this.Name = "Form1";
+            this.Name = "LayoutEditor";
             this.Text = "Setup editor";
-            this.Closed += new System.EventHandler(this.Form1_Closed);
+            this.Closed += new System.EventHandler(this.LayoutEditor_Closed);
             this.ResumeLayout(false);
         }
 
@@ -194,7 +194,7 @@ namespace Config.Elements
             Close();
         }
 
-        private void Form1_Closed(object sender, EventArgs e)
+        private void LayoutEditor_Closed(object sender, EventArgs e)
         {
             if (opener != null)
                 opener.Activate();
