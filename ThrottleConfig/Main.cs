@@ -199,7 +199,7 @@ namespace ThrottleConfig
             this.ValHeight.Size = new System.Drawing.Size(127, 20);
             this.ValHeight.TabIndex = 42;
             this.ValHeight.Value = 3;
-            this.ValHeight.ValueChanged += new System.EventHandler(this.TxtWidth_ValueChanged_1);
+            this.ValHeight.ValueChanged += new System.EventHandler(this.ValHeight_ValueChanged);
             // 
             // copy
             // 
@@ -340,7 +340,7 @@ namespace ThrottleConfig
                 string fullPath = o.ToString();
 
                 // Only the last path segment is shown and later saved back; getMainSetupFullPath
-                // and getTodaynSetupFullPath rebuild the full path from it under the setups
+                // and getTodaySetupFullPath rebuild the full path from it under the setups
                 // folder.
                 FileInfo fi = new FileInfo(fullPath);
                 string name = fi.Name;
@@ -374,11 +374,11 @@ namespace ThrottleConfig
             string basePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
             basePath = basePath + "\\setups";
             Setups.Items.Clear();
-            DirectoryInfo zipPath = new DirectoryInfo(basePath);
+            DirectoryInfo setupsDir = new DirectoryInfo(basePath);
 
-            if (zipPath != null)
+            if (setupsDir != null)
             {
-                FileSystemInfo[] fileSystemInfo = zipPath.GetFileSystemInfos();
+                FileSystemInfo[] fileSystemInfo = setupsDir.GetFileSystemInfos();
                 foreach (FileSystemInfo fileSysInfo in fileSystemInfo)
                 {
                     // Only entries without an extension are listed, so folders show up as setups
@@ -436,7 +436,7 @@ namespace ThrottleConfig
             return basePath;
         }
 
-        private string getTodaynSetupFullPath()
+        private string getTodaySetupFullPath()
         {
             string basePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
             basePath = basePath + "\\setups\\";
@@ -468,7 +468,7 @@ namespace ThrottleConfig
 
         }
 
-        private void TxtWidth_ValueChanged_1(object sender, System.EventArgs e)
+        private void ValHeight_ValueChanged(object sender, System.EventArgs e)
         {
             // Keeps the number label in step with the trackbar, including when Main_Load sets its
             // value.
@@ -535,7 +535,7 @@ namespace ThrottleConfig
             // The height is stored as a string, matching the int.Parse done on load.
             RegHelper.setKey("HKEY_LOCAL_MACHINE\\Software\\ThrottleLauncher\\TodayHeight", "" + ValHeight.Value);
             RegHelper.setKey("HKEY_LOCAL_MACHINE\\Software\\ThrottleLauncher\\MainAppSetup", getMainSetupFullPath());
-            RegHelper.setKey("HKEY_LOCAL_MACHINE\\Software\\ThrottleLauncher\\TodayPluginSetup", getTodaynSetupFullPath());
+            RegHelper.setKey("HKEY_LOCAL_MACHINE\\Software\\ThrottleLauncher\\TodayPluginSetup", getTodaySetupFullPath());
         }
 
 
