@@ -77,7 +77,7 @@ namespace ThrottleConfig
 		private Label label5;
         private TextBox IDDispositivo;
         private Popup popup;
-        private bool updateingflag;
+        private bool updating;
 #pragma warning restore 649
         #endregion
         
@@ -454,7 +454,7 @@ namespace ThrottleConfig
             // menuItem3
             // 
             this.menuItem3.Text = "Import from Startmenu";
-            this.menuItem3.Click += new System.EventHandler(this.menuItem3_Click_1);
+            this.menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
             // 
             // DeleteApp
             // 
@@ -464,7 +464,7 @@ namespace ThrottleConfig
             // EditMI
             // 
             this.EditMI.Text = "Edit";
-            this.EditMI.Click += new System.EventHandler(this.menuItem3_Click);
+            this.EditMI.Click += new System.EventHandler(this.EditMI_Click);
             // 
             // New
             // 
@@ -682,7 +682,7 @@ namespace ThrottleConfig
             TreeNode parent = null;
             Categories.Nodes.Clear();
             TreeNode cat = null;
-            int site = 0;
+            int slash = 0;
             // Keys are sorted so "Games" comes just before "Games/Cards". Each subcategory then
             // finds its top-level node in parent, because parent is the last top node made.
             ArrayList keys = new ArrayList(AppDB.GetInstance().categories.Keys);
@@ -693,15 +693,15 @@ namespace ThrottleConfig
                 try
                 {
                     // Only the first slash splits a key, so "A/B/C" becomes child "B/C" under "A".
-                    site = key.IndexOf("/");
-                    if (site > 0)
+                    slash = key.IndexOf("/");
+                    if (slash > 0)
                     {
                         // A new top node is made only when the prefix differs from the previous
                         // key's. A prefix seen earlier but not directly before gets a second node.
-                        if (parent == null || parent.Text != key.Substring(0, site))
+                        if (parent == null || parent.Text != key.Substring(0, slash))
                         {
-                            parent = Categories.Nodes.Add(key.Substring(0, site));
-                            parent.Tag = key.Substring(0, site);
+                            parent = Categories.Nodes.Add(key.Substring(0, slash));
+                            parent.Tag = key.Substring(0, slash);
                         }
                         // Subcategories go before the first app node, so under a top category the
                         // subcategories are listed above its apps.
@@ -712,9 +712,9 @@ namespace ThrottleConfig
                                 break;
                             position++;
                         }
-                        cat = new TreeNode(key.Substring(site + 1));
+                        cat = new TreeNode(key.Substring(slash + 1));
                         parent.Nodes.Insert(position, cat);
-                        cat.Tag = key.Substring(site + 1);
+                        cat.Tag = key.Substring(slash + 1);
                         ArrayList apps = new ArrayList(((Category)AppDB.GetInstance().categories[key]).apps.Values);
                         apps.Sort();
                         foreach (object appo in apps)
@@ -899,7 +899,7 @@ namespace ThrottleConfig
 			dciHide.Checked = true;
 		}
 
-		private void menuItem3_Click(object sender, System.EventArgs e)
+		private void EditMI_Click(object sender, System.EventArgs e)
 		{
 			// Edit applies only to app nodes, and category nodes or no selection are ignored.
 			if (Categories.SelectedNode == null || !(Categories.SelectedNode.Tag is App))
@@ -1050,12 +1050,12 @@ namespace ThrottleConfig
 			bckgrOverride.Text = dialog.FileName;
 		}
 
-		private void menuItem3_Click_1(object sender, System.EventArgs e)
+		private void menuItem3_Click(object sender, System.EventArgs e)
 		{
             AppDB.GetInstance().ImportFromSM();
-			updateingflag = true;
+			updating = true;
 			LoadCategories();
-			updateingflag = false;
+			updating = false;
 		}
 
 		private void TodayPlugin_Click(object sender, System.EventArgs e)
@@ -1118,9 +1118,9 @@ namespace ThrottleConfig
                 this.CategorieIcons.ImageSize = s;
                 LoadCategories();
 
-                object key = RegHelper.readKey(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher\MainAppBackground");
-                if (key != null)
-                    bckgrOverride.Text = key.ToString();
+                object background = RegHelper.readKey(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher\MainAppBackground");
+                if (background != null)
+                    bckgrOverride.Text = background.ToString();
                 object val = RegHelper.readKey(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher\HideBottom");
                 bool dciValue = false;
                 if (val != null)
@@ -1141,12 +1141,12 @@ namespace ThrottleConfig
                 RegHelper.readKey(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Today\Items\ThrottleToday\type").ToString().Equals("5");
 
                 OutsideScroll.Checked = RegHelper.readKey(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Today\Items\ThrottleToday\type").ToString().Equals("5");
-                string toda2 = RegHelper.readKey(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher\TodayHeight").ToString();
+                string storedHeight = RegHelper.readKey(@"HKEY_LOCAL_MACHINE\Software\ThrottleLauncher\TodayHeight").ToString();
 
                 // An empty stored height falls back to 100.
-                if (toda2 != "")
+                if (storedHeight != "")
                 {
-                    ValHeight.Value = int.Parse(toda2);
+                    ValHeight.Value = int.Parse(storedHeight);
                 }
                 else
                     ValHeight.Value = 100;
