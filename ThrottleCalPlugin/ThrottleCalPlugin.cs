@@ -148,11 +148,10 @@ namespace ThrottleCalPlugin {
         private DateTime CalendarForDate(Graphics g, DateTime currentDate) {
             DateTime ret;
             /* separate sizes */
-            int realh = this.Width - 2 * marginx;
-            // realh holds a width and realw holds a height, as the names are swapped.
-            int realw = this.Height - 2 * marginy - extratop;
-            float wi = realh / 7;
-            float hi = realw / 6;
+            int realw = this.Width - 2 * marginx;
+            int realh = this.Height - 2 * marginy - extratop;
+            float wi = realw / 7;
+            float hi = realh / 6;
 
             string[] names = DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames;
             StringFormat sf = new StringFormat(StringFormatFlags.NoClip);
@@ -191,11 +190,11 @@ namespace ThrottleCalPlugin {
             for (int i = 1; i < 7; i++) {
                 int w = (int)(marginx + i * wi);
                 using (Pen pen = new Pen(Color.White))
-                    g.DrawLine(pen, w, marginy + extratop, w, realw + marginy + extratop);
+                    g.DrawLine(pen, w, marginy + extratop, w, realh + marginy + extratop);
             }
             /* draw horizontal separator */
             using (Pen pen = new Pen(Color.White))
-                g.DrawLine(pen, marginx, (int)(marginy + hi + extratop), realh + marginx, (int)(marginy + hi + extratop));
+                g.DrawLine(pen, marginx, (int)(marginy + hi + extratop), realw + marginx, (int)(marginy + hi + extratop));
             /* write the days */
             DateTime date = new DateTime(currentDate.Year, currentDate.Month, 1, 0, 0, 0);
             int l = 0;
