@@ -288,8 +288,7 @@ namespace ThrottleCalPlugin {
             // The filter keeps only appointments that start and end inside the range, written as
             // short date strings.
             filter = "[Start] >= \"" + start + "\"" + " AND [End] <= \"" + end + "\"";
-            AppointmentCollection app = GetOL().Appointments.Items.Restrict(filter);
-            return app;
+            return GetOL().Appointments.Items.Restrict(filter);
         }
 
         protected override void Dispose(bool disposing) {

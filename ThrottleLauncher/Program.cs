@@ -38,7 +38,7 @@ namespace ThrottleLauncher
              
 
                  // The registry holds the setup folder that contains the theme files.
-                 setup = (String)RegHelper.readKey("HKEY_LOCAL_MACHINE\\Software\\ThrottleLauncher\\MainAppSetup").ToString();
+                 setup = RegHelper.readKey("HKEY_LOCAL_MACHINE\\Software\\ThrottleLauncher\\MainAppSetup").ToString();
             
 
                 String configtoOpen = "config";
@@ -47,7 +47,7 @@ namespace ThrottleLauncher
                 // "config".
                 if (args.Length > 0)
                 {
-                    configtoOpen = (String)args[0]; // nombre de la config que queremos abrir
+                    configtoOpen = args[0]; // nombre de la config que queremos abrir
                 }
 
                 Application.Run(new MainForm(setup, configtoOpen));
