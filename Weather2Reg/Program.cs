@@ -219,9 +219,9 @@ namespace Weather2Reg
                     {
                         XmlNode xnCurrent = doc.DocumentElement.GetElementsByTagName("current_conditions")[0];
                         Conditions conditionList = new Conditions(xnCurrent);
-                        foreach (string c1 in regcurrent.Keys)
+                        foreach (string element in regcurrent.Keys)
                         {
-                            regWeather.SetValue(regcurrent[c1], conditionList.GetValue(c1));
+                            regWeather.SetValue(regcurrent[element], conditionList.GetValue(element));
                         }
 
                     }
@@ -235,18 +235,18 @@ namespace Weather2Reg
                     {
                         XmlNode xnCurrent = doc.DocumentElement.GetElementsByTagName("forecast_information")[0];
                         Conditions conditionList = new Conditions(xnCurrent);
-                        foreach (string c1 in sclCorresp.Keys)
+                        foreach (string element in sclCorresp.Keys)
                         {
-                            if (c1 == "current_date_time")
+                            if (element == "current_date_time")
                             {
 
                                 // Stores the local time of this run in the requested format, not
                                 // the time given in the feed.
-                                regWeather.SetValue(sclCorresp[c1], DateTime.Now.ToString(timeformat));
+                                regWeather.SetValue(sclCorresp[element], DateTime.Now.ToString(timeformat));
                             }
                             else
                             {
-                                regWeather.SetValue(sclCorresp[c1], conditionList.GetValue(c1));
+                                regWeather.SetValue(sclCorresp[element], conditionList.GetValue(element));
 
                             }
                         }
@@ -264,20 +264,20 @@ namespace Weather2Reg
                         XmlNodeList xnl = doc.DocumentElement.GetElementsByTagName("forecast_conditions");
                         // Forecast subkeys are numbered from 1 in document order: forecast1,
                         // forecast2 and so on.
-                        int def = 1;
+                        int forecastNumber = 1;
 
 
                         foreach (XmlNode xnCurrent in xnl)
                         {
                             Conditions conditionList = new Conditions(xnCurrent);
-                            RegistryKey regWeather2 = regWeather.CreateSubKey("forecast" + def);
+                            RegistryKey regForecast = regWeather.CreateSubKey("forecast" + forecastNumber);
 
-                            foreach (string c1 in regextremos.Keys)
+                            foreach (string element in regextremos.Keys)
                             {
 
-                                string valor = conditionList.GetValue(c1);
+                                string valor = conditionList.GetValue(element);
 
-                                if (c1 == "high" || c1 == "low")
+                                if (element == "high" || element == "low")
                                 {
                                     // Forecast highs and lows come in the feed's own unit system
                                     // and are converted only when it differs from the requested
@@ -294,12 +294,12 @@ namespace Weather2Reg
                                     }
                                 }
 
-                                regWeather2.SetValue(regextremos[c1], valor);
+                                regForecast.SetValue(regextremos[element], valor);
 
                             }
-                            regWeather2.Close();
+                            regForecast.Close();
 
-                            def++;
+                            forecastNumber++;
 
                         }
                     }
