@@ -25,9 +25,9 @@ namespace ThrottleLibrary.Componentes.Events
 
             if (res == System.Windows.Forms.DialogResult.Yes)
             {
-                int temp = 0;
+                int bytesReturned = 0;
                 int IOCTL_HAL_REBOOT = CTL_CODE(0x101, 0x0F, 0, 0);
-                return KernelIoControl(IOCTL_HAL_REBOOT, IntPtr.Zero, 0, IntPtr.Zero, 0, ref temp);
+                return KernelIoControl(IOCTL_HAL_REBOOT, IntPtr.Zero, 0, IntPtr.Zero, 0, ref bytesReturned);
             }
             else
             {
