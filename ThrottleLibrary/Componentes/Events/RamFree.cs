@@ -100,7 +100,7 @@ namespace ThrottleLibrary.Componentes.Events
             // gives 21 buffers; an out-of-memory failure here is swallowed by the caller.
             for (int i = 0; i <= (memoryfirst.AvailablePhysical / 1000000); i++)
             {
-                bytelist.Add(new MyClass());
+                bytelist.Add(new MemoryChunk());
             }
             MemoryStatus memorysecond = GetMemoryStatus();
             Application.DoEvents();
@@ -116,8 +116,8 @@ namespace ThrottleLibrary.Componentes.Events
 
     }
 
-    class MyClass
+    class MemoryChunk
     {
-        private byte[] mybyte = new byte[1000000];
+        private byte[] bytes = new byte[1000000];
     }
 }
