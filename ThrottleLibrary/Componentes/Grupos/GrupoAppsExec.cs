@@ -176,7 +176,7 @@ namespace ThrottleLibrary.Componentes.Grupos {
 		}
 
         public void DeteccionDeCambios() {
-            bool flag = true;
+            bool unchanged = true;
             Window[] runningwindows = WindowHelper.GetRunningAppsWindows(skip, ThrottleWindow.Instance.GetHandle());
             // Equal counts alone are not enough, so handles are compared as well; any handle that
             // is no longer running forces a reload.
@@ -198,14 +198,14 @@ namespace ThrottleLibrary.Componentes.Grupos {
                 
                 if (windowhandles.Count != 0)
                 {
-                    flag = false;
+                    unchanged = false;
                 }
             }
             else
             {
-                flag = false;
+                unchanged = false;
             }
-            if (!flag)
+            if (!unchanged)
             {
                 Debug.WriteLine("Running Aplications changed!");
 				// Reload is skipped when no parent container has been attached.
