@@ -167,8 +167,8 @@ namespace ThrottleLibrary.Componentes.Grupos {
 			// Only nodes that pass the flow statements for the current configuration become
 			// components.
 			List<XmlNode> nodes = FlowStatements.Filter(f.ChildNodes, Config.Current);
-			List<IGrupo> temp;
-			return Tools.GetComponents(nodes, tw, out temp);			
+			List<IGrupo> groups;
+			return Tools.GetComponents(nodes, tw, out groups);			
 		}
 
         public List<AbsComponente> getComponentes() {
