@@ -51,8 +51,7 @@ namespace ThrottleLibrary.Componentes.Model
             {
                 // Finds the first non-widget after comp, or Count. For [W0, comp, W2, C3] the scan
                 // stops at 3.
-                int index = 0;
-                index = Componentes.IndexOf(comp);
+                int index = Componentes.IndexOf(comp);
                 while (index < Componentes.Count && Componentes[index] is Widget)
                 {
                     index++;
@@ -129,12 +128,7 @@ namespace ThrottleLibrary.Componentes.Model
         public Rectangle GetAbsoluteBounds(AbsComponente ic)
         {
             Point absloc = GetAbsolutePosition(ic);
-            int y = absloc.Y;
-            int x = absloc.X;
-            int w = ic.Width;
-            int h = ic.Height;
-            Rectangle r = new Rectangle(x, y, w, h);
-            return r;
+            return new Rectangle(absloc.X, absloc.Y, ic.Width, ic.Height);
         }
 
         /// <summary>
