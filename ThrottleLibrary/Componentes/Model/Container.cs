@@ -251,17 +251,17 @@ namespace ThrottleLibrary.Componentes.Model
         public override void freeResources()
         {
             base.freeResources();
-            foreach (AbsComponente widget in Componentes)
+            foreach (AbsComponente comp in Componentes)
             {
-                widget.freeResources();
+                comp.freeResources();
             }
         }
 
         public override void loadResources()
         {
-            foreach (AbsComponente widget in Componentes)
+            foreach (AbsComponente comp in Componentes)
             {
-                widget.loadResources();
+                comp.loadResources();
             }
             base.loadResources();
         }
