@@ -388,8 +388,8 @@ namespace ThrottleLibrary.Componentes.Model
                             if (parts.Length == 2)
                             {
                                 int valueWidth = int.Parse(parts[0]);
-                                int valueHeigth = int.Parse(parts[1]);
-                                rect1 = new Rectangle(rect1.X - valueWidth, rect1.Y - valueHeigth, rect1.Width + valueWidth, rect1.Height + valueHeigth);
+                                int valueHeight = int.Parse(parts[1]);
+                                rect1 = new Rectangle(rect1.X - valueWidth, rect1.Y - valueHeight, rect1.Width + valueWidth, rect1.Height + valueHeight);
                             }
                             if (parts.Length == 4)
                             {
