@@ -422,8 +422,7 @@ namespace ThrottleLibrary.Componentes.Model
                         obj.SetProperty(parts[1], (!bool.Parse(obj.GetProperty(parts[1]).ToString())).ToString());
                         break;
                     case ACTIONS.BringToFront:
-                        RootObject obj2 = FindObject(objectname);
-                        obj2.BringToFront();
+                        FindObject(objectname).BringToFront();
                         break;
                 }
             } catch (Exception e)
