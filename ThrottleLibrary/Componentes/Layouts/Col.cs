@@ -13,7 +13,7 @@ namespace ThrottleLibrary.Componentes.Layouts
     {
         /// <summary>
         /// ci.cols is the number of Columna entries. A value of -1 turns off wrapping and page
-        /// breaks, but the loop that builds rows then creates none.
+        /// breaks, but the loop that builds the columns then creates none.
         /// </summary>
         public static void LocateRowLayoutComponents(Model.Container container, CarruselInfo ci)
         {
@@ -24,14 +24,14 @@ namespace ThrottleLibrary.Componentes.Layouts
             int nel = 0;
             int containerheight = 0;
             int i = 0;
-            List<Row.Columna> rows = new List<Row.Columna>(Math.Max(ci.cols, 0));
+            List<Row.Columna> columns = new List<Row.Columna>(Math.Max(ci.cols, 0));
             for (int k = 0; k < ci.cols; k++)
             {
                 Row.Columna r = new Row.Columna(ci.marginY);
                 r.TopMargin = ci.topmargin;
                 r.Alignment = ci.colalignment;
                 r.MinWidth = ci.mincolwidth;
-                rows.Add(r);
+                columns.Add(r);
             }
             try
             {
@@ -45,7 +45,7 @@ namespace ThrottleLibrary.Componentes.Layouts
                         {
                             // Setting nel to cols makes the modulo check below true, which wraps
                             // at once. The comment means the column will never be complete.
-                            rows[yindex].PageBreak = true;
+                            columns[yindex].PageBreak = true;
                             nel = ci.cols; //nunca estará completa
                         }
                     }
@@ -56,14 +56,14 @@ namespace ThrottleLibrary.Componentes.Layouts
                         {
                             // A separator spans every column and is placed below the current
                             // height of the first one.
-                            int currenttop = rows[0].GetHeight() + ci.marginY;
+                            int currenttop = columns[0].GetHeight() + ci.marginY;
                             // Steps back so the separator lands in the previous slot when a wrap
                             // has just happened.
                             if (xindex == 0) { yindex--; }
                             separators.Add((Separator)a);
                             ((Separator)a).Direction = Util.LinearLayoutDirection.WIDGET;
                             ((Separator)a).Width = 0;
-                            foreach (Row.Columna c in rows)
+                            foreach (Row.Columna c in columns)
                             {
                                 c.Add(a);
                                 c.height = currenttop + a.Height;
@@ -76,7 +76,7 @@ namespace ThrottleLibrary.Componentes.Layouts
                     {
                         a.setPos(xindex, yindex);
 
-                        rows[yindex].Add(a);
+                        columns[yindex].Add(a);
                         yindex++;
                         nel++;
                         
@@ -95,10 +95,10 @@ namespace ThrottleLibrary.Componentes.Layouts
 
                 }//foreach
                 // The container height comes from the first Columna only.
-                i = Math.Max(i, rows[0].GetHeight() + ci.marginY);
+                i = Math.Max(i, columns[0].GetHeight() + ci.marginY);
                 //calculamos las posiciones de las celdas de la fila
                 int widthoffset = 0;
-                foreach (Row.Columna c in rows)
+                foreach (Row.Columna c in columns)
                 {
                     c.SetPosX(widthoffset);
                     widthoffset = widthoffset + c.GetWidth() + ci.marginX;
@@ -106,11 +106,11 @@ namespace ThrottleLibrary.Componentes.Layouts
                 if (container is Carrusel)
                 {
                     Carrusel existingCarousel = (Carrusel)container;
-                    existingCarousel.InnerWidth = rows.Count > 0? rows[rows.Count - 1].GetRight() + ci.marginX : 0;
+                    existingCarousel.InnerWidth = columns.Count > 0? columns[columns.Count - 1].GetRight() + ci.marginX : 0;
                 }
                 else
                 {
-                    container.Width = rows.Count > 0 ? rows[rows.Count - 1].GetRight() + ci.marginX : 0;
+                    container.Width = columns.Count > 0 ? columns[columns.Count - 1].GetRight() + ci.marginX : 0;
                 }
                 
 
@@ -130,7 +130,7 @@ namespace ThrottleLibrary.Componentes.Layouts
 
                 // Separators are stretched to the right edge of the last column, once all widths
                 // are known.
-                widthoffset = rows[ci.cols-1].GetRight()-1;
+                widthoffset = columns[ci.cols-1].GetRight()-1;
                 foreach (Separator c in separators)
                 {
                     c.X = 0;
