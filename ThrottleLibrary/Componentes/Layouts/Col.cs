@@ -19,8 +19,8 @@ namespace ThrottleLibrary.Componentes.Layouts
         {
          
             List<Separator> separators = new List<Separator>();
-            int xindex = 0;
-            int yindex = 0;
+            int rowindex = 0;
+            int colindex = 0;
             int nel = 0;
             int containerheight = 0;
             int i = 0;
@@ -45,7 +45,7 @@ namespace ThrottleLibrary.Componentes.Layouts
                         {
                             // Setting nel to cols makes the modulo check below true, which wraps
                             // at once. The comment means the column will never be complete.
-                            columns[yindex].PageBreak = true;
+                            columns[colindex].PageBreak = true;
                             nel = ci.cols; //nunca estará completa
                         }
                     }
@@ -59,7 +59,7 @@ namespace ThrottleLibrary.Componentes.Layouts
                             int currenttop = columns[0].GetHeight() + ci.marginY;
                             // Steps back so the separator lands in the previous slot when a wrap
                             // has just happened.
-                            if (xindex == 0) { yindex--; }
+                            if (rowindex == 0) { colindex--; }
                             separators.Add((Separator)a);
                             ((Separator)a).Direction = Util.LinearLayoutDirection.WIDGET;
                             ((Separator)a).Width = 0;
@@ -74,22 +74,22 @@ namespace ThrottleLibrary.Componentes.Layouts
                     }
                     else
                     {
-                        a.setPos(xindex, yindex);
+                        a.setPos(rowindex, colindex);
 
-                        columns[yindex].Add(a);
-                        yindex++;
+                        columns[colindex].Add(a);
+                        colindex++;
                         nel++;
                         
                     }//else
 
                     if (ci.cols != -1)
                     {
-                        // Every cols elements, xindex moves forward and yindex returns to the
+                        // Every cols elements, rowindex moves forward and colindex returns to the
                         // first Columna.
                         if (nel % ci.cols == 0)//si se completa una fila 
                         {
-                            xindex++;
-                            yindex = 0;
+                            rowindex++;
+                            colindex = 0;
                         }
                     }
 
