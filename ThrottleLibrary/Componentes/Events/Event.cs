@@ -35,7 +35,7 @@ namespace ThrottleLibrary.Componentes.Events
         EventWrapper ew;
         EventNames evt;
 
-        List<ThrottleLibrary.Util.Changeable> Changeable;
+        List<ThrottleLibrary.Util.Changeable> watched;
         ThrottleLibrary.Util.ListenerPool ListenerPool;
 
         /// <summary>
@@ -104,8 +104,8 @@ namespace ThrottleLibrary.Componentes.Events
                     // For GlobalChange the parameters list the watched values. Each value is
                     // registered with the pool, and each change runs the actions with no extra
                     // info.
-                    ThrottleLibrary.Util.StateHelper.ReplaceSpecial(param, out Changeable, lp);
-                    foreach(ThrottleLibrary.Util.Changeable change in Changeable){
+                    ThrottleLibrary.Util.StateHelper.ReplaceSpecial(param, out watched, lp);
+                    foreach(ThrottleLibrary.Util.Changeable change in watched){
                         change.RegisterUpdate(lp);
                         change.Changed += new ThrottleLibrary.Util.ThrottleChangedEventHandler(c_Changed);
                     }
@@ -134,9 +134,9 @@ namespace ThrottleLibrary.Componentes.Events
         /// </summary>
         public void Dispose()
         {
-            if (Changeable != null) {
+            if (watched != null) {
                 System.Diagnostics.Debug.WriteLine("Removing GlobalChange listener");
-                foreach(ThrottleLibrary.Util.Changeable change in Changeable){
+                foreach(ThrottleLibrary.Util.Changeable change in watched){
                     change.UnregisterUpdate(this.ListenerPool);
                     change.Changed -= new ThrottleLibrary.Util.ThrottleChangedEventHandler(c_Changed);
                 }
