@@ -1728,7 +1728,7 @@ namespace ThrottleLibrary.Componentes
 				// eases out and still ends.
 				int newstep = goal/2;
 				goal -= newstep;
-				int FramesPerSecond = (int)(1000/tw.config.fps);
+				int MsPerFrame = (int)(1000/tw.config.fps);
 				long previous;
 				previous = ThrottleLibrary.Util.PlatformAPIs.GetTickCount();
 				while(goal > 0 && !onewaitting)
@@ -1747,7 +1747,7 @@ namespace ThrottleLibrary.Componentes
 					Paint(tw.GetGraphics(),false,true);
                     // Each frame sleeps only for whatever is left of its 1000/fps budget after
                     // painting, so a slow paint is not slowed further.
-                    int SleepTime = FramesPerSecond - (int)(ThrottleLibrary.Util.PlatformAPIs.GetTickCount() - previous);
+                    int SleepTime = MsPerFrame - (int)(ThrottleLibrary.Util.PlatformAPIs.GetTickCount() - previous);
                     if (SleepTime > 0)
                     {
                         System.Threading.Thread.Sleep(SleepTime);
@@ -1991,7 +1991,7 @@ namespace ThrottleLibrary.Componentes
 			// page. From this point it no longer means the control width.
 			Width = Math.Abs(finalgoal-(XLoc-ScrollX));
 			double newstep = Math.Abs(Width - totalgoal) / 3.4;
-            int FramesPerSecond = (int)(1000/tw.config.fps);
+            int MsPerFrame = (int)(1000/tw.config.fps);
             long previous = ThrottleLibrary.Util.PlatformAPIs.GetTickCount();
             int SleepTime = 0;
             int i = totalgoal;
@@ -2015,7 +2015,7 @@ namespace ThrottleLibrary.Componentes
                 }
                 else
                 {
-                    SleepTime = FramesPerSecond - SleepTime;
+                    SleepTime = MsPerFrame - SleepTime;
                     if (SleepTime > 0)
                     {
                         System.Threading.Thread.Sleep(SleepTime);
