@@ -1871,10 +1871,10 @@ namespace ThrottleLibrary.Componentes
 			going = true;
 			FixScrolling();
 
-			// Distance from the current position to the target. totalgoal2 keeps the signed value,
+			// Distance from the current position to the target. signedgoal keeps the signed value,
 			// and totalgoal becomes its magnitude for the countdown.
 			int totalgoal = goal - GetPosition();
-			int totalgoal2 = totalgoal;
+			int signedgoal = totalgoal;
 			if(totalgoal != 0 && isVisible())
 			{
 				int sign = Math.Abs(totalgoal)/totalgoal;
@@ -1884,7 +1884,7 @@ namespace ThrottleLibrary.Componentes
                     int OtherGoal = Math.Abs(totalgoal - this.InnerWidth);
                     if (Math.Min(OtherGoal, totalgoal) == OtherGoal)
                     {
-                        totalgoal2 = sign * (totalgoal2 * sign - this.InnerWidth);
+                        signedgoal = sign * (signedgoal * sign - this.InnerWidth);
                         totalgoal = totalgoal - this.InnerWidth;
                         totalgoal = Math.Abs(totalgoal);
                         sign = -1 * sign;
@@ -1903,7 +1903,7 @@ namespace ThrottleLibrary.Componentes
 						newstep = 5;
 					}
 
-					SetScroll((totalgoal2*sign-totalgoal)*sign,ScrollY);
+					SetScroll((signedgoal*sign-totalgoal)*sign,ScrollY);
 					Paint(tw.GetGraphics(),false,true);
                     Application.DoEvents();
                     Thread.Sleep(10);
@@ -1916,9 +1916,9 @@ namespace ThrottleLibrary.Componentes
 				return;
 			}
 
-			if(isVisible() && totalgoal2 != 0)
+			if(isVisible() && signedgoal != 0)
 			{
-				SetScroll(totalgoal2,ScrollY);
+				SetScroll(signedgoal,ScrollY);
 				FixScrolling();
 				Paint(tw.GetGraphics(),false,true);
 				// The first paint uses the back buffer without the background; the second repaints
