@@ -707,12 +707,12 @@ namespace ThrottleLibrary.Componentes
 			{
 				// Direct mode clamps the move so the strip never shows empty space: its left edge
 				// stays at or left of 0 and its right edge at or right of Width.
-				int tmp = (Width-InnerWidth)/2 + PositionX + diff;
-				if( tmp > 0)
+				int left = (Width-InnerWidth)/2 + PositionX + diff;
+				if( left > 0)
 				{
 					return -(Width-InnerWidth)/2-PositionX;
 				}
-				else if(tmp < (Width-InnerWidth))
+				else if(left < (Width-InnerWidth))
 				{
 					return (Width-InnerWidth)/2-PositionX;
 				}
@@ -724,12 +724,12 @@ namespace ThrottleLibrary.Componentes
         {
             if (ci.scrollingmode == ThrottleLibrary.Componentes.Info.SCROLLINGMODE.Direct)
             {
-                int tmp = (Width - InnerWidth) / 2 + Position;
-                if (tmp > 0)
+                int left = (Width - InnerWidth) / 2 + Position;
+                if (left > 0)
                 {
                     Position = -(Width - InnerWidth) / 2;
                 }
-                else if (tmp < (Width - InnerWidth))
+                else if (left < (Width - InnerWidth))
                 {
                     Position = (Width - InnerWidth) / 2;
                 }
