@@ -173,7 +173,7 @@ namespace ThrottleLibrary.Componentes
 		//OSD del carrusel.
 		private string OSD = null;
 		private bool OSDflag = false;
-		private double rand = 0;
+		private double osdtoken = 0;
 		private System.Threading.Thread thrOSD = null;
 		private bool backbuffering = false;
 
@@ -265,11 +265,11 @@ namespace ThrottleLibrary.Componentes
 				// Each notice stores a fresh random token. After the timeout, the notice is
 				// cleared only if no newer addOSD replaced the token, so an older timer cannot
 				// erase a newer notice.
-				rand = rndgen.NextDouble();
-				double n = rand;
+				osdtoken = rndgen.NextDouble();
+				double mytoken = osdtoken;
                 System.Threading.Thread.Sleep(tw.config.osdtimeout);
 				lock (tw.openthreads) tw.openthreads.Remove(th);
-				if(rand == n && OSD != null){
+				if(osdtoken == mytoken && OSD != null){
 					clearOSD();
 					Util.GraphicsWrapper g = tw.GetGraphics();
 					if(tw.paginasel.Contains(this)){
