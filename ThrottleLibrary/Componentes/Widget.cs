@@ -127,22 +127,22 @@ namespace ThrottleLibrary.Componentes
 			Root.SetAttribute("X", X.ToString());
 			Root.SetAttribute("Y", Y.ToString());
 		}
-		private bool locked;
+		private bool moveLocked;
 		/// <summary>
 		/// ¿Está el componente bloqueado?
 		/// </summary>
 		public bool MoveLocked
 		{
-			get { return locked; }
+			get { return moveLocked; }
 			set
 			{
 				// A widget with Locked set can never enter move mode; MoveLocked is forced to
 				// false.
 				if (Locked) //si esta bloqueado no se puede mover
-					locked = false;
+					moveLocked = false;
 				else
-					locked = value;
-				if (locked)
+					moveLocked = value;
+				if (moveLocked)
 				{
 					// In move mode the widget is raised to the front and takes focus on the
 					// parent, so every move event reaches it.
