@@ -105,11 +105,11 @@ namespace ThrottleLibrary.Componentes
 		}
 		private XmlDocument GetInfoFile()
 		{
-			string infodir = GetInfoFilePath();
+			string infofile = GetInfoFilePath();
 			XmlDocument xmldoc = new XmlDocument();
 			//create xml save info
-			if (File.Exists(infodir))
-				xmldoc.Load(infodir);
+			if (File.Exists(infofile))
+				xmldoc.Load(infofile);
 			else
 				xmldoc = SaveInfoDoc();
 			return xmldoc;
