@@ -133,7 +133,7 @@ namespace ThrottleLibrary.Componentes
                 {
                     hdc = g.GetHdc();
                     // This rectangle is overwritten before use whenever a bitmap is present.
-                    Rectangle s = new Rectangle(X, Y, X + Width, Y + Height);
+                    Rectangle dest = new Rectangle(X, Y, X + Width, Y + Height);
 
                    
                     // GDI+ draws nothing while the handle is out, so it is given back first.
@@ -143,8 +143,8 @@ namespace ThrottleLibrary.Componentes
                         lock (bm)
                         {
                           
-                            s = new Rectangle(X, Y, Width, Height);
-                            Rectangle d = new Rectangle(this.plocation.X + Parent.Skin.buttonbackmargin,
+                            dest = new Rectangle(X, Y, Width, Height);
+                            Rectangle src = new Rectangle(this.plocation.X + Parent.Skin.buttonbackmargin,
                                             this.plocation.Y + Parent.Skin.buttonbackmargin,
                                              this.Width - Parent.Skin.buttonbackmargin,
                                              this.Height - Parent.Skin.buttonbackmargin);
@@ -153,8 +153,8 @@ namespace ThrottleLibrary.Componentes
 
                             g.g.DrawImage(
                             this.bm,
-                            s,
-                            d,
+                            dest,
+                            src,
                             GraphicsUnit.Pixel);
                         }
 
@@ -186,7 +186,7 @@ namespace ThrottleLibrary.Componentes
                 try
                 {
                     hdc = g.GetHdc();
-                    Rectangle r3 = new Rectangle(tx, ty, tx + Width, ty + Height);
+                    Rectangle dest = new Rectangle(tx, ty, tx + Width, ty + Height);
                     if (Parent.Skin.buttonback != null)
                     {
                         lock (Parent.Skin.buttonback)
@@ -202,8 +202,8 @@ namespace ThrottleLibrary.Componentes
                     {
                         lock (bm)
                         {
-                            r3 = new Rectangle(tx + off + Parent.Skin.buttonbackmargin + companypos, ty + off + Parent.Skin.buttonbackmargin, -off - 2 * Parent.Skin.buttonbackmargin + Width + companypos, -off - 2 * Parent.Skin.buttonbackmargin + Height);
-                            Rectangle s = new Rectangle(this.plocation.X + Parent.Skin.buttonbackmargin,
+                            dest = new Rectangle(tx + off + Parent.Skin.buttonbackmargin + companypos, ty + off + Parent.Skin.buttonbackmargin, -off - 2 * Parent.Skin.buttonbackmargin + Width + companypos, -off - 2 * Parent.Skin.buttonbackmargin + Height);
+                            Rectangle src = new Rectangle(this.plocation.X + Parent.Skin.buttonbackmargin,
                                             this.plocation.Y + Parent.Skin.buttonbackmargin,
                                              this.Width - 2 * Parent.Skin.buttonbackmargin,
                                              this.Height - 2 * Parent.Skin.buttonbackmargin);
@@ -213,8 +213,8 @@ namespace ThrottleLibrary.Componentes
                             g.ReleaseHdc();
                             g.g.DrawImage(
                             this.bm,
-                            r3,
-                            s,
+                            dest,
+                            src,
                             GraphicsUnit.Pixel);
                             return;
                         }
