@@ -196,7 +196,7 @@ namespace ThrottleLibrary.Componentes
                     }
 
                     // Always zero, so it does not change the drawing position.
-                    int companypos = (int)0;
+                    int companypos = 0;
 
                     if (this.bm != null)
                     {
