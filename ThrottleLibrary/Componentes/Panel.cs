@@ -41,10 +41,10 @@ namespace ThrottleLibrary.Componentes
 		{
 			// Child nodes are filtered against the window configuration first, so only the
 			// elements that pass are turned into components and groups.
-			List<XmlNode> l = Util.FlowStatements.Filter(xn.ChildNodes, Parent.Window.config);
-			List<Grupos.IGrupo> l2;
-			this.Componentes = Tools.GetComponents(l, this, out l2);
-			Groups = l2;
+			List<XmlNode> nodes = Util.FlowStatements.Filter(xn.ChildNodes, Parent.Window.config);
+			List<Grupos.IGrupo> groups;
+			this.Componentes = Tools.GetComponents(nodes, this, out groups);
+			Groups = groups;
 			// Settings are read only after the components exist, because the layout step below
 			// places those components using them.
 			ci = new Info.CarruselInfo(xn, this);
