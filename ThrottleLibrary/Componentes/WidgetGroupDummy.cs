@@ -11,14 +11,14 @@ namespace ThrottleLibrary.Componentes
     /// </summary>
     internal class WidgetGroupDummy : Dummy
     {
-        private XmlNode xn2;
+        private XmlNode xn;
         public List<AbsComponente> componentes = new List<AbsComponente>();
         private Dictionary<string, AbsComponente> pool = new Dictionary<string, AbsComponente>();
 
-        public WidgetGroupDummy(XmlNode xn2, Model.Container parent)
+        public WidgetGroupDummy(XmlNode xn, Model.Container parent)
         {
             Parent = parent;
-            this.xn2 = xn2;
+            this.xn = xn;
         }
 
         public void Reload()
@@ -42,9 +42,9 @@ namespace ThrottleLibrary.Componentes
 
         public void Load()
         {
-            if (xn2.Attributes["name"] != null)
+            if (xn.Attributes["name"] != null)
             {
-                string names = xn2.Attributes["name"].InnerText;
+                string names = xn.Attributes["name"].InnerText;
                 // '#' is swapped for '¬' in the display name before the list is parsed.
                 Name = names.Replace('#', '¬');
                 names = Config.Current.parse(names);
