@@ -144,7 +144,7 @@ namespace ThrottleLibrary.Componentes
             return false;
         }
 
-        public void SetPosition(int PositionX, int PostionY)
+        public void SetPosition(int PositionX, int PositionY)
         {
 
         }

@@ -182,7 +182,7 @@ namespace ThrottleLibrary.Componentes
 		{
 			return false;
 		}
-		public void SetPosition(int PositionX, int PostionY)
+		public void SetPosition(int PositionX, int PositionY)
 		{
 		}
 		/// <summary>
