@@ -436,10 +436,10 @@ namespace ThrottleLibrary.Componentes
 			fillBackground(g,false);
 		}
 
-		private AbsComponente hightlighten = null;
+		private AbsComponente highlighted = null;
 		public void SetHighligth(AbsComponente ic)
 		{
-			hightlighten = ic;
+			highlighted = ic;
 			return;
 		}
 
