@@ -12,7 +12,7 @@ namespace ThrottleLibrary.Util
 	/// </summary>
 	public class VariableHolder : Changeable
 	{
-		private ThrottleChangedEventHandler ao;
+		private ThrottleChangedEventHandler changedHandlers;
 		internal ListenerPool ListenerPool;
 
 		public event ThrottleChangedEventHandler Changed
@@ -20,12 +20,12 @@ namespace ThrottleLibrary.Util
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				ao += value;
+				changedHandlers += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				ao -= value;
+				changedHandlers -= value;
 			}
 		}
 
@@ -37,9 +37,9 @@ namespace ThrottleLibrary.Util
 		
 		public void RaiseChange()
 		{
-			if (ao != null)
+			if (changedHandlers != null)
 			{
-				ao(this, new ThrottleChangedEventsArgs(this.GetValue()));
+				changedHandlers(this, new ThrottleChangedEventsArgs(this.GetValue()));
 			}
 		}
 
@@ -319,23 +319,23 @@ namespace ThrottleLibrary.Util
 					VariableHolder vh = Variables.Get(split[0]);
 					if (vh is InfoList)
 					{
-						VariableHolder ihvh = null;
+						VariableHolder cell = null;
 						try
 						{
 							// The key drops its first character, such as a space after the comma.
 							// A bad row number or missing key is logged, and a fresh, unstored
 							// holder is returned.
-							ihvh = (vh as InfoList).GetHolder(int.Parse(split[1]), split[2].Substring(1));
+							cell = (vh as InfoList).GetHolder(int.Parse(split[1]), split[2].Substring(1));
 						}
 						catch (Exception e)
 						{
 							System.Diagnostics.Debug.WriteLine("Exception: " + e);							
 						}
-						if (ihvh == null)
+						if (cell == null)
 						{
-							ihvh = new VariableHolder();
+							cell = new VariableHolder();
 						}
-						return ihvh;
+						return cell;
 					}
 				}
 				Instance.Add(s, new VariableHolder());
