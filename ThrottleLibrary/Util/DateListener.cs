@@ -13,7 +13,7 @@ namespace ThrottleLibrary.Util
     public class DateListener : Changeable
     {
         public event ThrottleChangedEventHandler Changed;
-        private Boolean seccondsUsed;
+        private Boolean secondsUsed;
         private SystemState st;
         private ListenerPool ListenerPool;
 
@@ -23,7 +23,7 @@ namespace ThrottleLibrary.Util
         public DateListener(String format)
         {
             // Any "s" in the format, e.g. "HH:mm:ss", selects polling.
-            seccondsUsed = format.IndexOf("s") >= 0;
+            secondsUsed = format.IndexOf("s") >= 0;
             this.Format = format;
             CurrentValue = (String)GetValue();
         }
@@ -39,7 +39,7 @@ namespace ThrottleLibrary.Util
         public void RegisterUpdate(ListenerPool lp)
         {
             this.ListenerPool = lp;
-            if (seccondsUsed)
+            if (secondsUsed)
             {
                 lp.Add(this);
             }
@@ -66,12 +66,12 @@ namespace ThrottleLibrary.Util
 
         void st_Changed(object sender, ChangeEventArgs args)
         {
-			String comparision = (String)GetValue();
+			String formatted = (String)GetValue();
 			// The notification can fire without the formatted text changing. For example, "HH"
 			// changes only once per hour.
-			if(!comparision.Equals(CurrentValue))
+			if(!formatted.Equals(CurrentValue))
 			{
-				CurrentValue = comparision;
+				CurrentValue = formatted;
 				if (this.ListenerPool.InvokeRequired)
 		        {
 		            this.ListenerPool.Invoke(new PlatformAPIs.VoidDelegate(RaiseChange));
@@ -87,7 +87,7 @@ namespace ThrottleLibrary.Util
         }
         public void UnregisterUpdate(ListenerPool lp)
         {
-            if (seccondsUsed)
+            if (secondsUsed)
             {
                 try
                 {

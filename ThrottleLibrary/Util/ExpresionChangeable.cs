@@ -34,11 +34,11 @@ namespace ThrottleLibrary.Util
       private void c_Changed(Changeable sender, ThrottleChangedEventsArgs args)
       {
 
-         String tempvalue = value;
+         String oldValue = value;
          UpdateValue();
          // The comparison uses the formatted text, so a change that the format hides raises
          // nothing.
-         if (!tempvalue.Equals(value))
+         if (!oldValue.Equals(value))
          {
             // ListenerPool is set by RegisterUpdate, which must run before any dependency fires.
             // Changed is raised on the pool parent's thread.

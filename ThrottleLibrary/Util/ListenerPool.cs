@@ -69,18 +69,18 @@ namespace ThrottleLibrary.Util
                 for (int i = 0; i < keys.Count; i++)
                 {
                     Changeable rl = keys[i];
-                    Object obj = rl.GetValue();
+                    Object current = rl.GetValue();
                     try
                     {
                         // A null from GetValue throws here. The error is only logged, and the
                         // stored value stays as it was.
-                        Boolean change = !(obj.Equals(lista[rl]));
+                        Boolean change = !(current.Equals(lista[rl]));
                         /*byte[] array changes need to be tested directly */
-                        if (obj is byte[])
+                        if (current is byte[])
                         {
                             // Arrays compare by reference, so the bytes are compared one by one. A
                             // new array holding the same bytes counts as unchanged.
-                            byte[] barr = (byte[])obj;
+                            byte[] barr = (byte[])current;
                             if ((lista[rl] != null) && (lista[rl] is byte[]))
                             {
                                 int j = 0;
@@ -99,7 +99,7 @@ namespace ThrottleLibrary.Util
 
                         if (change)
                         {
-                            lista[rl] = obj;
+                            lista[rl] = current;
                             rl.RaiseChange();
 
                         }
