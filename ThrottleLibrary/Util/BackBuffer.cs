@@ -63,7 +63,7 @@ namespace ThrottleLibrary.Util
         /// <summary>
         /// Counts only buffers not in use, the figure held against the memory limit.
         /// </summary>
-        static int Count
+        static int IdleCount
         {
             get
             {
@@ -112,10 +112,10 @@ namespace ThrottleLibrary.Util
                 bf.UsedTimes += 1;
                 return;
             }
-            else if (Count > GlobalSettings.MemoryPolicy && GlobalSettings.MemoryPolicy != 10)
+            else if (IdleCount > GlobalSettings.MemoryPolicy && GlobalSettings.MemoryPolicy != 10)
             {
                 bool all_dispossed = false;
-                while (Count > GlobalSettings.MemoryPolicy && !all_dispossed)
+                while (IdleCount > GlobalSettings.MemoryPolicy && !all_dispossed)
                 {
                     PooledBuffer found = null;
                     long time = 0;

@@ -59,11 +59,11 @@ namespace ThrottleLibrary.Util {
 		}
 
 		public static Icon GetLargeIcon(string fileName) {
-			IntPtr hImgSmall; //the handle to the system image list
+			IntPtr hImgLarge; //the handle to the system image list
 			SHFILEINFO shinfo = new SHFILEINFO();
 
 			//Use this to get the large Icon
-			hImgSmall=ShellIcon.Win32.SHGetFileInfo(fileName,0,ref shinfo,(uint)Marshal.SizeOf(shinfo),ShellIcon.Win32.SHGFI_ICON | ShellIcon.Win32.SHGFI_LARGEICON);
+			hImgLarge=ShellIcon.Win32.SHGetFileInfo(fileName,0,ref shinfo,(uint)Marshal.SizeOf(shinfo),ShellIcon.Win32.SHGFI_ICON | ShellIcon.Win32.SHGFI_LARGEICON);
 			Icon icon=(Icon) Icon.FromHandle(shinfo.hIcon).Clone();
 			DestroyIcon(shinfo.hIcon);
 			return icon;

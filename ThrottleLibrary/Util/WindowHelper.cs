@@ -106,12 +106,12 @@ namespace ThrottleLibrary.Util
             uint pid;
            GetWindowThreadProcessId(hwnd,out pid);
 
-            IntPtr hwndParent = OpenProcess(PROCESS_ALL_ACCESS,false, pid);
+            IntPtr hProcess = OpenProcess(PROCESS_ALL_ACCESS,false, pid);
 
             StringBuilder sb = new StringBuilder(200);
             // Module paths longer than the 200-character buffer come back truncated.
-            GetModuleFileName(hwndParent, sb, 200);
-            CloseHandle(hwndParent);
+            GetModuleFileName(hProcess, sb, 200);
+            CloseHandle(hProcess);
 
             w.Path = sb.ToString();
             w.Process = Process.GetProcessById((int)pid);
