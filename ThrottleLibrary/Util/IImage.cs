@@ -35,7 +35,7 @@ namespace ThrottleLibrary.Util
 
 		[return: MarshalAs(UnmanagedType.I4)]
 		[PreserveSig]
-		uint Draw(IntPtr hdc, ref Rectangle dstRect, IntPtr NULL);
+		uint Draw(IntPtr hdc, ref Rectangle dstRect, IntPtr srcRect);
 
 		[return : MarshalAs(UnmanagedType.I4)]
 		[PreserveSig]

@@ -174,8 +174,8 @@ namespace ThrottleLibrary.Util {
             g.Clear(color);
         }
 
-        public void DrawImage(ThrottleImage imagen, Rectangle rectange) {
-            DrawImage(imagen, rectange.X, rectange.Y, rectange.Width, rectange.Height);
+        public void DrawImage(ThrottleImage imagen, Rectangle rect) {
+            DrawImage(imagen, rect.X, rect.Y, rect.Width, rect.Height);
         }
 
         public void DrawImage(ThrottleImage imagen, int X, int Y)
@@ -210,8 +210,8 @@ namespace ThrottleLibrary.Util {
         }
 
 
-        public void DrawImage(Bitmap bm, Rectangle r, int p, int p_4, int Width, int Height, GraphicsUnit graphicsUnit, System.Drawing.Imaging.ImageAttributes ia) {
-            g.DrawImage(bm, r, p, p_4, Width, Height, graphicsUnit, ia);
+        public void DrawImage(Bitmap bm, Rectangle r, int srcX, int srcY, int Width, int Height, GraphicsUnit graphicsUnit, System.Drawing.Imaging.ImageAttributes ia) {
+            g.DrawImage(bm, r, srcX, srcY, Width, Height, graphicsUnit, ia);
             Normalize(r);
         }
 

@@ -65,9 +65,9 @@ namespace ThrottleLibrary.Util
 		/// <param name="X">position x on screen</param>
 		/// <param name="Y">postion y on screen</param>
 		void DrawImage(ThrottleLibrary.Util.Images.ThrottleImage imagen, int X, int Y);
-		void DrawImage(Bitmap bm, Rectangle r, int p, int p_4, int Width, int Height, GraphicsUnit graphicsUnit, ImageAttributes ia);
+		void DrawImage(Bitmap bm, Rectangle r, int srcX, int srcY, int Width, int Height, GraphicsUnit graphicsUnit, ImageAttributes ia);
 		void DrawImage(ThrottleLibrary.Util.Images.ThrottleImage imagen, int X, int Y, int Width, int Height);
-		void DrawImage(ThrottleLibrary.Util.Images.ThrottleImage imagen, System.Drawing.Rectangle rectange);
+		void DrawImage(ThrottleLibrary.Util.Images.ThrottleImage imagen, System.Drawing.Rectangle rect);
 
 		void DrawLine(System.Drawing.Pen pen, int rx, int ry, int rx1, int ry1);
 		void DrawString(string Text, System.Drawing.Font TextFont, System.Drawing.Brush TextColor, System.Drawing.RectangleF rect, System.Drawing.StringFormat sf);
