@@ -304,8 +304,7 @@ namespace ThrottleLibrary.Util
 
             if (ht.ContainsKey("status"))
             {
-                int state = int.Parse(parse((string)ht["status"]));
-                State = state;
+                State = int.Parse(parse((string)ht["status"]));
             }
             if (ht.ContainsKey("truetrasparency"))
             {
@@ -467,8 +466,7 @@ namespace ThrottleLibrary.Util
             foreach (Variable v in variables)
             {
                 if (v.prefix != null) continue;
-                XmlElement ele = v.GetXML(xdoc);
-                rootNode.AppendChild(ele);
+                rootNode.AppendChild(v.GetXML(xdoc));
 
             }
             xdoc.Save(path);

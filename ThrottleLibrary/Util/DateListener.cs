@@ -112,8 +112,7 @@ namespace ThrottleLibrary.Util
             // the leading zero is cut: 09:xx with "H" gives "9", and 14:xx with "h" gives "2".
             if (Format.Equals("H") || Format.Equals("h"))
             {
-                DateTime dt = DateTimeExt.Now;
-                ret = dt.ToString(Format + Format);
+                ret = DateTimeExt.Now.ToString(Format + Format);
                 if (ret.StartsWith("0"))
                 {
                     ret = ret.Substring(1);

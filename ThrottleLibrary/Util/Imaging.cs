@@ -67,9 +67,7 @@ namespace ThrottleLibrary.util
                     }
                     if (Width != 0 && Height != 0)
                     {
-                        uint dWidth = (uint)Width;
-                        uint dHeight = (uint)Height;
-                        objImage.GetThumbnail(dWidth, dHeight,
+                        objImage.GetThumbnail((uint)Width, (uint)Height,
                                out objThumbnail);
                         bmp = new Bitmap(Width, Height);
                         Rectangle rect = new Rectangle(0, 0, Width, Height);

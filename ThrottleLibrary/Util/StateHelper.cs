@@ -391,8 +391,7 @@ namespace ThrottleLibrary.Util
             List<Changeable> pchangeable;
 
             // The dependency list is discarded, so nothing is registered for updates.
-            Object o = pReplaceSpecial(Tools.ParsePath(Config.Current.parse(s)), out pchangeable, false);
-            return o;
+            return pReplaceSpecial(Tools.ParsePath(Config.Current.parse(s)), out pchangeable, false);
         }
         //Same as the above, same as below, but registers for updates
         public static Object ReplaceSpecial(String s, out List<Changeable> changeable, ListenerPool lp)

@@ -76,7 +76,6 @@ namespace ThrottleLibrary.Util
         }
         public static Font getFontFromString(string s)
         {
-            Font result = null;
             string[] vals = s.Split(',');
             FontFamily ff = FontFamily.GenericSansSerif;
             string ffname = ff.Name;
@@ -117,8 +116,7 @@ namespace ThrottleLibrary.Util
                     st = (bool.Parse(vals[1 + o])) ? FontStyle.Bold : FontStyle.Regular;
                 }
             }
-            result = new Font(ffname, (float)size, st);
-            return result;
+            return new Font(ffname, size, st);
         }
         public static List<String> GetSDCardForder()
         {
