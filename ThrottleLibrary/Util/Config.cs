@@ -310,61 +310,61 @@ namespace ThrottleLibrary.Util
             {
                 truetrasparency = bool.Parse(parse((string)ht["truetrasparency"]));
             }
-            Variable v3;
+            Variable screenScale;
             
             // Screen values are added after the user overrides, so they always reflect the device.
             // They are not in variables, so Save never writes them.
-            v3 = new Variable();
-            v3.name = "Screen.Scale";
-            v3.value = "" + VGACompat;
-            htVars[v3.name] = v3;
+            screenScale = new Variable();
+            screenScale.name = "Screen.Scale";
+            screenScale.value = "" + VGACompat;
+            htVars[screenScale.name] = screenScale;
             // Sizes are reported in portrait terms, with Screen.Width never larger than
             // Screen.Height. On a 640x480 landscape screen with VGACompat 2, Screen.Width = 480/2
             // = 240 and Screen.Height = 640/2 = 320.
             if (Screen.PrimaryScreen.Bounds.Height > Screen.PrimaryScreen.Bounds.Width)
             {
-                Variable v = new Variable();
-                v.name = "Screen.Height";
-                v.value = "" + Screen.PrimaryScreen.Bounds.Height/VGACompat;
-                htVars[v.name] = v;
+                Variable screenHeight = new Variable();
+                screenHeight.name = "Screen.Height";
+                screenHeight.value = "" + Screen.PrimaryScreen.Bounds.Height/VGACompat;
+                htVars[screenHeight.name] = screenHeight;
 
-                Variable v0 = new Variable();
-                v0.name = "Screen.Width";
-                v0.value = "" + Screen.PrimaryScreen.Bounds.Width/VGACompat;
-                htVars[v0.name] = v0;
-                Variable v1 = new Variable();
-                v1.name = "Screen.WorkingWidth";
-                v1.value = "" + Screen.PrimaryScreen.WorkingArea.Width/VGACompat;
-                htVars[v1.name] = v1;
-                Variable v2 = new Variable();
-                v2.name = "Screen.WorkingHeight";
-                v2.value = "" + Screen.PrimaryScreen.WorkingArea.Height/VGACompat;
-                htVars[v2.name] = v2;
+                Variable screenWidth = new Variable();
+                screenWidth.name = "Screen.Width";
+                screenWidth.value = "" + Screen.PrimaryScreen.Bounds.Width/VGACompat;
+                htVars[screenWidth.name] = screenWidth;
+                Variable workingWidth = new Variable();
+                workingWidth.name = "Screen.WorkingWidth";
+                workingWidth.value = "" + Screen.PrimaryScreen.WorkingArea.Width/VGACompat;
+                htVars[workingWidth.name] = workingWidth;
+                Variable workingHeight = new Variable();
+                workingHeight.name = "Screen.WorkingHeight";
+                workingHeight.value = "" + Screen.PrimaryScreen.WorkingArea.Height/VGACompat;
+                htVars[workingHeight.name] = workingHeight;
                 
 
             
             }
             else
             {
-                 Variable v4 = new Variable();
-                v4.name = "Screen.Width";
-                v4.value = "" + Screen.PrimaryScreen.Bounds.Height/VGACompat;
-                htVars[v4.name] = v4;
+                 Variable screenWidth = new Variable();
+                screenWidth.name = "Screen.Width";
+                screenWidth.value = "" + Screen.PrimaryScreen.Bounds.Height/VGACompat;
+                htVars[screenWidth.name] = screenWidth;
 
-                Variable v5 = new Variable();
-                v5.name = "Screen.Height";
-                v5.value = "" + Screen.PrimaryScreen.Bounds.Width/VGACompat;
-                htVars[v5.name] = v5;
+                Variable screenHeight = new Variable();
+                screenHeight.name = "Screen.Height";
+                screenHeight.value = "" + Screen.PrimaryScreen.Bounds.Width/VGACompat;
+                htVars[screenHeight.name] = screenHeight;
 
                 
-                Variable v6 = new Variable();
-                v6.name = "Screen.WorkingWidth";
-                v6.value = "" + Screen.PrimaryScreen.WorkingArea.Height/VGACompat;
-                htVars[v6.name] = v6;
-                Variable v7 = new Variable();
-                v7.name = "Screen.WorkingHeight";
-                v7.value = "" + Screen.PrimaryScreen.WorkingArea.Width/VGACompat;
-                htVars[v7.name] = v7;
+                Variable workingWidth = new Variable();
+                workingWidth.name = "Screen.WorkingWidth";
+                workingWidth.value = "" + Screen.PrimaryScreen.WorkingArea.Height/VGACompat;
+                htVars[workingWidth.name] = workingWidth;
+                Variable workingHeight = new Variable();
+                workingHeight.name = "Screen.WorkingHeight";
+                workingHeight.value = "" + Screen.PrimaryScreen.WorkingArea.Width/VGACompat;
+                htVars[workingHeight.name] = workingHeight;
             }
             
 
