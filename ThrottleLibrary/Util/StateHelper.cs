@@ -198,8 +198,8 @@ namespace ThrottleLibrary.Util
                     // "$Expression,#$Variable$$$$$X#+1". The inner commas are escaped so getValue
                     // splits only the outer fields. embededsplit counts inner placeholders that
                     // are still open.
-                    int o = i;
-                    String tempstring = entries[i].Substring(1);
+                    int start = i;
+                    String joined = entries[i].Substring(1);
                     int embededsplit = 0;
                     i++;
                     for (; i < entries.Length && (entries[i].StartsWith("$") || embededsplit > 0); i++)
@@ -214,11 +214,11 @@ namespace ThrottleLibrary.Util
                         {
                             embededsplit--;
                         }
-                        tempstring += "#" + entries[i];
+                        joined += "#" + entries[i];
                         entries[i] = "";
 
                     }
-                    entries[o] = "$" + tempstring;
+                    entries[start] = "$" + joined;
 
                 }
             }
@@ -285,10 +285,10 @@ namespace ThrottleLibrary.Util
                                 {
                                     if (op.StartsWith("mod"))
                                     {
-                                        int intval1 = int.Parse(c.GetValue().ToString());
-                                        int intval2 = int.Parse(arg);
+                                        int val = int.Parse(c.GetValue().ToString());
+                                        int divisor = int.Parse(arg);
                                         // For example, 17 with 5 gives "2".
-                                        ret += (intval1 % intval2) + "";
+                                        ret += (val % divisor) + "";
                                     }
                                     else
                                     {
