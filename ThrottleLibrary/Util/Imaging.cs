@@ -32,12 +32,12 @@ namespace ThrottleLibrary.util
         /// </summary>
         public static ThrottleImage GetThumbnail(string path, int Width, int Height)
         {
-            ThrottleImage tmp = GetThumbnailUnwrapped(path, Width, Height);
+            ThrottleImage thumbnail = GetThumbnailUnwrapped(path, Width, Height);
             if (GlobalSettings.UseDirectDraw)
             {
-                tmp = new OpenGLImage(tmp);
+                thumbnail = new OpenGLImage(thumbnail);
             }
-            return tmp;
+            return thumbnail;
         }
 
         /// <summary>
@@ -85,27 +85,27 @@ namespace ThrottleLibrary.util
             catch (Exception)
             {
                 //Falls back to direct loading method
-                Bitmap itmp = new Bitmap(System.IO.Path.GetFullPath(path));
-                if (itmp != null)
+                Bitmap source = new Bitmap(System.IO.Path.GetFullPath(path));
+                if (source != null)
                 {
                     if (Width == 0)
                     {
-                        Width = Height * itmp.Width / itmp.Height;
+                        Width = Height * source.Width / source.Height;
                     }
                     else if (Height == 0)
                     {
-                        Height = Width * itmp.Height / itmp.Width;
+                        Height = Width * source.Height / source.Width;
                     }
                     if (Width != 0 && Height != 0)
                     {
                         bmp = new Bitmap(Width, Height);
                         Rectangle rect = new Rectangle(0, 0, Width, Height);
-                        Rectangle rect2 = new Rectangle(0, 0, itmp.Width, itmp.Height);
+                        Rectangle srcRect = new Rectangle(0, 0, source.Width, source.Height);
                         Graphics g = Graphics.FromImage(bmp);
-                        g.DrawImage(itmp, rect, rect2, GraphicsUnit.Pixel);
+                        g.DrawImage(source, rect, srcRect, GraphicsUnit.Pixel);
                         g.Dispose();
                     }
-                    itmp.Dispose();
+                    source.Dispose();
                 }
             }
             objImage = null;

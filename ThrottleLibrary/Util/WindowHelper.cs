@@ -164,10 +164,10 @@ namespace ThrottleLibrary.Util
 		        // or the tool-window bit set is excluded.
 		        if (parent == IntPtr.Zero &&  PlatformAPIs.IsWindowVisible(hwnd) && (((uint)PlatformAPIs.GetWindowLong(hwnd, PlatformAPIs.GWL_EXSTYLE)) & WS_EX_NOACTIVATE_AND_TOOLWINDOW) == 0)
                 {
-                              int lptrLen = GetWindowTextLength(hwnd);
+                              int textLength = GetWindowTextLength(hwnd);
              
 
-                    if (lptrLen > 0)
+                    if (textLength > 0)
                     {
                         p++;
                         
@@ -177,7 +177,7 @@ namespace ThrottleLibrary.Util
                         ww.Handle = hwnd;
                         // The extra slot is for the terminating null; GetWindowText counts it in
                         // nMaxCount, so passing Capacity returns the whole caption.
-                        lpString = new StringBuilder(lptrLen + 1);
+                        lpString = new StringBuilder(textLength + 1);
                         WindowHelper.GetWindowText(hwnd, lpString, lpString.Capacity);
                         
                         ww.Caption = lpString.ToString();
@@ -273,15 +273,15 @@ namespace ThrottleLibrary.Util
                 if (parent == parent2)
                 {
 
-                             int lptrLen = GetWindowTextLength(hwnd);
+                             int textLength = GetWindowTextLength(hwnd);
 
 
-                    if (lptrLen > 0)
+                    if (textLength > 0)
                     {
                         p++;
                         ww= new Window();
                         ww.Handle = hwnd;
-                        lpString = new StringBuilder(lptrLen + 1);
+                        lpString = new StringBuilder(textLength + 1);
                         WindowHelper.GetWindowText(hwnd, lpString, lpString.Capacity);
                         ww.Caption = lpString.ToString();
 
