@@ -57,9 +57,9 @@ namespace ThrottleLibrary.Util.Images
             }
         }
 
-        public virtual void SetCenter(int p, int p_2)
+        public virtual void SetCenter(int x, int y)
         {
-            Center = new Point(p, p_2);
+            Center = new Point(x, y);
         }
 
         #endregion
