@@ -120,17 +120,17 @@ namespace ThrottleLibrary.Util.Images
         {
             if (this.mode == Mode.Native)
             {
-                Png rotatedPng = this.png;
-                rotatedPng.SetCenter(center.X, center.Y);
+                Png sourcePng = this.png;
+                sourcePng.SetCenter(center.X, center.Y);
                 // g wraps the old png's device context, so it is released before the png is
                 // swapped and rebuilt on the new one.
                 g.Dispose();
-                this.png = (Png)rotatedPng.Rotate(angle, false);
+                this.png = (Png)sourcePng.Rotate(angle, false);
                 hDC = png.png.innerpng.hDC;
                 g = new TLGraphics(hDC);
                 // The source png is disposed only after the rotated copy and its device context
                 // are in place.
-                rotatedPng.Dispose();
+                sourcePng.Dispose();
             }
         }
 
