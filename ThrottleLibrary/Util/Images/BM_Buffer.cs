@@ -64,9 +64,9 @@ namespace ThrottleLibrary.Util.Images
             this(Width, Height, transparency, Mode.Native){
 
             bf.SourceConstantAlpha = 0xff;
-            bf.AlphaFormat = 1; //AC_SRC_ALPHA
+            bf.AlphaFormat = AC_SRC_ALPHA;
             bf.BlendFlags = 0;
-            bf.BlendOp = 0; //AC_SRC_OVER
+            bf.BlendOp = AC_SRC_OVER;
         }
 
         public bool transparent = true;
@@ -75,9 +75,9 @@ namespace ThrottleLibrary.Util.Images
             // Per-pixel source alpha with source-over blending; SourceConstantAlpha 255 leaves
             // each pixel's own alpha unscaled.
             bf.SourceConstantAlpha = 0xff;
-            bf.AlphaFormat = 1; //AC_SRC_ALPHA
+            bf.AlphaFormat = AC_SRC_ALPHA;
             bf.BlendFlags = 0;
-            bf.BlendOp = 0; //AC_SRC_OVER
+            bf.BlendOp = AC_SRC_OVER;
 
             this.mode = mode;
             this.transparent = transparency;
