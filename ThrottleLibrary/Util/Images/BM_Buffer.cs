@@ -144,8 +144,8 @@ namespace ThrottleLibrary.Util.Images
             if (pWidth != Width ||
                     pHeight != Height)
             {
-                X -= (int)((pWidth - Width)/2);
-                Y -= (int)((pHeight - Height)/2);
+                X -= (pWidth - Width)/2;
+                Y -= (pHeight - Height)/2;
             }
 
             // Blending is needed for transparency or a fade; otherwise a plain SRCCOPY is used.

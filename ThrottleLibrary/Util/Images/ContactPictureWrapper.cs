@@ -162,7 +162,7 @@ namespace ThrottleLibrary.Util.Images
                 PlatformAPIs.SetStretchBltMode(hdcDest, PlatformAPIs.StretchMode.STRETCH_ANDSCANS);
 
                 // 0xCC0020 is the GDI SRCCOPY raster operation.
-                PlatformAPIs.StretchBlt(hdcDest, 0, 0, (int)Width, (int)Height, hdcSrc, srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height, 0xCC0020);
+                PlatformAPIs.StretchBlt(hdcDest, 0, 0, Width, Height, hdcSrc, srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height, 0xCC0020);
 
                 graphicsDest.ReleaseHdc(hdcDest);
                 graphicsDest.Dispose();
