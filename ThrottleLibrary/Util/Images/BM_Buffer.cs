@@ -299,25 +299,25 @@ namespace ThrottleLibrary.Util.Images
                     transparent = false;
                     for (int y = 0; y < Height; y++)
                     {
-                        int r = y * stride;
+                        int pos = y * stride;
                         for (int x = 0; x < Width; x++)
                         {
-                            byte b = rgbValues[r++];
-                            byte g = rgbValues[r++];
-                            byte rd = rgbValues[r++];
-                            // r now sits on the alpha byte and is moved past it below.
-                            byte alpha = rgbValues[r];
+                            byte b = rgbValues[pos++];
+                            byte g = rgbValues[pos++];
+                            byte r = rgbValues[pos++];
+                            // pos now sits on the alpha byte and is moved past it below.
+                            byte alpha = rgbValues[pos];
 
 
 
-                            if (b != 0 || g != 0 || rd != 0)
+                            if (b != 0 || g != 0 || r != 0)
                                 if (alpha == 0)
-                                    rgbValues[r] = 0xff;
+                                    rgbValues[pos] = 0xff;
 
-                            if (rgbValues[r] != 0xff)
+                            if (rgbValues[pos] != 0xff)
                                 transparent = true;
 
-                            r++;
+                            pos++;
                         }
                     }
                     Marshal.Copy(rgbValues, 0, ptr, bytes);
