@@ -39,9 +39,7 @@ namespace ThrottleLibrary.Util.Images
 
                 if (subcommands.Length == 3)
                 {
-                    Image n = GetClippedImage(image, int.Parse(subcommands[1]), int.Parse(subcommands[2]), 2, 3);
-
-                    return new PictureWrapper(n);
+                    return new PictureWrapper(GetClippedImage(image, int.Parse(subcommands[1]), int.Parse(subcommands[2]), 2, 3));
                 }
                 else
                 {

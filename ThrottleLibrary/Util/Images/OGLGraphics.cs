@@ -281,14 +281,13 @@ namespace ThrottleLibrary.Util.Images {
         private static Dictionary<Font, string> fontKeys = new Dictionary<Font, string>(300);
 
         private static string KeyForFont(Font TextFont) {
-            Font k = TextFont;
-            if (!fontKeys.ContainsKey(k)) {
+            if (!fontKeys.ContainsKey(TextFont)) {
                 // Reuses the shared static builder, so it is emptied first.
                 sb.Remove(0, sb.Length);
                 sb.Append(TextFont.Name).Append(TextFont.Style);
-                fontKeys.Add(k, sb.ToString());
+                fontKeys.Add(TextFont, sb.ToString());
             }
-            return fontKeys[k];
+            return fontKeys[TextFont];
         }
 
         /// <summary>
@@ -311,9 +310,8 @@ namespace ThrottleLibrary.Util.Images {
                     fonts[key] = fe;
                     lfonts.Add(fe);
                 }
-                long c = PlatformAPIs.GetTickCount();
                 FontEntry fel = fonts[key];
-                fel.usedTime = c;
+                fel.usedTime = PlatformAPIs.GetTickCount();
                 fel.oportunity = 0;
                 return fel.font;
             } catch (Exception ex) {
@@ -444,8 +442,7 @@ namespace ThrottleLibrary.Util.Images {
         /// Measured by GDI at the font's real size, not with the GL font.
         /// </summary>
         public SizeF MeasureString(string Text, Font TextFont) {
-            SizeF s = g.MeasureString(Text, TextFont);
-            return s;
+            return g.MeasureString(Text, TextFont);
         }
 
         public void ReleaseHdc() {}
