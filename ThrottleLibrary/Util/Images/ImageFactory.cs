@@ -28,11 +28,11 @@ namespace ThrottleLibrary.Util.Images
                 // pass through unchanged.
                 if (path.EndsWith("exe") || path.EndsWith("lnk"))
                 {
-                    string f = (AppDB.GetInstance().apps.ContainsKey(path) ? AppDB.GetInstance().apps[path].GetIcon() : null);
+                    string iconPath = (AppDB.GetInstance().apps.ContainsKey(path) ? AppDB.GetInstance().apps[path].GetIcon() : null);
 
-                    if (f != null)
+                    if (iconPath != null)
                     {
-                        path = f;
+                        path = iconPath;
                     }
                 }
                 return new OpenGLImage(path);
@@ -45,7 +45,7 @@ namespace ThrottleLibrary.Util.Images
 
         public static ThrottleImage GetInstanceUnwrapped(string path)
         {
-            ThrottleImage pw = null;
+            ThrottleImage image = null;
 
             if (path.Length == 0)
             {
@@ -58,7 +58,7 @@ namespace ThrottleLibrary.Util.Images
             {
                 if (path.StartsWith(":Contact:"))
                 {
-                    pw = ContactPictureWrapper.GetPicture(path.Substring(":Contact:".Length));
+                    image = ContactPictureWrapper.GetPicture(path.Substring(":Contact:".Length));
                 }
                 else if (path.StartsWith(":Thumb:"))
                 {
@@ -68,7 +68,7 @@ namespace ThrottleLibrary.Util.Images
                     int wThumb = (subcommands[3][0] == '?' ? 0 : int.Parse(subcommands[3]));
                     int hThumb = (subcommands[4][0] == '?' ? 0 : int.Parse(subcommands[4]));
 
-                    pw = util.Imaging.GetThumbnailUnwrapped(subcommands[2], wThumb, hThumb);
+                    image = util.Imaging.GetThumbnailUnwrapped(subcommands[2], wThumb, hThumb);
                 }
                 
                 
@@ -83,11 +83,11 @@ namespace ThrottleLibrary.Util.Images
                 }
                 if (path.EndsWith(".png"))
                 {
-                    pw = new Png(path);
+                    image = new Png(path);
                 }
                 else if (path.EndsWith(".jpg") || path.EndsWith(".jpeg") || path.EndsWith(".gif") || path.EndsWith("bmp"))
                 {
-                    pw = new PictureWrapper(path);
+                    image = new PictureWrapper(path);
                 }
                 else
                 {
@@ -95,22 +95,22 @@ namespace ThrottleLibrary.Util.Images
                     // lnk.
                     if (path.EndsWith("exe") || path.EndsWith("lnk"))
                     {
-                        string f = (AppDB.GetInstance().apps.ContainsKey(path) ? AppDB.GetInstance().apps[path].GetIcon() : null);
+                        string iconPath = (AppDB.GetInstance().apps.ContainsKey(path) ? AppDB.GetInstance().apps[path].GetIcon() : null);
 
-                        if (f != null)
+                        if (iconPath != null)
                         {
-                            path = f;
+                            path = iconPath;
                         }
                     }
                     Png tmp = new Png(path);
                     uint width = tmp.Width;
-                    pw = tmp;
+                    image = tmp;
                 }
 
 
             }
 
-            return pw;
+            return image;
 
         }
     }
