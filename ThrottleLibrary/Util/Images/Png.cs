@@ -74,12 +74,12 @@ namespace ThrottleLibrary.Util.Images
             // The centre goes by ref; the native call writes back the centre of the rotated image,
             // which the result takes.
             POINT p = new POINT(Center.X, Center.Y);
-            PngPool.PngPoolElement.PNGINFO pointer = new PngPool.PngPoolElement.PNGINFO();
+            PngPool.PngPoolElement.PNGINFO rotated = new PngPool.PngPoolElement.PNGINFO();
             png.Use();
-            InterpolatedRotate(ref png.innerpng, ref pointer, DegToRad(angle), ref p);
+            InterpolatedRotate(ref png.innerpng, ref rotated, DegToRad(angle), ref p);
             // The rotated image has its own buffers and no path, so it is not pooled and cannot be
             // recovered.
-            Png ret = new Png(pointer);
+            Png ret = new Png(rotated);
             ret.SetCenter(p.x, p.y);
             
             return ret;
