@@ -170,13 +170,13 @@ namespace ThrottleLibrary.Util.Images {
         static CacheEntry getCacheEntry(ThrottleImage image)
         {
             lock (Cache) {
-                Object oj = image;
+                Object key = image;
                 if (image is Png) {
                     Png pn = image as Png;
-                    oj = pn.innerpng;
+                    key = pn.innerpng;
                 }
 
-                if (oj != null && !Cache.ContainsKey(oj)) {
+                if (key != null && !Cache.ContainsKey(key)) {
                     Texture[][] tt = LoadTexture(image);
                     // A null result means a tile could not be loaded; nothing is cached and the
                     // method returns null.
@@ -185,13 +185,13 @@ namespace ThrottleLibrary.Util.Images {
                         ce.width = image.Width;
                         ce.height = image.Height;
                         ce.surface = tt;
-                        Cache[oj] = ce;
+                        Cache[key] = ce;
                     }
                 }
 
                 CacheEntry ret = null;
-                if (Cache.ContainsKey(oj)) {
-                    ret = Cache[oj];
+                if (Cache.ContainsKey(key)) {
+                    ret = Cache[key];
                     if (ret != null) {
                         ret.used++;
                     }
@@ -295,7 +295,7 @@ namespace ThrottleLibrary.Util.Images {
         {
             List<Texture[]> textures = new List<Texture[]>();
 
-            float aspec = 100.0f * info.Width / info.Height;
+            float aspect = 100.0f * info.Width / info.Height;
             int width = info.Width;
             int height = info.Height;
 
@@ -307,7 +307,7 @@ namespace ThrottleLibrary.Util.Images {
             height = side;
 
             // && binds tighter than ||, so TRIGGERMAX applies whatever the aspect.
-            if ((aspec > 133 || aspec < 75) && side > TRIGGER || side > TRIGGERMAX) {
+            if ((aspect > 133 || aspect < 75) && side > TRIGGER || side > TRIGGERMAX) {
                 side = 64;
 
                 // The tiled area is rounded up to whole 64-pixel tiles, so the edge tiles hold
@@ -318,7 +318,7 @@ namespace ThrottleLibrary.Util.Images {
 
             for (int h = 0; h < height; h += side) {
                 // Get a row
-                List<Texture> Line = new List<Texture>();
+                List<Texture> row = new List<Texture>();
 
                 for (int w = 0; w < width; w += side) {
                     Texture t = LoadTextureSection(info, w, h, side, side);
@@ -326,22 +326,22 @@ namespace ThrottleLibrary.Util.Images {
                         // Tiles already loaded in this call are not disposed here.
                         return null;
                     }
-                    Line.Add(t);
+                    row.Add(t);
                 }
 
-                textures.Add(Line.ToArray());
+                textures.Add(row.ToArray());
             }
 
             return textures.ToArray();
         }
 
-        public static Texture[][] LoadTexture(ThrottleImage bitmap)
+        public static Texture[][] LoadTexture(ThrottleImage image)
         {
             List<Texture[]> textures = new List<Texture[]>();
 
-            float aspec = 100.0f * bitmap.Width / bitmap.Height;
-            int width = (int)bitmap.Width;
-            int height = (int)bitmap.Height;
+            float aspect = 100.0f * image.Width / image.Height;
+            int width = (int)image.Width;
+            int height = (int)image.Height;
 
             width = Texture.GetValidTextureDimensionFromSize(width);
             height = Texture.GetValidTextureDimensionFromSize(height);
@@ -350,26 +350,26 @@ namespace ThrottleLibrary.Util.Images {
             width = side;
             height = side;
 
-            if ((aspec > 133 || aspec < 75) && side > TRIGGER || side > TRIGGERMAX) {
+            if ((aspect > 133 || aspect < 75) && side > TRIGGER || side > TRIGGERMAX) {
                 side = 64;
 
-                width = ((int)Math.Ceiling(((float)bitmap.Width) / side)) * side;
-                height = ((int)Math.Ceiling(((float)bitmap.Height) / side)) * side;
+                width = ((int)Math.Ceiling(((float)image.Width) / side)) * side;
+                height = ((int)Math.Ceiling(((float)image.Height) / side)) * side;
             }
 
             for (int h = 0; h < height; h += side) {
                 // Get a row
-                List<Texture> Line = new List<Texture>();
+                List<Texture> row = new List<Texture>();
 
                 for (int w = 0; w < width; w += side) {
-                    Texture t = LoadTextureSection(bitmap, w, h, side, side);
+                    Texture t = LoadTextureSection(image, w, h, side, side);
                     if (t == null) {
                         return null;
                     }
-                    Line.Add(t);
+                    row.Add(t);
                 }
 
-                textures.Add(Line.ToArray());
+                textures.Add(row.ToArray());
             }
 
             return textures.ToArray();
