@@ -282,8 +282,8 @@ namespace ThrottleLibrary.Util.Images {
             embeded = ti;
         }
 
-        private float[] text2Coors = new float[8];
-        private float[] text2Pos = new float[8];
+        private float[] texCoords = new float[8];
+        private float[] vertices = new float[8];
         private byte alpha = 255;
 
         /// <summary>
@@ -508,7 +508,7 @@ namespace ThrottleLibrary.Util.Images {
                     gl.Color4f(1, 1, 1, OGLg.FTransparency * this.alpha / 255.0f);
                 }
 
-                fixed (float* coor = text2Coors, pos = text2Pos) {
+                fixed (float* coor = texCoords, pos = vertices) {
                     for (int h = 0; h < surface.Length; ++h) {
                         int currenty = -centerheight + h * side_Height;
                         // The last row uses only the used part of its padded tile. Example: height
@@ -528,27 +528,27 @@ namespace ThrottleLibrary.Util.Images {
                                 // Texture coordinates are written as (t, s) pairs paired with the
                                 // vertex order below, so widtho spans the vertical direction and
                                 // heighto the horizontal.
-                                text2Coors[0] = 0;
-                                text2Coors[1] = 0;
-                                text2Coors[2] = 0;
-                                text2Coors[3] = widtho;
-                                text2Coors[4] = heighto;
-                                text2Coors[5] = 0;
-                                text2Coors[6] = heighto;
-                                text2Coors[7] = widtho;
+                                texCoords[0] = 0;
+                                texCoords[1] = 0;
+                                texCoords[2] = 0;
+                                texCoords[3] = widtho;
+                                texCoords[4] = heighto;
+                                texCoords[5] = 0;
+                                texCoords[6] = heighto;
+                                texCoords[7] = widtho;
 
                                 {
-                                    text2Pos[0] = currentx;
-                                    text2Pos[1] = currenty;
+                                    vertices[0] = currentx;
+                                    vertices[1] = currenty;
 
-                                    text2Pos[2] = currentx;
-                                    text2Pos[3] = currenty + height;
+                                    vertices[2] = currentx;
+                                    vertices[3] = currenty + height;
 
-                                    text2Pos[4] = currentx + width;
-                                    text2Pos[5] = currenty;
+                                    vertices[4] = currentx + width;
+                                    vertices[5] = currenty;
 
-                                    text2Pos[6] = currentx + width;
-                                    text2Pos[7] = currenty + height;
+                                    vertices[6] = currentx + width;
+                                    vertices[7] = currenty + height;
                                 }
                                 {
                                     gl.VertexPointer(2, GL_FLOAT, 0, (IntPtr)pos);
