@@ -513,7 +513,7 @@ namespace ThrottleLibrary.Util.Images {
                         int currenty = -centerheight + h * side_Height;
                         // The last row uses only the used part of its padded tile. Example: height
                         // 100 in 64-pixel tiles gives the second row 100/64 - 1 ≈ 0.56.
-                        float widtho = h + 1 == surface.Length ? (float)(this.Height) / surface[h][0].Height - h : 1;
+                        float texBottom = h + 1 == surface.Length ? (float)(this.Height) / surface[h][0].Height - h : 1;
                         // The last row takes whatever drawn height is left, which absorbs the
                         // rounding of side_Height.
                         int height = h + 1 == surface.Length ? Height - h * side_Height : side_Height;
@@ -522,20 +522,20 @@ namespace ThrottleLibrary.Util.Images {
                             {
                                 gl.BindTexture(GL_TEXTURE_2D, surface[h][w].Name);
 
-                                float heighto = w + 1 == surface[h].Length ? (float)(this.Width) / surface[h][w].Width - w : 1;
+                                float texRight = w + 1 == surface[h].Length ? (float)(this.Width) / surface[h][w].Width - w : 1;
                                 int width = w + 1 == surface[h].Length ? Width - w * side_Width : side_Width;
 
                                 // Texture coordinates are written as (t, s) pairs paired with the
-                                // vertex order below, so widtho spans the vertical direction and
-                                // heighto the horizontal.
+                                // vertex order below, so texBottom spans the vertical direction
+                                // and texRight the horizontal.
                                 texCoords[0] = 0;
                                 texCoords[1] = 0;
                                 texCoords[2] = 0;
-                                texCoords[3] = widtho;
-                                texCoords[4] = heighto;
+                                texCoords[3] = texBottom;
+                                texCoords[4] = texRight;
                                 texCoords[5] = 0;
-                                texCoords[6] = heighto;
-                                texCoords[7] = widtho;
+                                texCoords[6] = texRight;
+                                texCoords[7] = texBottom;
 
                                 {
                                     vertices[0] = currentx;
