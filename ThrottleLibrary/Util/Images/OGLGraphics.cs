@@ -162,10 +162,7 @@ namespace ThrottleLibrary.Util.Images {
             SetInnerBounds();
         }
         public bool ClipContains(Region r) {
-            RectangleF r2 = r.GetBounds(g);
-            RectangleF r1 = clipBoundsF;
-
-            return RFIntersects(r2, r1);
+            return RFIntersects(r.GetBounds(g), clipBoundsF);
         }
         public bool ClipContains(Rectangle r) {
             return RIntersects(ClipBounds, r);
