@@ -211,7 +211,7 @@ namespace ThrottleLibrary.Util.Images {
             }
         }
 
-        public void DrawImage(Bitmap bm, Rectangle r, int p, int p_4, int Width, int Height, GraphicsUnit graphicsUnit, ImageAttributes ia) {
+        public void DrawImage(Bitmap bm, Rectangle r, int srcX, int srcY, int Width, int Height, GraphicsUnit graphicsUnit, ImageAttributes ia) {
         }
 
         public void DrawImage(ThrottleImage imagen, int X, int Y) {
