@@ -94,10 +94,7 @@ namespace ThrottleLibrary.Util {
         }
 
         public bool ClipContains(Region r) {
-            RectangleF r2 = r.GetBounds(g);
-            RectangleF r1 = ClipBoundsF;
-
-            return RFIntersects(r2, r1);
+            return RFIntersects(r.GetBounds(g), ClipBoundsF);
         }
 
         public bool ClipContains(Rectangle r)
